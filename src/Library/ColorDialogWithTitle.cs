@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using System.Security.Permissions;
 using System.Runtime.InteropServices;
 
-using static Library.Win32Api;
+using Win32Api;
 namespace Library
 {
 	/// <summary>

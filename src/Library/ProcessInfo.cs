@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
-using Library.Win32Api;
+using Win32Api;
 
 namespace Library {
     internal class ProcessInfo {
@@ -115,7 +115,7 @@ namespace Library {
 
                 var l = new ProcessInformation();
 
-                int pid = ((nint)spi.UniqueProcessId).ToInt32();
+                int pid = ((IntPtr)spi.UniqueProcessId).ToInt32();
                 l.NumberOfThreads = spi.NumberOfThreads;
                 l.WorkingSetPrivateSize = spi.WorkingSetPrivateSize;
                 l.HardFaultCount = spi.HardFaultCount;
@@ -132,18 +132,18 @@ namespace Library {
                 l.ProcessName = ParseProcessName(pid, spi.ImageName);
                 l.BasePriority = spi.BasePriority;
                 l.UniqueProcessId = pid;
-                l.InheritedFromUniqueProcessId = ((nint)spi.InheritedFromUniqueProcessId).ToInt32();
+                l.InheritedFromUniqueProcessId = ((IntPtr)spi.InheritedFromUniqueProcessId).ToInt32();
                 l.HandleCount = spi.HandleCount;
                 l.SessionId = spi.SessionId;
-                l.PeakVirtualSize = ((nint)spi.PeakVirtualSize).ToInt64();
-                l.VirtualSize = ((nint)spi.VirtualSize).ToInt64();
+                l.PeakVirtualSize = ((IntPtr)spi.PeakVirtualSize).ToInt64();
+                l.VirtualSize = ((IntPtr)spi.VirtualSize).ToInt64();
                 l.PageFaultCount = spi.PageFaultCount;
-                l.PeakWorkingSetSize = ((nint)spi.PeakWorkingSetSize).ToInt64();
-                l.WorkingSetSize = ((nint)spi.WorkingSetSize).ToInt64();
-                l.QuotaPagedPoolUsage = ((nint)spi.QuotaPagedPoolUsage).ToInt64();
-                l.PagefileUsage = ((nint)spi.PagefileUsage).ToInt64();
-                l.PeakPagefileUsage = ((nint)spi.PeakPagefileUsage).ToInt64();
-                l.PrivatePageCount = ((nint)spi.PrivatePageCount).ToInt64();
+                l.PeakWorkingSetSize = ((IntPtr)spi.PeakWorkingSetSize).ToInt64();
+                l.WorkingSetSize = ((IntPtr)spi.WorkingSetSize).ToInt64();
+                l.QuotaPagedPoolUsage = ((IntPtr)spi.QuotaPagedPoolUsage).ToInt64();
+                l.PagefileUsage = ((IntPtr)spi.PagefileUsage).ToInt64();
+                l.PeakPagefileUsage = ((IntPtr)spi.PeakPagefileUsage).ToInt64();
+                l.PrivatePageCount = ((IntPtr)spi.PrivatePageCount).ToInt64();
                 l.ReadOperationCount = spi.ReadOperationCount;
                 l.WriteOperationCount = spi.WriteOperationCount;
                 l.OtherOperationCount = spi.OtherOperationCount;
@@ -454,6 +454,14 @@ namespace Library {
             internal ulong NetworkRxBytesDelta;
             internal ulong NetworkTxBytesDelta;
             internal ulong ContextSwitchesDelta;
+
+            // TopProc の並べ替え値 (Delta は更新間隔あたり、呼び出し側が毎秒に換算)
+            internal double PercentProcessorTime => CpuPercent;
+            internal double WorkingSetPrivate => WorkingSetPrivateSize;
+            internal double PageFileBytes => PagefileUsage;
+            internal double IOBytesPerSec => ReadTransferCountDelta + WriteTransferCountDelta + OtherTransferCountDelta;
+            internal double PercentDiskTime => DiskBytesReadDelta + DiskBytesWrittenDelta;
+            internal double BytesPerSec => NetworkRxBytesDelta + NetworkTxBytesDelta;
         }
 
         /// <summary>

@@ -661,7 +661,7 @@ namespace Library
         }
 
         // パネルに初めて描く時は draw を true
-        internal void SetControl(System.Windows.Forms.Control control, bool draw)
+        internal void SetControl(System.Windows.Forms.Control control, bool draw = true)
         {
             // The old control loses its handlers only when a different control replaces it, so
             // passing the same control again does not double-subscribe.
@@ -838,6 +838,9 @@ namespace Library
         }
 
         // 環境依存の例外処理 -----------------------------------------
+
+        // 例外発生時の表示 (ShowExcept) を切り替える
+        internal static void ShowExceptions() => ShowExcept = !ShowExcept;
 
         protected static void Except(string method, Exception ex)
         {

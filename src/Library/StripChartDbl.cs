@@ -267,7 +267,7 @@ namespace Library
 		}
 
 		//コントロール
-		internal void SetControl(Control control, bool draw)
+		internal void SetControl(Control control, bool draw = true)
 		{
 			//古いコントロールのコールバックを削除
 			if (!OwnerEvent && cntrl != null && cntrl != control)

@@ -587,7 +587,7 @@ namespace Library
 		{
 			SetTooltip(oComponent, sTitle, sText, eStockIconId(eIcon));
 		}
-		internal	void SetTooltip(object oComponent, string? sTitle, string? sText, SHSTOCKICONID? eSIID)
+		internal	void SetTooltip(object oComponent, string? sTitle, string? sText, SHSTOCKICONID? eSIID = null)
 		{
 			// A null text removes the registration, even when a title is given.
 			SetTooltip(oComponent, sText == null ? null : new object?[] {sTitle, sText, eSIID});
@@ -666,7 +666,7 @@ namespace Library
 		/// <param name="sText"></param>
 		/// <param name="eIcon"></param>
 		/// <param name="oLocation"></param>
-		internal void Show(IWin32Window? oOwner, string? sTitle, string? sText, ToolTipIcon eIcon, Point? oLocation)
+		internal void Show(IWin32Window? oOwner, string? sTitle, string? sText, ToolTipIcon eIcon, Point? oLocation = null)
 		{
 			if (oTtParam == null)
 			{
@@ -1020,7 +1020,7 @@ namespace Library
 		{
 			UpdateView(sTitle, sText, eStockIconId(eIcon));
 		}
-		internal	void UpdateView(string? sTitle, string? sText, SHSTOCKICONID? eSIID)
+		internal	void UpdateView(string? sTitle, string? sText, SHSTOCKICONID? eSIID = null)
 		{
 			SuspendLayout();
 

@@ -20,6 +20,7 @@ namespace WellaRex {
       internal const bool   Debug                = false;
       internal const string Company              = "Sample Works";
       internal const string Product              = "WellaRex";
+      internal const string MyName               = Product;
       internal const string Copyright            = "Copyright 2008-2025 Example Author";
       internal const string Trademark            = "";
       internal const string Culture              = "";

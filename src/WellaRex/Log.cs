@@ -22,7 +22,7 @@ namespace WellaRex {
       //+++ 初期設定
 
       //=== ログの設定
-      internal Log(string sEventSource, string sLogName)
+      internal Log(string sEventSource, string sLogName = "Application")
       {
          sSource = sEventSource;      // 記載するソース名
          try {

@@ -40,7 +40,36 @@ namespace WellaRex {
         }
 
         internal EScaleMode ScaleMode = EScaleMode.Auto;
+
+        /// <summary>Chart that manages this chart's scale; charts with the same one are scale sisters.</summary>
+        internal StripChartEx cwMngr;
+        /// <summary>Scale step set by hand, from which semi-auto starts again.</summary>
+        internal int cIx;
+        /// <summary>Steps chosen in the scale menu: the top is used in manual mode (-1: none), the bottom is the least step.</summary>
+        internal int ScaleTopIx = -1, ScaleBottomIx;
+        /// <summary>The log maximum follows the data until it is chosen by hand.</summary>
+        internal bool ScaleLogAutoMax = true;
+
         internal StripChartEx(bool ownerPaint, int dataLen, bool doubleData) : base(ownerPaint, dataLen, doubleData) {
+            cwMngr = this;
+        }
+
+        /// <summary>Copies the scale lines (axis) of src.</summary>
+        internal void CopyAxis(StripChartEx src) {
+            Scale = src.Scale;
+            ScaleDiv = src.ScaleDiv;
+            ScaleLength = src.ScaleLength;
+            ScaleColor = src.ScaleColor;
+            if (cntrl != null) RedrawChart();
+        }
+
+        /// <summary>Sets the scale to step ix, with -1 to the first step above the data, and returns the step's value.</summary>
+        internal float ScaleValueAt(int ix) {
+            float[] tbl = this == ufWellaRex.chartCpu ? ScaleValueCpu : ScaleValue;
+            if (ix < 0 && GetMinMaxAve(DblData ? 2 : 0, false, false, out _, out float max, out _))
+                for (ix = 0; ix < tbl.Length - 1 && max >= tbl[ix]; ix++) { }
+            if (ix >= 0) ScaleIndex = Math.Min(ix, tbl.Length - 1);
+            return tbl[ScaleIndex];
         }
 
         /// <summary>速度目盛数値</summary>

@@ -255,7 +255,7 @@ namespace WellaRex
             return false;
         }
 
-        internal static void SetUSERDATA(IntPtr hWnd, EUserData data)
+        internal static void SetUSERDATA(IntPtr hWnd, EUserData data = EUserData.dtm)
         {
             W32.SetWindowLongPtr(hWnd, W32.GWL_USERDATA, new IntPtr((int)data));
             // Win32 error checking after SetWindowLongPtr is done only in the development
@@ -264,6 +264,8 @@ namespace WellaRex
             int e = Marshal.GetLastWin32Error();
             if (e != 0) MsgBoxA.MBox($"SetUSERDATA({data}): {W32.sLastWin32Error(e)}");
         }
+
+        internal static void Activate(IntPtr hWnd) => ufWellaRex.bForegroundWin(hWnd);
 
         /// <summary>
         /// Handles options one by one from the front and recurses on the rest, so "-z -wait" sets

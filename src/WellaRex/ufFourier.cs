@@ -274,7 +274,7 @@ internal class ufFourier : Form
         Chart = new StripChartDbl(false, ChartDataLen, false) { Scale = true, ScaleLength = -5, ScaleDiv = ScaleDiv, WidthLast = 0 };
         Chart.SetControl(pnChart);
         // The mouse value display is skipped entirely when the main window's setting says no.
-        Chart.OnMouseMove = ((EShowChartValue)ufWellaRex.eShowChartValue == EShowChartValue.No) ? null : new DlgOnMouseMove(ChartMouseMove);
+        Chart.OnMouseMove = ((EShowChartValue)ufWellaRex.eShowChartValue == EShowChartValue.None) ? null : new StripChartDbl.DlgOnMouseMove(ChartMouseMove);
         pnChart.SizeChanged += new EventHandler(pnChartSizeChanged);
 
         SetToolStripMenu();
@@ -310,7 +310,7 @@ internal class ufFourier : Form
             // ChartMouseMove then shows the value under the new position.
             default:
                 if (WindowState == FormWindowState.Minimized) return;
-                if ((EShowChartValue)ufWellaRex.eShowChartValue == EShowChartValue.No) return;
+                if ((EShowChartValue)ufWellaRex.eShowChartValue == EShowChartValue.None) return;
                 var pt = Cursor.Position;
                 if (pnBase.GetChildAtPoint(pnBase.PointToClient(pt)) != pnChart) return; // グラフの上だけで。
 
@@ -788,6 +788,79 @@ internal class ufFourier : Form
             case EWinFunc.FlatTop: FlatTop(da); break;
         }
         return da;
+    }
+
+    // 窓関数 (data をそのまま変更する)
+    internal static void Hanning(Complex[] data) => WinCos(data, 0.5, 0.5);
+    internal static void Hamming(Complex[] data) => WinCos(data, 0.54, 0.46);
+    internal static void Blackman(Complex[] data) => WinCos(data, 0.42, 0.5, 0.08);
+    internal static void FlatTop(Complex[] data) => WinCos(data, 0.21557895, 0.41663158, 0.277263158, 0.083578947, 0.006947368);
+
+    /// <summary>
+    /// Multiplies sample n of N by the sum over k of (-1)^k a[k] cos(2πkn/(N-1)).
+    /// </summary>
+    private static void WinCos(Complex[] data, params double[] a)
+    {
+        int n1 = data.Length - 1;
+        for (int n = 0; n <= n1; n++)
+        {
+            double w = 0;
+            for (int k = 0; k < a.Length; k++) w += (k % 2 == 0 ? a[k] : -a[k]) * Math.Cos(2 * Math.PI * k * n / n1);
+            data[n] *= w;
+        }
+    }
+
+    /// <summary>
+    /// Discrete Fourier transform of any length. The forward transform is divided by the length,
+    /// so bin 0 is the mean and the bins keep the unit of the data; the inverse gives the samples
+    /// back.
+    /// </summary>
+    internal static Complex[] FourierTrans(bool inverse, Complex[] data)
+    {
+        int len = data.Length;
+        var tw = new Complex[len];
+        for (int m = 0; m < len; m++) tw[m] = Complex.FromPolarCoordinates(1, (inverse ? 2 : -2) * Math.PI * m / len);
+        var res = new Complex[len];
+        for (int k = 0; k < len; k++)
+        {
+            Complex sum = Complex.Zero;
+            for (int n = 0; n < len; n++) sum += data[n] * tw[(int)((long)k * n % len)];
+            res[k] = inverse ? sum : sum / len;
+        }
+        return res;
+    }
+
+    /// <summary>
+    /// Radix-2 FFT; the length must be a power of two. Same scaling as FourierTrans.
+    /// </summary>
+    internal static Complex[] FastFourierTrans(bool inverse, Complex[] data)
+    {
+        int len = data.Length;
+        var a = new Complex[len];
+        // Copies in bit-reversed order: j counts i with its bits reversed.
+        for (int i = 0, j = 0; i < len; i++)
+        {
+            a[j] = data[i];
+            for (int b = len >> 1; b > 0 && (j ^= b) < b; b >>= 1) { }
+        }
+        for (int size = 2; size <= len; size <<= 1)
+        {
+            int h = size / 2;
+            var wn = Complex.FromPolarCoordinates(1, (inverse ? 2 : -2) * Math.PI / size);
+            for (int s = 0; s < len; s += size)
+            {
+                Complex w = Complex.One;
+                for (int k = 0; k < h; k++, w *= wn)
+                {
+                    var u = a[s + k];
+                    var t = w * a[s + k + h];
+                    a[s + k] = u + t;
+                    a[s + k + h] = u - t;
+                }
+            }
+        }
+        if (!inverse) for (int i = 0; i < len; i++) a[i] /= len;
+        return a;
     }
 
     /// <summary>
@@ -1736,7 +1809,7 @@ internal class ufFourier : Form
             string msg = tx2 + "（Shift を押しながらでコピー）";
             var btns = next ? MBBtns.OK : MBBtns.OKCancel;
             // The first page defaults to Cancel, and later pages default to OK.
-            var defBtn = next || i > 10 ? MBDBtn.Button1 : MBDBtn.Button2;
+            var defBtn = next || i > 10 ? MBDBtn.Bt1 : MBDBtn.Bt2;
             var rt = MBox(ufFo, msg, "値が大きい順", btns, MBIcon.None, defBtn, loc, 0, true,
                 (mbox) =>
                 {

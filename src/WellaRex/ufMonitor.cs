@@ -158,9 +158,9 @@ namespace WellaRex
 					oMoniSys = new ufWellaRex.CMonitor();
 					oMoniSys.Items = new List<ufWellaRex.CMoniItem>(new ufWellaRex.CMoniItem[]
 					{
-						new ufWellaRex.CMoniItem { Monitor = (int)EWatchSys.WatchCpu },
-						new ufWellaRex.CMoniItem { Monitor = (int)EWatchSys.WatchMemory },
-						new ufWellaRex.CMoniItem { Monitor = (int)EWatchSys.WatchPageWrite },
+						new ufWellaRex.CMoniItem { Monitor = (int)EWatchSys.Cpu },
+						new ufWellaRex.CMoniItem { Monitor = (int)EWatchSys.PhyMemory },
+						new ufWellaRex.CMoniItem { Monitor = (int)EWatchSys.DirtyPagesWriteCountD },
 					});
 				}
 				oMonitor = oMoniSys;
@@ -951,11 +951,11 @@ namespace WellaRex
 		// ツールチップの作成をオンオフ。
 		internal static void SetChartMouseMove()
 		{
-			// Re-applies the tip setting to every chart of every open monitor; with ETip.None the
+			// Re-applies the tip setting to every chart of every open monitor; with EShowChartValue.None the
 			// handler is removed.
 			foreach (ufWellaRex.CMonitor mo in ufWellaRex.loMonitor)
 			{
-				var omm = ufWellaRex.eShowChartValue == ufWellaRex.ETip.None ? null : new Library.StripChartDbl.DlgOnMouseMove(mo.Form.ChartMouseMove);
+				var omm = ufWellaRex.eShowChartValue == EShowChartValue.None ? null : new Library.StripChartDbl.DlgOnMouseMove(mo.Form.ChartMouseMove);
 				foreach (ufWellaRex.CMoniItem moi in mo.Items)
 				{
 					moi.Chart.OnMouseMove = omm;
@@ -1087,7 +1087,7 @@ namespace WellaRex
 			{
 				// When value tips are on, arrow keys move the cursor one pixel but never out of
 				// the chart found under the cursor.
-				if (ufWellaRex.eShowChartValue == ufWellaRex.ETip.None) return;
+				if (ufWellaRex.eShowChartValue == EShowChartValue.None) return;
 				Point loc = Cursor.Position;
 				Rectangle rc = new Rectangle();
 				// Find is used only to set rc; it stops at the first chart containing the cursor
@@ -1208,7 +1208,7 @@ namespace WellaRex
 			moi.Chart = chart;
 			moi.Chart.SetControl(pnChart, false);
 			chart.Tag = moi;
-			chart.OnMouseMove = ufWellaRex.eShowChartValue == ufWellaRex.ETip.None ? null : new Library.StripChartDbl.DlgOnMouseMove(ChartMouseMove);
+			chart.OnMouseMove = ufWellaRex.eShowChartValue == EShowChartValue.None ? null : new Library.StripChartDbl.DlgOnMouseMove(ChartMouseMove);
 			moi.TextFormat = MonitorValueFormat(imo);
 
 			var laScaleL = new Label

@@ -640,6 +640,19 @@ namespace WellaRex
             ClientSizeChanged += ufSysStateClientSizeChanged;
         }
 
+        /// <summary>
+        /// Redraws the whole panel: label colours, title labels and every chart shown.
+        /// </summary>
+        internal void DrawAll()
+        {
+            SetTextAndTitleColor(EChart.All);
+            SetChartLabelAlign(-1);
+            SetChartLabelBack(-1);
+            SetChartLabel(-1);
+            UpdatePnSysPanel(Chart);
+            Refresh();
+        }
+
         internal void SetTextAndTitleColor(EChart eChart)
         {
             void SetColor(StripChartEx ch, Label laTitle, Label laText)

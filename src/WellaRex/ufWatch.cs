@@ -1443,8 +1443,8 @@ internal class ufWatch : Form
                                                                     rbOverUnder.Text + "\r\n" ;
                        }
 
-                      string dt = eMailBody >= EMailBody.Plus2 ? dtUpdate.ToString( "MMddHHmmss" ) : null ;
-                      if ( eMailBody >= EMailBody.Plus2 )
+                      string dt = eMailBody >= EMailBody.PList ? dtUpdate.ToString( "MMddHHmmss" ) : null ;
+                      if ( eMailBody >= EMailBody.PList )
                        { ClearMailAttachment() ;
                          object o = dgActive.TopLeftHeaderCell.FormattedValue ;
                          string sH = o == null ? "" : string.Format( "{0}", o ) ;
@@ -1481,7 +1481,7 @@ internal class ufWatch : Form
                          oMail.Attachments.Add( new Attachment( oms, "P" + dt + ".txt",
                                                                csMimeUtf8 ) ) ; }
 
-                      if ( eMailBody >= EMailBody.Plus3 )
+                      if ( eMailBody >= EMailBody.PImage )
                        { TabPage oTabB = taWatch.SelectedTab ;
                          if ( oTabB != tpWatch )
                             taWatch.SelectedTab = tpWatch ;
@@ -1606,7 +1606,7 @@ internal class ufWatch : Form
 
                  if ( eMailBody >= EMailBody.Detail )
                     sMailBody += "\r\nステータス履歴：\r\n" + this.StatusLog + "\r\n" ;
-                 if ( ! cxWatchExit.Checked  &&  ( eMailBody >= EMailBody.Plus1 ) )
+                 if ( ! cxWatchExit.Checked  &&  ( eMailBody >= EMailBody.PData ) )
                    { var oms = new MemoryStream( Encoding.UTF8.GetBytes( ChartDataString( false ) ) ) ;
                      oms.Position = 0 ;
                      string dt = "D" + dtUpdate.ToString( "MMddHHmmss" ) + ".txt" ;
@@ -1818,7 +1818,7 @@ internal class ufWatch : Form
    void DoShutdown( EWatchSts st )
      { string s = oRbModes[iMode].Text + "します。" ;
        var eM = (EMode)iMode ;
-       if ( eM == EMode.DoNothing || eM == EMode.Hibernate )
+       if ( eM == EMode.Standby || eM == EMode.Hibernate )
           { ShowMsgAndCancel( s, cxWatchExit.Checked, st ) ;
             eWatchState = EWatchState.Setting ;
             oUfWellaRex.WatchUpdate() ; }
@@ -2033,8 +2033,8 @@ internal class ufWatch : Form
      } // CmContentDrawItem()
 
    void ufWatchShown( object sender, EventArgs e )
-     { WellaRex.SetUSERDATA( Handle, bWatchSys ? EUserData.ufWatchSys :
-                                                   EUserData.ufWatchProc ) ; }
+     { WellaRex.SetUSERDATA( Handle, bWatchSys ? EUserData.WatchSys :
+                                                   EUserData.WatchProc ) ; }
 
    void SetExecute()
      { EWatchExe eNw = EWatchExe.None ;

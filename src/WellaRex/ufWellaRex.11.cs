@@ -8,182 +8,6 @@ using Library;
 
 namespace WellaRex {
    partial class ufWellaRex: Form {
-      internal const string csMenuTimer= "タイマー";
-      internal const string csMenuSchedule= "予約解除";
-      internal const string csMenuIgnore= "無視する";
-      internal const string csMenuCheck= "確認する";
-      internal const string csMenuProcExpl= "Process Explorer";
-      internal const string csMenuProcHack= "Process Hacker";
-      internal const string csMenuCopy= "コピーする";
-      internal const string csMenuRemove= "解除する";
-      internal const string csMenuFolder= "フォルダを開く";
-      internal const string csMenuProperty= "プロパティを表示する";
-      internal const string csMenuWinList= "ウインドウをリストする";
-      internal const string csMenuMove= "移動する";
-      internal const string csMenuResize= "サイズを変更する";
-      internal const string csMenuMaximize= "最大化する";
-      internal const string csMenuPriority= "優先順を変更する";
-      internal const string csMenuKill= "強制終了する";
-      internal const string csMenuClose= "閉じる";
-      internal const string csMenuEnd= "終了する";
-      internal const string csMenuImed= "即実行動作選択";
-      internal const string csMenuCancel= "キャンセル";
-      internal const string csMenuWinListAll= "全ウインドウをリストする";
-      internal const string csMenuMinAll= "全て最小化する";
-      internal const string csMenuUnMiniAll= "全て最小化を戻す";
-      internal const string csMenuLock= "スクリーンをロックする";
-      internal const string csMenuMonLowPwr= "モニタを省電力にする";
-      internal const string csMenuChartStat= "グラフの統計値を表示する";
-      internal const string csMenuChartFreq= "グラフの周波数分析を表示する";
-      internal const string csMenuCopyImg= "画像をコピーする";
-      internal const string csMenuDisableIdle= "アイドルを抑止する";
-      internal const string csMenuCopyScr= "スクリーンをコピーする";
-      internal const string csMenuCopyActv= "アクティブをコピーする";
-      internal const string csMenuScreenActive= "スクリーン/アクティブ切替";
-      internal const string csMenuVolume= "音量を設定する";
-      internal const string csMenuSuspend= "一時停止する";
-      internal const string csMenuResume= "再開する";
-      internal const string csMenuValidIgnore= "無視";
-      internal const string csMenuMode= "動作 ";
-      internal const string csMenuOtherStgs= "他の設定";
-      internal const string csMenuMonitor= "プロセスをモニタする";
-      internal const string csMenuWatch= "プロセスを監視する";
-      internal const string csMenuMoniSys= "システムをモニタする";
-      internal const string csMenuWatchSys= "システムを監視する";
-      internal const string csMenuAdmin= "管理者権限取得";
-
-      internal const string csCaptureDelay= "時間差(&D)";
-      internal System.Windows.Forms.Timer tmUpdateView;
-      internal int iDblClickActive;
-      private int iDblClickIgnore;
-      internal static RadioButton[] oRbModes;
-      private Button btHelp;
-      private RadioButton rbStandby;
-      private TabPage tpIgnore;
-      private TabPage tpWait;
-      private Button btExecute;
-      private TabControl tabWellaRex;
-      private Label laReset;
-      internal ECtMenu eMenu;
-      internal System.Windows.Forms.ContextMenuStrip ctActive;
-      internal System.Windows.Forms.IWin32Window oThisClicked;
-      private System.Windows.Forms.DataGridViewColumn oDgActColMenu;
-      private static Control ctActiveSourceControl;
-      internal static int iColActive;
-      private static DialogResult eAoAcMsgRes;
-      private int[] iaColWidthActiveIni;
-      private bool bExtActColsChanged;
-      internal DataGridViewA dgActive;
-      internal CheckBox cxTimer;
-      internal CheckBox cxAllProcess;
-      private DataGridViewTextBoxColumn coDate;
-      System.Collections.Generic.List<string> lsDblClickActive;
-      System.Collections.Generic.List<string> lsDblClickIgnore;
-      StripChartEx chartRight;
-      internal static StripChartEx chartCpu;
-      internal static StripChartEx chartPhys;
-      internal static StripChartEx chartCommit;
-      internal static StripChartEx chartIo;
-      internal static StripChartEx chartDisk;
-      internal static StripChartEx chartNet;
-      internal static StripChartEx[] chartRights;
-      internal static ufSysState oSysState;
-      // 全スクリーンショットに共通
-      internal ImageCapture oCapture;
-      internal bool bCopyScreen;
-      System.Drawing.Color oColorAscending;
-      System.Drawing.Color oColorDescending;
-      System.Drawing.Color oColorPause;
-
-      #region -- Property --
-      internal bool bShowText { get; set; }
-      bool bEllipsis { get; set; }
-      bool bEllipsisHeader { get; set; }
-      #endregion
-
-      private bool bSysState;
-      internal static bool bExtendActive;
-      internal static readonly bool[][] baColActive = new bool[2][] {
-         new bool[]{
-         true ,
-         false ,
-         true ,
-         true ,
-         false ,
-         false ,
-         false ,
-         false ,
-         false ,
-         true ,
-         false ,
-         false ,
-         false ,
-         false ,
-         false ,
-         false ,
-         false ,
-         false ,
-         false ,
-         false ,
-         false ,
-         false ,
-         false ,
-         false ,
-         false ,
-         false ,
-         true ,
-         false ,
-         true ,
-         false ,
-         true ,
-         false ,
-         true ,
-         false ,
-         true ,
-         false ,
-         true ,
-         false ,
-         true ,
-         false ,
-         true
-         }
-         , new bool[]{
-         true ,
-         true ,
-         true ,
-         false ,
-         false ,
-         false ,
-         false ,
-         false ,
-         true ,
-         false ,
-         false
-         }
-      };
-      internal static bool bExtActCols;
-
-      /* 監視の共通項目を使用するフォーム< */
-      internal static Library.StripChartDbl chartWatchProc;
-      internal static Library.StripChartDbl chartWatchSys;
-      internal static CWatchStg oWatchProcStg;
-      internal static CWatchStg oWatchSysStg;
-      internal static ufWatch oWatchProc;
-      internal static ufWatch oWatchSys;
-      internal static bool bWatchDataClear;
-      /* 監視の共通項目を使用するフォーム> */
-
-      /* ウインドウリストの一部共通項目を使用するForm& MenuItem<*/
-      private bool bSortActiveAuto;
-      internal static bool bAoAc;
-      /* ウインドウリストの一部共通項目を使用するForm& MenuItem> */
-
-      /* 開発・作成・保守用のメニュー設定項目< */
-      static bool bShowDevMenu;
-      internal static bool bNoSendMail;
-      internal static bool bAoAcMsg;
-      static bool bCtMenuCancelClose;
-      /* 開発・作成・保守用のメニュー設定項目> */
 
       internal void ctMenu_ItemClicked(object sender, ToolStripItemClickedEventArgs e) {
          Keys eMod= Control.ModifierKeys;
@@ -334,10 +158,9 @@ namespace WellaRex {
                return;
             }
             if (sClicked == csMenuWatch) {
-               // Shift opens the watch settings, Control starts watching at once, and no modifier
-               // gives a normal start. An exact match is needed, so Shift+Control counts as
-               // Normal.
-               SetWatch(eMod == Keys.Shift ? EWatch.Setting : eMod == Keys.Control ? EWatch.Immediate : EWatch.Normal, true);
+               // Shift watches all processes of the same file, Control the process group, and no
+               // modifier the selection. An exact match is needed, so Shift+Control counts as none.
+               SetWatch(eMod == Keys.Shift ? EWatch.ProcessAll : eMod == Keys.Control ? EWatch.ProcessGroup : EWatch.Process, true);
                return;
             }
             if (sClicked == csMenuMoniSys) {
@@ -348,7 +171,7 @@ namespace WellaRex {
                // Extended view is turned on first when it is off, before system watching starts.
                if (!bExtendActive)
                   ExtendActive(true);
-               SetWatchSys(eMod);
+               ShowWatchSys();
                return;
             }
             if (sClicked == "拡張時リストに列を追加する") {
@@ -384,7 +207,7 @@ namespace WellaRex {
                MonitorValue(true);
                return;
             case csMenuWatchSys:
-               SetWatchSys(eMod);
+               ShowWatchSys();
                return;
             case csMenuMinAll:
                MinWinAll(this);
@@ -436,7 +259,7 @@ namespace WellaRex {
                MonitorValue(false);
                return;
             case csMenuWatch:
-               SetWatch(eMod == Keys.Shift ? EWatch.Setting : eMod == Keys.Control ? EWatch.Immediate : EWatch.Normal, false);
+               SetWatch(eMod == Keys.Shift ? EWatch.ProcessAll : eMod == Keys.Control ? EWatch.ProcessGroup : EWatch.Process, false);
                return;
             case csMenuWinList:
                OpenWinListItem(false);
@@ -686,20 +509,20 @@ namespace WellaRex {
          else if (sClicked == "ネットを表示する")
             SetChartShow(EDispItem.Net, chartNet);
          else if (sClicked == "CPU User の色を設定する" || sClicked == "入力の色を設定する" || sClicked == "読み込みの色を設定する" || sClicked == "受信の色を設定する")
-            SetChartColor(ref chart.ForeColor0, chart, iObj, sClicked, eMod);
+            bSetChartColor(ref chart.ForeColor0, chart, iObj, sClicked, eMod);
          else if (sClicked == "CPU Kernel の色を設定する" || sClicked == "出力の色を設定する" || sClicked == "書き込みの色を設定する" || sClicked == "送信の色を設定する")
-            SetChartColor(ref chart.ForeColor1, chart, iObj, sClicked, eMod);
+            bSetChartColor(ref chart.ForeColor1, chart, iObj, sClicked, eMod);
          else if (sClicked.EndsWith("の色を設定する"))
-            SetChartColor(ref chart.ForeColor, chart, iObj, sClicked, eMod);
+            bSetChartColor(ref chart.ForeColor, chart, iObj, sClicked, eMod);
          else if (sClicked.EndsWith("背景色を設定する")) {
             iObj= 1;
             // A changed background color also recolors the system panel's text and title when that
             // panel exists.
-            if (SetChartColor(ref chart.BackColor, chart, iObj, sClicked, eMod) && oSysState != null)
+            if (bSetChartColor(ref chart.BackColor, chart, iObj, sClicked, eMod) && oSysState != null)
                oSysState.SetTextAndTitleColor(chart.Chart);
          } else if (sClicked.EndsWith("先端色を設定する")) {
             iObj= 2;
-            SetChartColor(ref chart.HotColor, chart, iObj, sClicked, eMod);
+            bSetChartColor(ref chart.HotColor, chart, iObj, sClicked, eMod);
          } else if (sClicked == "システム状況パネルを表示する")
             SysPanelMenuSelected();
          else if (CMy.DevEnv)
@@ -791,12 +614,14 @@ namespace WellaRex {
             bool bAllCharts= eMod == Keys.Shift;
             string sTitle= "モニタ " + (bAllCharts ? "全グラフ" : string.Format("グラフ {0}", iIndex)) + "： " + sClicked.Substring(0, sClicked.IndexOf("を設定する"));
             bool bSet;
+            MoniColorMenu oColorMenu= new MoniColorMenu { moi= oMoniItem, title= sTitle, chart= chart };
+            MenuClickState oClick= new MenuClickState { owner= this, sClicked= sClicked, eMod= eMod };
             if (iObj == 0)
-               bSet= SetMonitorColor(ref chart.ForeColor, chart, sTitle, eMod);
+               bSet= oColorMenu.PickColor(ref chart.ForeColor, ref oClick);
             else if (iObj == 1)
-               bSet= SetMonitorColor(ref chart.BackColor, chart, sTitle, eMod);
+               bSet= oColorMenu.PickColor(ref chart.BackColor, ref oClick);
             else
-               bSet= SetMonitorColor(ref chart.HotColor, chart, sTitle, eMod);
+               bSet= oColorMenu.PickColor(ref chart.HotColor, ref oClick);
             // With Shift the chosen color is copied to every other chart, but only when it was
             // actually set and there is more than one chart.
             if (bAllCharts && bSet && fMonitor.oMonitor.Items.Count > 1) {
@@ -805,11 +630,11 @@ namespace WellaRex {
                   if (oOther == chart)
                      continue;
                   if (iObj == 0)
-                     CopyChartColor(ref oOther.ForeColor, ref chart.ForeColor, oOther);
+                     UpdateChartValue(ref oOther.ForeColor, ref chart.ForeColor, oOther);
                   else if (iObj == 1)
-                     CopyChartColor(ref oOther.BackColor, ref chart.BackColor, oOther);
+                     UpdateChartValue(ref oOther.BackColor, ref chart.BackColor, oOther);
                   else
-                     CopyChartColor(ref oOther.HotColor, ref chart.HotColor, oOther);
+                     UpdateChartValue(ref oOther.HotColor, ref chart.HotColor, oOther);
                }
             }
          } else if (sClicked == "グラフの値をコピーする") {

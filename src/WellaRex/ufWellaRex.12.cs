@@ -10,12 +10,6 @@ using System.Security.Principal;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using CkAvert;
-using CkCtrl;
-using CkHook;
-using CkRegisterHotKey;
-using CkSymbioticApp;
-using CkWinHook;
 using Library;
 using Microsoft.Win32;
 using Win32Api;
@@ -392,7 +386,7 @@ namespace WellaRex
             bUpdateList(true);
             if (iScrollHoriz > 0)
                 dgActive.HorizontalScrollingOffset = iScrollHoriz;
-            InitProcessExplorerHackerStg();
+            InitProcessExplorerHackerStg(false);
             InitProcessExplorerHackerStg(true);
             tmUpdateView.Start();
             SystemEvents.DisplaySettingsChanged += SystemEventsDisplaySettingsChanged;
@@ -401,7 +395,7 @@ namespace WellaRex
 
         private void ufWellaRex_Shown(object sender, EventArgs e)
         {
-            SetUSERDATA(Handle);
+            SetUSERDATA(Handle, EUserData.dtm);
             if (WindowState != FormWindowState.Minimized && ActiveForm != this)
                 WellaRex.Activate(Handle);
 
@@ -418,7 +412,7 @@ namespace WellaRex
 
         string sTitle()
         {
-            string sTit = oRbModes[iMode].Text;
+            string sTit = iMode < 0 ? null : oRbModes[iMode].Text;
             if (bSchedule)
                 sTit = "予約：" + sTit;
             if (CMy.Administrator)
@@ -488,9 +482,9 @@ namespace WellaRex
             else if (wMessage.Msg == (int)WM.SYSCOMMAND)
             {
                 // When a tray icon is in use, minimizing is handled by Minimize(), which hides the
-                // window, and the default handler is skipped. With ESysTrayIcon.Never the normal
+                // window, and the default handler is skipped. With ESysTrayIcon.NotUse the normal
                 // minimize runs.
-                if ((int)wMessage.WParam == (int)SC.MINIMIZE && iSysTrayIcon != ESysTrayIcon.Never)
+                if ((int)wMessage.WParam == (int)SC.MINIMIZE && iSysTrayIcon != ESysTrayIcon.NotUse)
                 {
                     Minimize();
                     return;

@@ -682,7 +682,7 @@ namespace WellaRex {
 									(oInfo.dwStyle & 0x00400000u) == 0x00400000u;				// WS_DLGFRAME
 			W32.RECT	oExcess	= oInfo.dwWindowStatus == 1 ? this.oCapture.Shadow : this.oCapture.ShadowN;
 
-			if (!bNG || this.oCapture.CaptureRange == ECapture.Client) {
+			if (!bNG || this.oCapture.CaptureRange == ECapture.ClientOnly) {
 				nLeft	= oInfo.rcClient.Left;
 				nTop	= oInfo.rcClient.Top;
 				nRight	= oInfo.rcClient.Right;

@@ -168,11 +168,11 @@ internal partial class ufWellaRex : Form
 			{
 				// The watch target comes from the current grid selection, keyed by group pid, exe
 				// name or full process depending on the watch kind.
-				List<CProc> list = DgActiveSelected(bAutoResize: false, eWatch switch
+				List<CProc> list = DgActiveSelected(bClear: false, eWatch switch
 				{
-					EWatch.ProcessGroup => EProcess.GrpPid, 
+					EWatch.ProcessGroup => EProcess.Group, 
 					EWatch.ProcessAll => EProcess.ExeName, 
-					_ => EProcess.All, 
+					_ => EProcess.Normal, 
 				});
 				if (bExtActIf)
 				{
@@ -183,7 +183,7 @@ internal partial class ufWellaRex : Form
 					}
 					if (!bExtendActive)
 					{
-						ExtendActive(bOn: true);
+						ExtendActive(noSysPanel: true);
 					}
 				}
 				// loWatchProc is replaced under the semaphore, so a reader holding seWatchProc
@@ -221,7 +221,7 @@ internal partial class ufWellaRex : Form
 					}
 					// Extend is locked while a watch window is shown, because the watch relies on
 					// the extended data.
-					SetCxExtendEnabled(ena: false, "監視表示中は拡張を解除できません。");
+					SetCxExtendEnabled(false, "監視表示中は拡張を解除できません。");
 					ufWatch2.Show();
 					WatchUpdate();
 					if (bSystem)
@@ -705,7 +705,7 @@ internal partial class ufWellaRex : Form
 			OpenPropertyItem();
 			break;
 		case csMenuMonitor:
-			MonitorValue(bActive: false);
+			MonitorValue(bSys: false);
 			break;
 		case csMenuWinList:
 			OpenWinListItem(bSameIfDlg: false);
@@ -1036,7 +1036,7 @@ internal partial class ufWellaRex : Form
 				tmUpdateView.Stop();
 				tmUpdateView.Start();
 				bResetCache = true;
-				bUpdateList(bExtend: true);
+				bUpdateList(bByTimer: true);
 			}
 			else
 			{
@@ -1067,18 +1067,18 @@ internal partial class ufWellaRex : Form
 			SetChartAndPanel();
 			if (clear)
 			{
-				chartCpu.Clear(Left: true, Then: true, Right: true, Update: true);
+				chartCpu.Clear(data: true, backColor: true, scaleIf: true, imed: true);
 				if (bSysState)
 				{
 					StripChartEx[] array = chartRights;
 					foreach (StripChartEx stripChartEx in array)
 					{
-						stripChartEx.Clear(Left: true, Then: true, Right: true, Update: true);
+						stripChartEx.Clear(data: true, backColor: true, scaleIf: true, imed: true);
 					}
 				}
 				else
 				{
-					chartRight.Clear(Left: true, Then: true, Right: true, Update: true);
+					chartRight.Clear(data: true, backColor: true, scaleIf: true, imed: true);
 				}
 			}
 			else

@@ -10,7 +10,6 @@ using System.Windows.Forms;
 
 using Microsoft.Diagnostics.Tracing;
 using Microsoft.Diagnostics.Tracing.Etlx;
-using Microsoft.Diagnostics.Tracing.Kernel;
 using Library;
 using Win32Api;
 
@@ -166,7 +165,7 @@ internal partial class ufWellaRex: Form {
 						// case.
 						var cpTreeMem = loCache.FindAll(x=>string.Compare(x.Name, sName, true) == 0 || x.PathLower != null && sPath1 != null && string.Compare(x.PathLower, sPath1, true) == 0); // FindAll -> 新しいリストになる
 						if (eProc == EProcess.Group) { var refWatch = new bool[cpTreeMem.Count];
-							CProc.SetTreeMemberOf1Core(pid, refWatch);
+							var vs = new VisitedState { ba = refWatch }; new ProcTree { procs = cpTreeMem }.MarkRelated(pid, ref vs);
 							// Members are removed back to front so that indices k still line up
 							// with refWatch after each RemoveAt.
 							for (int k = cpTreeMem.Count - 1; k >= 0; k--) { if (!refWatch[k]) cpTreeMem.RemoveAt(k); }
@@ -188,7 +187,7 @@ internal partial class ufWellaRex: Form {
 		EProcess iSlct = EProcess.Normal;
 		if (!bSys) {
 			// Exact modifier equality is used, so Ctrl+Shift together falls back to Normal.
-			iSlct = ModifierKeys == Keys.Control ? EProcess.Tree : ModifierKeys == Keys.Shift ? EProcess.Group : EProcess.Normal;
+			iSlct = ModifierKeys == Keys.Control ? EProcess.Group : ModifierKeys == Keys.Shift ? EProcess.ExeName : EProcess.Normal;
 			if (iSlct == EProcess.Group && !bExtendActive) {
 				MsgBoxA.MBox("プロセス・グループを指定するには「拡張」を有効にする必要があります。"); return;
 			}

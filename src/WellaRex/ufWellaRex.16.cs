@@ -51,10 +51,10 @@ namespace WellaRex {
 		}
 		void InitProcessExplorerHackerStg(bool bHacker) {
 			if(bHacker) {
-				gy(csProcHack, ref bMenuProcHack, ref sProcHack, "Kenji Example");
+				VerifyProcSignature(csProcHack, ref bMenuProcHack, ref sProcHack, "Kenji Example");
 				return;
 			}
-			gy("procexp", ref bMenuProcExpl, ref sProcExpl, "Microsoft Corporation");
+			VerifyProcSignature("procexp", ref bMenuProcExpl, ref sProcExpl, "Microsoft Corporation");
 		}
 		#endregion
 

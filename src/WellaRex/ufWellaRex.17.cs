@@ -16,7 +16,7 @@ using System.ServiceProcess;
 using System.Text;
 using System.Windows.Forms;
 using Library;
-using Library.ProcessInfo;
+using static Library.ProcessInfo;
 using Microsoft.Win32;
 using SW = System.Windows;
 
@@ -380,7 +380,7 @@ namespace WellaRex
         internal bool StandbyAoAcAcMsgResCancel(IWin32Window owner)
         {
             if(bAoAc && iMode == 0) {
-                _ = SystemInformation.PowerStatus.PowerLineStatus;
+                _ = Win32Api.W32.GetPowerStatus().PowerLineStatus;
             }
             return false;
         }

@@ -107,8 +107,8 @@ partial class ufWellaRex : Form {
    internal static readonly Color oWatchProcColor = Color.Aquamarine;
    internal static bool bWatchProcReset = false;
    static List<CDrive> loDrive = new();
-   internal static readonly bool[][] baColActive = new bool[5][];
-   internal static readonly String[] saColActive = new string[5];
+   internal static bool[][] baColActive = new bool[5][];
+   internal static String[] saColActive = new string[5];
    static bool bColorSort = false;
    static bool bShowChart = true;
    internal static bool bShowTextAll = false, bShowTextWidth = true;
@@ -128,7 +128,7 @@ partial class ufWellaRex : Form {
    internal static readonly Color coUnitPsColor = Color.FromArgb(200, 230, 238);
    internal static readonly SolidBrush coUnitPsBrush = new(coUnitPsColor);
    internal static bool bAoAcMsg = true;
-   static List<CIconAlt> loIconAlt = new();
+   internal static List<CIconAlt> loIconAlt = new();
    static FormWindowState eWinState = FormWindowState.Normal;
    internal static DateTime dtUpdate = DateTime.MinValue;
 
@@ -164,15 +164,15 @@ partial class ufWellaRex : Form {
    /// Takes the next integer and advances idx even when the value is not 0 or 1; bVal changes only
    /// on success.
    /// </summary>
-   private static bool bReadBool(ref bool bVal, ref ah c, ref ai d) {
-      d.n = c.nArray[d.idx++];
-      bool c0 = d.n == 0 || d.n == 1;
+   private static bool bReadBool(ref bool bVal, ref List<int> nArray, ref int idx) {
+      int n = nArray[idx++];
+      bool c0 = n == 0 || n == 1;
       if (c0)
-         bVal = d.n == 1;
+         bVal = n == 1;
       return c0;
    }
    
-   private bool bReadChartStg(string sItem, StripChartEx chart, ref ag c, ref ah d) {
+   private bool bReadChartStg(string sItem, StripChartEx chart, ref AppNameState c, ref IntArrayState d) {
       if (!bGetIniString(c.sAppName, sItem, out c.sBuff)) return false;
       c.bErr = true;
       // Expected field count per chart: CPU has 16 (5 colours, 5 scale values, 6 border values),
@@ -243,7 +243,7 @@ partial class ufWellaRex : Form {
    /// command, key+"2" the mail settings. An item that is absent is skipped silently; a malformed
    /// one is reported.
    /// </summary>
-   private void ReadWatchStg(string sTyp, CWatchStg oStg, int nWatchMax, ref ag c) {
+   private void ReadWatchStg(string sTyp, CWatchStg oStg, int nWatchMax, ref AppNameState c) {
       string sKey = $"{csWatch}{sTyp}";
       string sItem = sKey + "0";
       if (bGetIniString(c.sAppName, sItem, out c.sBuff)) {
@@ -374,7 +374,7 @@ partial class ufWellaRex : Form {
             ShowIniError(c.sAppName, sItem, c.sBuff);
       }
    }
-   private void ReadMonitorStg(string sTyp, ref CMonitor oMon, ref ag c) {
+   private void ReadMonitorStg(string sTyp, ref CMonitor oMon, ref AppNameState c) {
       string sItem;
       if (!bGetIniString(c.sAppName, sItem = csMoni + sTyp, out c.sBuff))
          return;
@@ -454,7 +454,7 @@ partial class ufWellaRex : Form {
       if (c.bErr)
          ShowIniError(c.sAppName, sItem, c.sBuff);
    }
-   private void ReadProcStg(string sItem, ref bool bProc, ref string sProc, ref ag c) {
+   private void ReadProcStg(string sItem, ref bool bProc, ref string sProc, ref AppNameState c) {
       if (bGetIniString(c.sAppName, sItem, out c.sBuff)) {
          string[] a = c.sBuff.Split(',');
          c.bErr = a.Length != 2;
@@ -506,21 +506,21 @@ partial class ufWellaRex : Form {
       return $"{idx + 1}" + (bFalse && bTrue ? null : " 全" + (bFalse ? null : "非") + "表示");
    }
 
-   private static void SetChartWidthLast(ufWatch watch, StripChartDbl cht, ref ay c) {
+   private static void SetChartWidthLast(ufWatch watch, StripChartDbl cht, ref WidthState c) {
       if (cht == null)
          return;
       cht.WidthLast = c.wi;
       watch?.SetChartTooltip();
    }
 
-   private bool bSetChartColor(ref int tgt, ref bp c, ref bq d) {
-      br e = default;
+   private bool bSetChartColor(ref int tgt, StripChartEx cht, int iobj, string sClicked, Keys eMod) {
+      ColorState e = default;
       Color color = Color.FromArgb(tgt);
       // Shift+click on a background or value-head item (iobj 1 or 2) recolours all charts;
       // anything else edits only the clicked target.
-      bool bSingle = c.eMod != Keys.Shift || d.iobj == 0;
+      bool bSingle = eMod != Keys.Shift || iobj == 0;
       // The dialog title is the clicked menu text without its trailing "を設定する".
-      string sTitle = bSingle ? c.sClicked.Substring(0, c.sClicked.Length - "を設定する".Length) : d.iobj == 1 ? "全グラフの背景色" : "全グラフの値先頭色";
+      string sTitle = bSingle ? sClicked.Substring(0, sClicked.Length - "を設定する".Length) : iobj == 1 ? "全グラフの背景色" : "全グラフの値先頭色";
       if (!SetColor(ref color, sTitle))
          return false;
       e.argb = color.ToArgb();
@@ -529,16 +529,16 @@ partial class ufWellaRex : Form {
          e.upd = e.argb != tgt;
          if (e.upd) {
             tgt = e.argb;
-            d.chart.RedrawChart();
+            cht.RedrawChart();
          }
       } else {
          foreach (StripChartEx chart in chartAll) {
-            bs p = default;
+            ChartState p = default;
             p.ch = chart;
-            if (d.iobj == 1) {
+            if (iobj == 1) {
                UpdateChartColor(ref p.ch.BackColor, ref e, ref p);
                oSysState?.SetTextAndTitleColor(p.ch.Chart);
-            } else if (d.iobj == 2) {
+            } else if (iobj == 2) {
                UpdateChartColor(ref p.ch.HotColor, ref e, ref p);
             }
          }
@@ -555,7 +555,7 @@ partial class ufWellaRex : Form {
    /// A chart is redrawn only if its colour differs, which avoids needless repaints when applying
    /// to all charts.
    /// </summary>
-   private static void UpdateChartColor(ref int tg, ref br c, ref bs d) {
+   private static void UpdateChartColor(ref int tg, ref ColorState c, ref ChartState d) {
       if (c.argb == tg)
          return;
       c.upd = true;
@@ -563,7 +563,7 @@ partial class ufWellaRex : Form {
       d.ch.RedrawChart();
    }
 
-   private void CopyChartData(StripChartEx chrt, ref bp c, ref bu d) {
+   private void CopyChartData(StripChartEx chrt, System.Text.StringBuilder txt, bool allData) {
       // A missing chart or one with no data copies nothing.
       if (chrt == null || chrt.DataCount <= 0)
          return;
@@ -583,16 +583,16 @@ partial class ufWellaRex : Form {
          // The unit is taken from the last four characters of the scale text.
          sUnit = sScale.Substring(sScale.Length - 4);
       }
-      d.txt.Append(ChartDataString((StripChart)chrt, d.allData, fCoef, sFormat, "\t", csChartSep, out _, out string sNote));
-      d.txt.Append(ChartText(chrt).TrimEnd());
-      d.txt.Append(" [").Append(sUnit).Append("]");
+      txt.Append(ChartDataString((StripChart)chrt, allData, fCoef, sFormat, "\t", csChartSep, out _, out string sNote));
+      txt.Append(ChartText(chrt).TrimEnd());
+      txt.Append(" [").Append(sUnit).Append("]");
       if (sNote != null)
-         d.txt.Append("、").Append(sNote);
-      d.txt.Append("\r\n");
+         txt.Append("、").Append(sNote);
+      txt.Append("\r\n");
       // Setting the clipboard can fail while another process holds it; the copy is then dropped
       // silently.
       try {
-         Clipboard.SetText(d.txt.ToString());
+         Clipboard.SetText(txt.ToString());
       } catch {
       }
    }
@@ -600,18 +600,18 @@ partial class ufWellaRex : Form {
    /// <summary>
    /// The chart is redrawn only when the value actually changes.
    /// </summary>
-   private static void UpdateChartValue(ref int tgt, ref int to, ref bw c) {
+   private static void UpdateChartValue(ref int tgt, ref int to, StripChartDbl c) {
       if (to == tgt)
          return;
       tgt = to;
-      c.c.RedrawChart();
+      c.RedrawChart();
    }
 
    /// <summary>
    /// Opens the system watch if it is closed or hidden, restores it if minimised, and otherwise
    /// brings it to the front.
    /// </summary>
-   private void ShowWatchSys(ref bp c) {
+   private void ShowWatchSys() {
       if (oWatchSys == null || !oWatchSys.Visible) {
          SetWatch(EWatch.System, false);
       } else if (oWatchSys.WindowState == FormWindowState.Minimized) {

@@ -11,7 +11,6 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using WellaRex.Properties;
-using Etw;
 using Library;
 using Microsoft.Diagnostics.Tracing;
 using Microsoft.Diagnostics.Tracing.Session;
@@ -67,7 +66,7 @@ namespace WellaRex
         private Rectangle oScreen = Screen.PrimaryScreen.Bounds;
         private Rectangle oWkArea = Screen.PrimaryScreen.WorkingArea;
 
-        private PowerStatus oSysPowerSts = SystemInformation.PowerStatus;
+        private W32.PowerStatusW oSysPowerSts => W32.GetPowerStatus();
         private ESysTrayIcon iSysTrayIcon = ESysTrayIcon.Always;
         private bool bAlignLocation = true;  // by Monitor Power Notification
         private bool bBattResume = true;  // entering low battery
@@ -253,7 +252,7 @@ namespace WellaRex
             for (int ii = 0; ii < saNumUnit.Length; ii++) {
                 // UnitString reads each column's ToolTipText, so this loop must run after the
                 // column array is built.
-                saNumUnit[ii] = UnitString(oaNumColumn[ii].ToolTipText);  // 必ずColumn設定後
+                saNumUnit[ii] = UnitString(oaNumColumn[ii].ToolTipText, false);  // 必ずColumn設定後
             }
 
             if (!CMy.Administrator) {
@@ -353,7 +352,7 @@ namespace WellaRex
             }
 
             // 馬鹿除け 引数メッセージよりAppData|\_iniPth\\.ini優先
-            ReadIniReproduce(true);  // iniファイルが保有する情報をGlobal変数へ反映する
+            ReadIniReproduce(true, false);  // iniファイルが保有する情報をGlobal変数へ反映する
             // An ini error only stops start-up if the user declines to continue; ignore-save is
             // then checked so the faulty file is not overwritten on close.
             if (bError) {

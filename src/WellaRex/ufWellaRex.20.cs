@@ -16,66 +16,6 @@ namespace WellaRex
 {
     internal partial class ufWellaRex : System.Windows.Forms.Form
     {
-        private sealed partial class bf
-        {
-            internal void OnScaleMenuClicked(object sdr, ToolStripItemClickedEventArgs ea)
-            {
-                ToolStripItem c = ea.ClickedItem;
-                // The unit header is not a scale choice.
-                if (c == tsUnit)
-                    return;
-                oj.oh.mr.ctActive.Close();
-                foreach (ToolStripMenuItem w in tss)
-                {
-                    if (w == c)
-                    {
-                        int h = (int)ea.ClickedItem.Tag;
-                        if (scaleAll)
-                        {
-                            foreach (CMoniItem v in oj.oMoni.Items)
-                                v.cmScale.SelectedIndex = h;
-                            // Drops the last four characters of the item text to get the scale
-                            // name used in the message.
-                            string i = c.Text.Substring(0, c.Text.Length - 4);
-                            oj.oForm.ShowMessage("全グラフのスケールを「" + i + "」にしました。", true, false);
-                            return;
-                        }
-                        oj.moi.cmScale.SelectedIndex = h;
-                        return;
-                    }
-                }
-                if (c == tsShowScale)
-                {
-                    bool n = !oj.oMoni.ShowScale;
-                    // The scale is only shown if the form can grow to fit it; otherwise the user
-                    // must remove items.
-                    if (oj.oForm.ShowScaleChanged(n))
-                    {
-                        oj.oMoni.ShowScale = n;
-                        oj.oForm.SetMinimumSize(oj.oMoni.Items.Count);
-                        return;
-                    }
-                    MsgBoxA.MBox(oj.oForm, "表示の高さが大きくなり過ぎます。項目を減らす必要があります。");
-                    return;
-                }
-                if (c == tsSemi)
-                {
-                    // The item's current check state gives the old value, so the new value is its
-                    // opposite.
-                    bool o = tsSemi.CheckState != CheckState.Checked;
-                    if (scaleAll)
-                    {
-                        foreach (CMoniItem t in oj.oMoni.Items)
-                            t.SemiAuto = o;
-                        string p = "全グラフの「値に合わせるを半自動にする」を" + (o ? "設定" : "解除") + "しました。";
-                        oj.oForm.ShowMessage(p, true, false);
-                        return;
-                    }
-                    oj.moi.SemiAuto = o;
-                }
-            }
-        }
-
         private sealed class ChartWidthMenu
         {
             public bool full;

@@ -120,7 +120,7 @@ namespace WellaRex
 				// same position within its history.
 				chartDest.DataCount = c.DataCount;
 				switch (eScale) {
-				case EScale.Auto:
+				case EScale.Manual:
 					break;
 				case EScale.FitMin:
 					dMax = null;
@@ -142,7 +142,7 @@ namespace WellaRex
 				// A flat range (min equal to max) would give a zero-height scale, so the scale is
 				// left unchanged in that case. When both ends are null the range also counts as
 				// equal and nothing is set.
-				if (eScale != EScale.Auto && dMin != dMax) {
+				if (eScale != EScale.Manual && dMin != dMax) {
 					if (dMin != null) {
 						chartDest.ScaleMin = dMin.Value;
 					}
@@ -211,9 +211,9 @@ namespace WellaRex
 			bool bVldIgn = bValidIgnore();
 			bool bShChrt = bShowChart;				// メインチャート非表示はシステムチャートも非表示
 			// Text level for the bottom status line. It is None outside extended mode, Tooltip
-			// when only the tooltip is wanted, and otherwise All, Width or Short.
+			// when only the tooltip is wanted, and otherwise All, Width or Normal.
 			EText iShText = !bExtAct ? EText.None : !bShowText && bShowTipOnly ? EText.Tooltip :
-				!bShowText ? EText.None : bShowTextAll ? EText.All : bShowTextWidth ? EText.Width : EText.Short;
+				!bShowText ? EText.None : bShowTextAll ? EText.All : bShowTextWidth ? EText.Width : EText.Normal;
 
 			StripChartEx chartRt = chartRight;
 			bool bSysSt = bShChrt && bSysState && oSysState != null && oSysState.Visible;
@@ -237,19 +237,19 @@ namespace WellaRex
 				chartData.Tag = new CSCDataTag() { Date = dtUpdNow, Sep = sep.Sep, Info = sep.Desc };
 			}
 
-			bool bMoniSys = this.bMoniSys;
+			bool bMoniSys = ufWellaRex.bMoniSys;
 			// Width available to the status label. Thresholds of 731, 876 and 1110 px further down
 			// decide how many figures fit on one line.
 			int nLaWaitW = cxTimer.Left - laWait.Left;
 			bool bLaWaitMsg =
 				(iShText == EText.All || iShText == EText.Tooltip || iShText == EText.Width && nLaWaitW >= 731);
 
-			bool bChartAllData = this.bChartAllData;
+			bool bChartAllData = ufWellaRex.bChartAllData;
 			// "all" forces every system figure to be sampled even when its chart is hidden. This
 			// is needed whenever all-data mode, a monitor window, the system watch or the long
 			// status text reads those values.
 			bool all = bChartAllData || bMoniSys || bSysWt || (!bSysSt && bLaWaitMsg);
-			int nShowTopProc = this.nShowTopProc;
+			int nShowTopProc = ufWellaRex.nShowTopProc;
 			bool bShowTop = bExtAct && nShowTopProc > 0;
 			double dPerSec = 1.0 / dUpdate;
 

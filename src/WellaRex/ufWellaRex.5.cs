@@ -211,7 +211,7 @@ namespace WellaRex {
 						&&(nArray.Count==8)
 						&& nArray[0] >= -1 && nArray[0] < dgActive.ColumnCount
 						&& nArray[1]>=0 && nArray[1]<=1
-						&& nArray[6]>=0 && gi(nArray[7])
+						&& nArray[6]>=0 && bIsBool(nArray[7])
 					) {
 						iSortActive = nArray[0];
 						bAscendingActive = nArray[1]==1;
@@ -375,7 +375,7 @@ namespace WellaRex {
 				if (bGetIniString(sAppName,csFourier,out sBuff)) { 
 					bErr = true;
 					// The layout is 4 bounds values, a digit count from 2 to 5, then six fields
-					// read in sequence by gc, which advance idx.
+					// read in sequence by bReadBool, which advance idx.
 					if (bParseIntArray(sBuff, 0, 0, nArray) && nArray.Count==11) {
 						int x, y, w, h, cntMain;
 						idx = 0;
@@ -385,12 +385,12 @@ namespace WellaRex {
 							cntMain = nArray[idx++];
 							if (cntMain >= 2 && cntMain <= 5) {
 								CFourier.ValueDigit = cntMain;
-								if ( gc(ref CFourier.DaLenSec, ref nArray, ref idx) &&
-									 gc(ref CFourier.DaPosSec, ref nArray, ref idx) &&
-									 gc(ref CFourier.Tip, ref nArray, ref idx) &&
-									 gc(ref CFourier.ChartColorOrg, ref nArray, ref idx) &&
-									 gc(ref CFourier.Indep, ref nArray, ref idx) &&
-									 gc(ref CFourier.Freq, ref nArray, ref idx)
+								if ( bReadBool(ref CFourier.DaLenSec, ref nArray, ref idx) &&
+									 bReadBool(ref CFourier.DaPosSec, ref nArray, ref idx) &&
+									 bReadBool(ref CFourier.Tip, ref nArray, ref idx) &&
+									 bReadBool(ref CFourier.ChartColorOrg, ref nArray, ref idx) &&
+									 bReadBool(ref CFourier.Indep, ref nArray, ref idx) &&
+									 bReadBool(ref CFourier.Freq, ref nArray, ref idx)
 							   ) { bErr = false; }
 							}
 						}
@@ -568,8 +568,8 @@ namespace WellaRex {
 					bErr = true;
 					int idx1 = 0;
 					if (sa.Length == 2) {
-						if (gh(sa[idx1++], ref bCopyScreen)) {
-							if (gh(sa[idx1++], ref oCapture.Sound)) bErr = false;
+						if (bParseBool(sa[idx1++], ref bCopyScreen)) {
+							if (bParseBool(sa[idx1++], ref oCapture.Sound)) bErr = false;
 						}
 					}
 					if (bErr) ShowIniError(sAppName, csScrCapture1, sBuff);
@@ -594,8 +594,8 @@ namespace WellaRex {
 					bErr = true;
 					if (bParseIntArray(sBuff,0,0,nArray) 
 						&& nArray.Count==2
-						&& gi(nArray[0])
-						&& gi(nArray[1])
+						&& bIsBool(nArray[0])
+						&& bIsBool(nArray[1])
 					) {
 						Idle.Reproduce = nArray[0]!=0;
 						// Disable is restored only when Reproduce is on. Otherwise its current
@@ -672,12 +672,14 @@ namespace WellaRex {
 					if (bErr) ShowIniError(sAppName, csEllipsisAct, sBuff);
 				}
 				// ChartSet
-				gd("ChartCpu", chartCpu, ref sBuff, ref sAppName, ref bErr, ref nArray);
-				gd("ChartPhyMemory", chartPhys, ref sBuff, ref sAppName, ref bErr, ref nArray);
-				gd("ChartCommit", chartCommit, ref sBuff, ref sAppName, ref bErr, ref nArray);
-				gd("ChartIo", chartIo, ref sBuff, ref sAppName, ref bErr, ref nArray);
-				gd("ChartDisk", chartDisk, ref sBuff, ref sAppName, ref bErr, ref nArray);
-				gd("ChartNet", chartNet, ref sBuff, ref sAppName, ref bErr, ref nArray);
+				AppNameState st = new() { sAppName = sAppName };
+				IntArrayState ia = new() { nArray = nArray };
+				bReadChartStg("ChartCpu", chartCpu, ref st, ref ia);
+				bReadChartStg("ChartPhyMemory", chartPhys, ref st, ref ia);
+				bReadChartStg("ChartCommit", chartCommit, ref st, ref ia);
+				bReadChartStg("ChartIo", chartIo, ref st, ref ia);
+				bReadChartStg("ChartDisk", chartDisk, ref st, ref ia);
+				bReadChartStg("ChartNet", chartNet, ref st, ref ia);
 				// System State
 				if (bGetIniString(sAppName, csSysState, out sBuff)) {
 					bErr = true;
@@ -731,16 +733,16 @@ namespace WellaRex {
 							&& nChartMarg >= -1
 							&& nFrameMarg >= 0
 							&& pnSz.Width > nSqr && pnSz.Height > nSqr && pnTxSz.Width > nSqr && pnTxSz.Height > nSqr
-							&& gi(nLocation)
+							&& bIsBool(nLocation)
 							&& ((iChart & 0x3f) != 0x00)
-							&& gi(nVert)
-							&& gi(nLoc)
+							&& bIsBool(nVert)
+							&& bIsBool(nLoc)
 							&& nState >= 0 && nState <= 2
-							&& gi(nText)
+							&& bIsBool(nText)
 							&& iChartLa >= 0 && iChartLa <= 1023
 							&& iBdrSty >= 0 && iBdrSty <= 3
-							&& gi(nTopMost)
-							&& gi(nBkCol)
+							&& bIsBool(nTopMost)
+							&& bIsBool(nBkCol)
 						) {
 							CSysState.ChartData = (EChartData)iChartData;
 							CSysState.MrgnChart = nChartMarg;
@@ -780,7 +782,7 @@ namespace WellaRex {
 						int idx1= 0;
 						int iChartLaEach = nArray[idx1++];
 						EChartLa[] exLa = CSysState.ChartLaE;
-						bReSetLa = gi(iChartLaEach);
+						bReSetLa = bIsBool(iChartLaEach);
 						if (bReSetLa) {
 							// ChartLaEach is set before the per-chart values are checked, so it
 							// stays set even if those values are rejected.
@@ -798,10 +800,10 @@ namespace WellaRex {
 					}
 					if (!bReSetLa) ShowIniError(sAppName, csSysStateLa, sBuff);
 				}
-				ge("Sys", oWatchSysStg, saWatchS.Length, ref sAppName, ref sBuff, ref bErr);
-				ge("Prc", oWatchProcStg, oaNumColumn.Length, ref sAppName, ref sBuff, ref bErr);
-				gf("Prc", ref ufMonitor.oMoniLatest, ref sAppName, ref sBuff, ref bErr);
-				gf("Sys", ref ufMonitor.oMoniSys, ref sAppName, ref sBuff, ref bErr);
+				ReadWatchStg("Sys", oWatchSysStg, saWatchS.Length, ref st);
+				ReadWatchStg("Prc", oWatchProcStg, oaNumColumn.Length, ref st);
+				ReadMonitorStg("Prc", ref ufMonitor.oMoniLatest, ref st);
+				ReadMonitorStg("Sys", ref ufMonitor.oMoniSys, ref st);
 				// 開発者用
 				if (bGetIniString(sAppName,csDevelopment,out sBuff)) {
 					bErr = true;
@@ -832,8 +834,8 @@ namespace WellaRex {
 					cxStrFrame.Visible = b;
 				}
 				// Procexp
-				gg(csProcExpl, ref bMenuProcExpl, ref sProcExpl, ref sAppName, ref sBuff, ref bErr);
-				gg(csProcHack, ref bMenuProcHack, ref sProcHack, ref sAppName, ref sBuff, ref bErr);
+				ReadProcStg(csProcExpl, ref bMenuProcExpl, ref sProcExpl, ref st);
+				ReadProcStg(csProcHack, ref bMenuProcHack, ref sProcHack, ref st);
 				if (bGetIniString(sAppName, csAboutInterval, out sBuff)) {
 					int n;
 					if (int.TryParse(sBuff, out n)) {
@@ -841,8 +843,8 @@ namespace WellaRex {
 					}
 					else ShowIniError(sAppName, csAboutInterval, sBuff);
 				}
-				if (bGetIniString(sAppName, csChartWidthTime, out sBuff) && !gh(sBuff, ref bChartWidtnTime)) ShowIniError(sAppName, csChartWidthTime, sBuff);
-				if (bGetIniString(sAppName, csDpiConfirm, out sBuff) && !gh(sBuff, ref bDpiConfirm)) ShowIniError(sAppName, csDpiConfirm, sBuff);
+				if (bGetIniString(sAppName, csChartWidthTime, out sBuff) && !bParseBool(sBuff, ref bChartWidtnTime)) ShowIniError(sAppName, csChartWidthTime, sBuff);
+				if (bGetIniString(sAppName, csDpiConfirm, out sBuff) && !bParseBool(sBuff, ref bDpiConfirm)) ShowIniError(sAppName, csDpiConfirm, sBuff);
 				// Icon
 				sAppName = csIconAlt;
 				if (bGetIniString(sAppName, csIconAltItem, out sBuff)) {
@@ -899,13 +901,13 @@ namespace WellaRex {
 			
 			if (!bSection) return;
 			EMode m = (EMode)iMode;
-			// Hibernate and sleep share the shutdown and sleep sections unless the not-shared
-			// option is checked. Shutdown and reboot always use their own section.
+			// Unless the not-shared option is checked, Hibernate shares the Shutdown section and
+			// the other modes share the Standby one. Shutdown and reboot use their own section.
 			if (cxIgnoreNotShare.Checked || m == EMode.Shutdown || m == EMode.Reboot) {
 				sAppName = sMode[iMode];
 			}
 			else {
-				m = (m == EMode.Hibernate) ? EMode.Shutdown : EMode.Sleep;
+				m = (m == EMode.Hibernate) ? EMode.Shutdown : EMode.Standby;
 				sAppName = sMode[(int)m];
 			}
 			//コマンド

@@ -8,7 +8,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 using Library;
 using Microsoft.Win32;
-using SysPerf;
 using Win32Api;
 using static AudioVolume;
 using static System.Net.Mime.MediaTypeNames;

@@ -106,8 +106,8 @@ namespace WellaRex
                 oMail.UseTLS = oWatch.cxUseTls.Checked;
                 oMail.Port = oWatch.tbPort.Text;
                 oMail.Server = oWatch.tbServer.Text;
-                oMail.Cre = oWatch.rbCreUser.Checked ? ECre.User
-                          : oWatch.rbCreSystem.Checked ? ECre.System : ECre.SystemAn;
+                oMail.Cre = oWatch.rbCreUser.Checked ? ECre.UserPass
+                          : oWatch.rbCreSystem.Checked ? ECre.System : ECre.Anonymouse;
                 oMail.User = oWatch.tbUser.Text;
                 // The password is prefixed with its three-digit length and padded to 32 before
                 // encryption, so the reader can cut off the padding. "abc" becomes "003abc"
@@ -159,11 +159,11 @@ namespace WellaRex
 
             if (fAll || lsIniFile.Count == 0)
             {
-                // Global settings always go to the section named after the Dialog mode, whatever
-                // the current mode is.
-                sAppName = sMode[(int)EMode.Dialog];
+                // Global settings always go to the General section, whatever the current mode
+                // is.
+                sAppName = sMode[(int)EMode.General];
 
-                // A brand-new list starts with the Dialog header and a CreateIni line stamped with
+                // A brand-new list starts with the General header and a CreateIni line stamped with
                 // the time, product name and version.
                 if (lsIniFile.Count == 0)
                 {
@@ -490,16 +490,16 @@ namespace WellaRex
 
             EMode eMode;
             eMode = (EMode)iMode;
-            // Schedule and Reboot, or any mode when bNotShare is set, write their own section.
-            // Otherwise Hibernate shares the Schedule section and every remaining mode shares the
-            // Scheduler section.
-            if (bNotShare || eMode == EMode.Schedule || eMode == EMode.Reboot)
+            // Shutdown and Reboot, or any mode when bNotShare is set, write their own section.
+            // Otherwise Hibernate shares the Shutdown section and every remaining mode shares the
+            // Standby section.
+            if (bNotShare || eMode == EMode.Shutdown || eMode == EMode.Reboot)
             {
                 sAppName = sMode[iMode];//4.5.5.5
             }
             else
             {
-                eMode = (eMode == EMode.Hibernate) ? EMode.Schedule : EMode.Scheduler;
+                eMode = (eMode == EMode.Hibernate) ? EMode.Shutdown : EMode.Standby;
                 sAppName = sMode[(int)eMode];
             }
             // ResetIniApp empties this section, so every key must be inserted again below, in

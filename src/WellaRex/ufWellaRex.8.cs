@@ -16,7 +16,7 @@ using static Library.DirDateEt;
 using static Library.MsgBoxA;
 using static Library.MsgBoxA.MBIcon;
 using static Library.MsgBoxA.MBBtns;
-using static WellaRex.WellaRex;
+using static global::WellaRex.WellaRex;
 using static ExitWin.ExitWin;
 using static Microsoft.Win32.RegistryHive;
 using static Win32Api.W32;
@@ -414,7 +414,7 @@ internal partial class ufWellaRex: Form
             oBattResume.Text = Text;
         }
 
-        if (iSysTrayIcon != ESysTrayIcon.NoIcon)
+        if (iSysTrayIcon != ESysTrayIcon.NotUse)
         {
             WriteNotifyIconText();
             niWellaRex.Icon = Icon;      // これが本当の通知領域アイコン
@@ -522,7 +522,7 @@ internal partial class ufWellaRex: Form
 
         // With modern standby, in standby mode and on AC power, view updates keep running, because
         // the PC stays active after the screen goes dark.
-        if (!bAoAc || iMode != (int)EMode.Standby || SystemInformation.PowerStatus.PowerLineStatus == PowerLineStatus.Offline)
+        if (!bAoAc || iMode != (int)EMode.Standby || Win32Api.W32.GetPowerStatus().PowerLineStatus == PowerLineStatus.Offline)
         {
             tmUpdateView.Stop();
         }

@@ -210,7 +210,7 @@ namespace WellaRex
 
           // The copy target is set on every opening even when the item is disabled, so a later
           // capture uses the mode shown now.
-          oCapture.eCopyTrgt = bCopyScreen ? ECopyTarget.Desktop : ECopyTarget.Window;
+          oCapture.eCopyTrgt = bCopyScreen ? ECopyTarget.Screen : ECopyTarget.Window;
           if( bEnable )
             SetCaptureMenu( tsmi );
 
@@ -311,7 +311,7 @@ namespace WellaRex
         // several targets they stay enabled.
         if( fOne )
         {
-          CProc oP = loCache.Find( p => p.Id == pid );
+          CProc oP = loCache.Find( p => p.Pid == pid );
           bEnable = oP != null && ! string.IsNullOrEmpty( oP.Path );
         }
 
@@ -778,7 +778,7 @@ namespace WellaRex
           tsmi.Enabled = false;
 
         // 列表示セット
-        tsmi = AddMenuItem( "列表示セット " + gm( iColActive ) + " ", "K" );
+        tsmi = AddMenuItem( "列表示セット " + sColActiveName( iColActive ) + " ", "K" );
         tsmi.DropDownItemClicked += ( sdr, ea ) =>
         {
           ToolStripMenuItem oTsmi = ea.ClickedItem as ToolStripMenuItem;
@@ -816,7 +816,7 @@ namespace WellaRex
         };
         for( int i = 0; i < baColActive.Length; i++ )
         {
-          tsItem = AddMenuItem( tsmi, gm( i ), sSck( i, false ), i == iColActive );
+          tsItem = AddMenuItem( tsmi, sColActiveName( i ), sSck( i, false ), i == iColActive );
           tsItem.Tag = i;
           tsItem.ToolTipText = "Shift を押しながらでは現在の\r\nセットをコピーして切替。\r\nCtrl ではセット名を設定。";
         }
@@ -967,7 +967,7 @@ namespace WellaRex
           Point ptO = oCtSrc.PointToClient( oPt );
           if( oSysState.laCpuTitle.Bounds.Contains( ptO ) )
           {
-            AddChartTitleMenu( oChart );
+            new an { mr = this }.ChartLabelMenu( oChart );
             return;
           }
         }
@@ -1228,13 +1228,14 @@ namespace WellaRex
             ToolStripMenuItem oTsmiManual;
             ToolStripMenuItem oTsmiSemiAuto;
             ToolStripMenuItem oTsmiAuto;
-            oTsmiManual = AddScaleModeMenu( "スケールを手動にする", "M", EScaleMode.Manual );
+            var oScaleMenu = new ChartScaleMenu { chart = oChart, parent = new an { mr = this, tsmi = tsmi } };
+            oTsmiManual = oScaleMenu.AddScaleModeItem( "スケールを手動にする", "M", EScaleMode.Manual );
             if( oChart.ScaleMode != EScaleMode.Manual )
               oTsmiManual.ToolTipText = "手動にするとこのメニューに値が追加表示されます。";
-            oTsmiSemiAuto = AddScaleModeMenu( "スケールを半自動にする", "S", EScaleMode.SemiAuto );
+            oTsmiSemiAuto = oScaleMenu.AddScaleModeItem( "スケールを半自動にする", "S", EScaleMode.SemiAuto );
             oTsmiSemiAuto.ToolTipText = "現在値が設定したスケールを\r\n超えた場合自動設定します。" +
                                         "\r\n対数で表示時は対象外です。";
-            oTsmiAuto = AddScaleModeMenu( "スケールを自動にする", "A", EScaleMode.Auto );
+            oTsmiAuto = oScaleMenu.AddScaleModeItem( "スケールを自動にする", "A", EScaleMode.Auto );
 
             if( ! ( eScaleMode == EScaleMode.Auto || ( eScaleMode == EScaleMode.Individual
                                                        && oChart.ScaleMode == EScaleMode.Auto ) ) )
@@ -1278,12 +1279,12 @@ namespace WellaRex
                     {
                       EnMangeScale( true, EScale.Cpu );
                       chartCpu.cIx = 1;
-                      chartCpu.ScaleValue( -1 );
+                      chartCpu.ScaleValueAt( -1 );
                     }
                     else if( ReferenceEquals( oChart, chartIo ) )
                     {
                       EnMangeScale( true, EScale.Io );
-                      chartIo.ScaleValue( -1 );
+                      chartIo.ScaleValueAt( -1 );
                       for( int i = 0; i < chartDeltaTotal.Length; i++ )
                       {
                         chartDeltaTotal[ i ].cwMngr = chartIo.cwMngr;
@@ -1293,7 +1294,7 @@ namespace WellaRex
                     else if( ReferenceEquals( oChart, chartDisk ) )
                     {
                       EnMangeScale( true, EScale.Disk );
-                      chartDisk.ScaleValue( -1 );
+                      chartDisk.ScaleValueAt( -1 );
                       for( int i = 0; i < chartDeltaTotal.Length; i++ )
                       {
                         chartDeltaTotal[ i ].cwMngr = chartDisk.cwMngr;
@@ -1303,7 +1304,7 @@ namespace WellaRex
                     else if( ReferenceEquals( oChart, chartNet ) )
                     {
                       EnMangeScale( true, EScale.Net );
-                      chartNet.ScaleValue( -1 );
+                      chartNet.ScaleValueAt( -1 );
                       for( int i = 0; i < chartDeltaTotal.Length; i++ )
                       {
                         chartDeltaTotal[ i ].cwMngr = chartNet.cwMngr;
@@ -1324,12 +1325,12 @@ namespace WellaRex
                     if( ReferenceEquals( oChart, chartCpu ) )
                     {
                       EnMangeScale( true, EScale.Cpu );
-                      chartCpu.ScaleValue( chartCpu.cIx );
+                      chartCpu.ScaleValueAt( chartCpu.cIx );
                     }
                     else if( ReferenceEquals( oChart, chartIo ) )
                     {
                       EnMangeScale( true, EScale.Io );
-                      chartIo.ScaleValue( chartIo.cIx );
+                      chartIo.ScaleValueAt( chartIo.cIx );
                       for( int i = 0; i < chartDeltaTotal.Length; i++ )
                       {
                         chartDeltaTotal[ i ].cwMngr = chartIo.cwMngr;
@@ -1339,7 +1340,7 @@ namespace WellaRex
                     else if( ReferenceEquals( oChart, chartDisk ) )
                     {
                       EnMangeScale( true, EScale.Disk );
-                      chartDisk.ScaleValue( chartDisk.cIx );
+                      chartDisk.ScaleValueAt( chartDisk.cIx );
                       for( int i = 0; i < chartDeltaTotal.Length; i++ )
                       {
                         chartDeltaTotal[ i ].cwMngr = chartDisk.cwMngr;
@@ -1349,7 +1350,7 @@ namespace WellaRex
                     else if( ReferenceEquals( oChart, chartNet ) )
                     {
                       EnMangeScale( true, EScale.Net );
-                      chartNet.ScaleValue( chartNet.cIx );
+                      chartNet.ScaleValueAt( chartNet.cIx );
                       for( int i = 0; i < chartDeltaTotal.Length; i++ )
                       {
                         chartDeltaTotal[ i ].cwMngr = chartNet.cwMngr;
@@ -1507,7 +1508,7 @@ namespace WellaRex
       else if( eMenu == ECtMenu.LaTitle )
       {
         StripChartEx oChart = ChartFromPanel( (Panel)oCtSrc.Parent );
-        AddChartTitleMenu( oChart );
+        new an { mr = this }.ChartLabelMenu( oChart );
         return;
       }
 
@@ -1535,7 +1536,7 @@ namespace WellaRex
         // TopMost
         AddMenuItem( "常に最前面に表示する", "T", oSysState.TopMost );
 
-        AddChartTitleMenu( ChartFromPanel( oCtSrc as Panel ) );
+        new an { mr = this }.ChartLabelMenu( ChartFromPanel( oCtSrc as Panel ) );
 
         tsmi = AddMenuItem( "パネルの縁", "B" );
         var tsBdrNone   = AddMenuItem( tsmi, "表示しない", "N", oSysState.Border == EBorder.None );
@@ -1562,7 +1563,7 @@ namespace WellaRex
             }
           };
 
-        AddWindowMenu( "W", oSysState, chartCpu, true );
+        new an { mr = this }.ChartWidthMake( "W", oSysState, chartCpu, true );
 
         // チャート間マージン
         if( CMy.DevEnv && bShowDevMenu )
@@ -1741,7 +1742,7 @@ namespace WellaRex
               ToolTipText = "上記以外の場合、値入力後 [Enter] で設定\r\n画素数、または、末尾に % 付加で割合指定"
             };
           tsSplit.DropDownItems.Add( tstb );
-          tstb.KeyDown += SplitWidthText_KeyDown;
+          tstb.KeyDown += new WidthInputScope { tstb = tstb, settingScope = new ChartSettingScope { owner = new an { mr = this } } }.ctWidthKeyDown;
         }
 
         tsmi.DropDownItems.Add( new ToolStripSeparator() );
@@ -1760,7 +1761,10 @@ namespace WellaRex
         tsFull.Enabled = bEnable;
         var tsScaleColor = AddMenuItem( tsmi, "グラフの目盛りの色を設定する", "C", false );
         tsScaleColor.Enabled = bEnable;
-        tsmi.DropDownItemClicked += ExtendChartMenu_ItemClicked;
+        var oSetting = new ChartSettingScope { tsShowChart = tsShowChart, tsAllData = tsAllData, tsSysPanel = tsSysPanel, tsManual = tsManual,
+          tsSemi = tsSemi, tsAuto = tsAuto, tsIndividual = tsIndividual, tsScale = tsScale, tsFull = tsFull, full = fFull,
+          tsColor = tsScaleColor, tsShowChartValue = tsShowChartValue, owner = new an { mr = this } };
+        tsmi.DropDownItemClicked += oSetting.ctChartItemClicked;
 
         tsmi = AddMenuItem( "拡張時数値表示", "T", bShowText || bShowTipOnly );
         var tsShowText = AddMenuItem( tsmi, "数値を表示する", "T", bShowText );
@@ -1772,7 +1776,7 @@ namespace WellaRex
         if( bShowText )
           tsAll.ToolTipText = "設定時、幅が狭く表示しきれない\r\n場合は、ツールチップ表示します。";
         var tsTip = AddMenuItem( tsmi, "ツールチップだけ表示する", "L", bShowTipOnly );
-        tsmi.DropDownItemClicked += ExtendTextMenu_ItemClicked;
+        tsmi.DropDownItemClicked += new ChartSettingScope { tsShowText = tsShowText, tsFit = tsFit, tsAll = tsAll, tsTip = tsTip, owner = oSetting.owner }.ctTextItemClicked;
 
         tsItem = AddMenuItem( "拡張時リストに列を追加する", "L", bExtActCols );
         tsItem.ToolTipText = "ネットワークの値取得には管理者権限必要";
@@ -1800,7 +1804,8 @@ namespace WellaRex
           string s = string.Format( "{0} ", nNum );
           AddMenuItem( tsmi, s, sSck( i, true ), nNum == oStg.LogMax ).Tag = nNum;
         }
-        tsmi.DropDownItemClicked += WatchLogMaxMenu_ItemClicked;
+        var oWatchScope = new WatchChartScope { oWatch = oWatch, oStg = oStg, chart = oChartW, bSys = fSys, owner = new an { mr = this } };
+        tsmi.DropDownItemClicked += oWatchScope.ctLogMaxItemClicked;
 
         bEnable = oChartW.Enabled && oChartW.DataCount > 0;
         var tsStat = AddMenuItem( csMenuChartStat, "T", false, true, bEnable );
@@ -1852,7 +1857,8 @@ namespace WellaRex
             }
           }
           var tsLevel = AddMenuItem( tsmi, "レベル線の色を設定する", "L", false );
-          tsmi.DropDownItemClicked += WatchColorMenu_ItemClicked;
+          oWatchScope.tsShare = tsShare;
+          tsmi.DropDownItemClicked += new WatchColorScope { tsFore = tsFore, tsBack = tsBack, tsHot = tsHot, tsLevel = tsLevel, watchScope = oWatchScope }.ctColorItemClicked;
         }
 
         AddMenuAxes( fActive && oChartW.Enabled, oChartW );
@@ -1866,9 +1872,9 @@ namespace WellaRex
             string s = string.Format( "{0} ", nNum );
             AddMenuItem( tsmi, s, sSck( i, true ), nNum == oChartW.LevelWidth ).Tag = nNum;
           }
-          tsmi.DropDownItemClicked += WatchLevelWidthMenu_ItemClicked;
+          tsmi.DropDownItemClicked += oWatchScope.ctLevelWidthItemClicked;
         }
-        AddWindowMenu( "I", oWatch, oChartW, tsmi.Enabled );
+        new an { mr = this }.ChartWidthMake( "I", oWatch, oChartW, tsmi.Enabled );
         bEnable = oWatch.tbServer.Enabled;
         tsItem = AddMenuItem( "メール設定を読み込む", "R", false, true, bEnable );
         tsItem.ToolTipText = ( fSys ? "プロセス" : "システム" ) + "監視のメール設定を読み込みます。";
@@ -1938,7 +1944,7 @@ namespace WellaRex
 
         tsmi = AddMenuItem( "スケール", "E", false, false, bEnable );
         if( bEnable )
-          AddMonitorScaleMenu( false );
+          new MonitorScaleScope { oMoni = oMoni, moi = oItem, oForm = oForm, owner = new an { mr = this, tsmi = tsmi } }.MonitorScaleMenu( false );
         AddMenuAxes( bEnable, oChartM );
 
         bool fAverage = fActive && oMoni.Obj.Count > 1;
@@ -1951,9 +1957,9 @@ namespace WellaRex
         AddMenuItem( "全グラフの値を消去する", "D", false, false, fActive ).Tag = oMo;
         tsmi = AddMenuItem( "全グラフのスケール", "S", false, false, fActive );
         if( fActive )
-          AddMonitorScaleMenu( true );
+          new MonitorScaleScope { oMoni = oMoni, moi = oItem, oForm = oForm, owner = new an { mr = this, tsmi = tsmi } }.MonitorScaleMenu( true );
         // Without a clicked item, the window menu uses the first item's chart.
-        AddWindowMenu( "W", oForm, oChartM == null ? oForm.oMonitor.Items[ 0 ].Chart : oChartM, fActive );
+        new an { mr = this }.ChartWidthMake( "W", oForm, oChartM == null ? oForm.oMonitor.Items[ 0 ].Chart : oChartM, fActive );
       }
     }
   }

@@ -564,7 +564,7 @@ namespace WellaRex
             {
                 eDispItem_ = value;
                 chartRight =
-                    (eDispItem == EDispItem.Physical) ? chartPhys
+                    (eDispItem == EDispItem.Phys) ? chartPhys
                     : (eDispItem == EDispItem.Commit) ? chartCommit
                     : (eDispItem == EDispItem.Io) ? chartIo
                     : (eDispItem == EDispItem.Disk) ? chartDisk : chartNet;
@@ -621,7 +621,6 @@ namespace WellaRex
 
         private Bitmap oBtWatchProc;
 
-        private IContainer components;
         private Label laStatus;
         internal System.Windows.Forms.Timer tmUpdateView;
         private System.Windows.Forms.Timer tmWaitExecute;

@@ -15,17 +15,34 @@ namespace WellaRex {
     //--------------------
 
     private sealed partial class an {
+      internal ufWellaRex mr;
+      internal ToolStripMenuItem tsmi, t;
+      internal Keys eMod;
+      internal Control oSrc;
+      internal bool bEnable;
+
+      // 現在値の分割表示の幅を設定する。負は割合(%)。
+      internal void nc(int wi) {
+        WidthState c = new() { wi = wi };
+        nWidthLast = wi;
+        chartCpu.WidthLast = wi;
+        foreach (StripChartEx chart in chartRights)
+          chart.WidthLast = wi;
+        SetChartWidthLast(oWatchProc, chartWatchProc, ref c);
+        SetChartWidthLast(oWatchSys, chartWatchSys, ref c);
+        mr.SetChartTooltip();
+      }
 
       // グラフの幅の設定のメニューの作成。
       internal void ChartWidthMake(string sc, Form form, StripChart chrt, bool bEn) {
         // Builds the chart-width submenu: a fixed list of candidate widths clipped to the range
         // the window can take, with a text box for any other value.
-        bg cw = new bg();
+        ChartWidthMenu cw = new ChartWidthMenu();
         int i, nn, nIdx, v;
         int[] nts;
         bool bMax, bChang;
 
-        cw.ol = this;
+        cw.parent = this;
         cw.chrt = chrt;
         cw.form = form;
         cw.ti = mr.AddMenuItem("グラフの幅", sc, false);
@@ -79,7 +96,7 @@ namespace WellaRex {
           }
         }
         // The first entry is always the minimum width, labelled "M".
-        cw.om( cw.min, "M");
+        cw.AddWidthItem( cw.min, "M");
 
         if ( bChartWidtnTime) {
           // Time-based candidates in seconds, turned into point counts by the update interval.
@@ -115,36 +132,36 @@ namespace WellaRex {
           // it equals the minimum or that candidate.
           if ( !bChang && v >= nn) {
             if ( nn != cw.min && v != nn) {
-              cw.om( nn, sSck( nIdx++, false));
+              cw.AddWidthItem( nn, sSck( nIdx++, false));
             }
             bChang = true;
           }
-          cw.om( v, (bMax) ? "X" : sSck( nIdx++, false));
+          cw.AddWidthItem( v, (bMax) ? "X" : sSck( nIdx++, false));
           if ( bMax) {
             break;
           }
         }
-        cw.ti.DropDownItemClicked += new ToolStripItemClickedEventHandler(cw.op);
+        cw.ti.DropDownItemClicked += new ToolStripItemClickedEventHandler(cw.OnWidthItemClicked);
         cw.ti.DropDownItems.Add(new ToolStripSeparator());
         // The time-suffix hint appears only when the width is not a percentage of the full width.
         cw.tstb = new ToolStripTextBox() { Text = (cw.full) ? string.Format("{0}", cw.chrt.cWidth + cw.chrt.WidthLastEffect) : string.Format("{0}", cw.chrt.cWidth),
           ToolTipText = "上記以外の場合、値入力後 [Enter] で設定" + ((cw.full) ? null : "\r\n時間では、末尾に hms(時分秒) の何れかを付加"),
         };
         cw.ti.DropDownItems.Add(cw.tstb);
-        cw.tstb.KeyDown += new KeyEventHandler(cw.oq);
+        cw.tstb.KeyDown += new KeyEventHandler(cw.OnWidthTextKeyDown);
       }
 
       // グラフのラベルのメニューの作成
       internal void ChartLabelMenu(StripChartEx chart) {
         // Builds the chart-label submenu for one chart; settings are read through that chart's
         // index in chartAll.
-        bh cl = new bh();
+        ChartLabelMenu cl = new ChartLabelMenu();
 
-        cl.ot = this;
+        cl.parent = this;
         cl.chart = chart;
-        // The index comes from finding this chart in chartAll; cl.ou is the predicate used for the
+        // The index comes from finding this chart in chartAll; cl.IsChart is the predicate used for the
         // match.
-        cl.chartIdx = Array.FindIndex(chartAll, new Predicate<StripChartEx>(cl.ou));
+        cl.chartIdx = Array.FindIndex(chartAll, new Predicate<StripChartEx>(cl.IsChart));
         cl.eChLa = oSysState.ChartLabel(cl.chartIdx);
         cl.show = cl.eChLa.HasFlag(EChartLa.Show);
         tsmi = mr.AddMenuItem("グラフ・ラベル", "L", cl.show);
@@ -161,25 +178,25 @@ namespace WellaRex {
         t.ToolTipText = "表示項目がない状態で設定すると\r\n全項目を表示します。" + sToTip;
 
         string s2 = (oSysState.ChartLaEach) ? "Shift を押しながらでは、他のグラフも\r\n同じ設定にします。" : null;
-        cl.ov("背景を透明にする", "B", EChartLa.BgTransp, s2);
+        cl.AddLabelItem("背景を透明にする", "B", EChartLa.BgTransp, s2);
 
         string s3 = "値の先頭に内容を示す文字を表示\r\nします。S スケール最大、M 最大、\r\nN 最小、A 平均、L 最新" + sToTip;
-        cl.ov("値内容文字を表示する", "I", EChartLa.Id, s3);
+        cl.AddLabelItem("値内容文字を表示する", "I", EChartLa.Id, s3);
 
-        cl.ov("単位を表示する", "U", EChartLa.Unit, s2);
+        cl.AddLabelItem("単位を表示する", "U", EChartLa.Unit, s2);
 
         tsmi.DropDownItems.Add(new ToolStripSeparator());
 
         // The Shift hint for showing only one item is offered only when at least one item flag is
         // already set.
         s3 = ((cl.eChLa & EChartLa.All) == 0) ? null : "Shift を押しながらでは、その\r\n項目だけ表示にします。";
-        cl.ov("タイトルを表示する", "T", EChartLa.Title, s3);
-        cl.ov("スケール最大を表示する", "C", EChartLa.ScaleMax, s3);
-        cl.ov("値の最大を表示する", "M", EChartLa.Max, s3);
-        cl.ov("値の最小を表示する", "N", EChartLa.Min, s3);
-        cl.ov("値の平均を表示する", "A", EChartLa.Average, s3);
-        cl.ov("最新の値を表示する", "L", EChartLa.Latest, s3);
-        tsmi.DropDownItemClicked += new ToolStripItemClickedEventHandler(cl.ow);
+        cl.AddLabelItem("タイトルを表示する", "T", EChartLa.Title, s3);
+        cl.AddLabelItem("スケール最大を表示する", "C", EChartLa.ScaleMax, s3);
+        cl.AddLabelItem("値の最大を表示する", "M", EChartLa.Max, s3);
+        cl.AddLabelItem("値の最小を表示する", "N", EChartLa.Min, s3);
+        cl.AddLabelItem("値の平均を表示する", "A", EChartLa.Average, s3);
+        cl.AddLabelItem("最新の値を表示する", "L", EChartLa.Latest, s3);
+        tsmi.DropDownItemClicked += new ToolStripItemClickedEventHandler(cl.OnLabelItemClicked);
       }
     }
 
@@ -196,14 +213,14 @@ namespace WellaRex {
 
     private sealed class LogItemScope {
       public ToolStripMenuItem tsmiLog;
-      public ufWellaRex.bn chartScope;
+      public ChartScaleMenu chartScope;
 
       public LogItemScope() { }
 
       internal void ctLogItemClicked(object sdr, ToolStripItemClickedEventArgs ea) {
         // Only the log item is handled here; other clicks go to other handlers on the same menu.
         if ( (object)ea.ClickedItem == (object)tsmiLog) {
-          chartScope.pr();
+          chartScope.ToggleScaleLog();
           return;
         }
       }
@@ -221,33 +238,33 @@ namespace WellaRex {
 
         ti = ea.ClickedItem;
         if ( (object)ti == (object)logScope.tsmiLog) {
-          logScope.chartScope.pr();
+          logScope.chartScope.ToggleScaleLog();
         } else if ( (object)ti == (object)tsManual || (object)ti == (object)tsSemi || (object)ti == (object)tsAuto) {
-          eC = logScope.chartScope.ph.mr.eScaleMode;
+          eC = logScope.chartScope.parent.mr.eScaleMode;
           eSM = (EScaleMode)ti.Tag;
           // Changing one chart's mode while a global mode is active first switches to Individual
           // and copies the old global mode onto every right chart, so the other charts keep their
           // look.
           if ( eC != EScaleMode.Individual) {
-            logScope.chartScope.ph.mr.eScaleMode = EScaleMode.Individual;
+            logScope.chartScope.parent.mr.eScaleMode = EScaleMode.Individual;
             foreach ( StripChartEx chart in chartRights) {
               chart.ScaleMode = eC;
             }
           }
           logScope.chartScope.chart.ScaleMode = eSM;
-          logScope.chartScope.ph.mr.SetChartTooltip();
+          logScope.chartScope.parent.mr.SetChartTooltip();
         } else {
           // Remaining items carry a scale index in Tag; -1 means fit the scale to the data rather
           // than pick an index.
           int nI = (int)ti.Tag;
           if ( nI == -1) {
-            logScope.chartScope.ph.mr.FitChartScale(logScope.chartScope.chart);
+            logScope.chartScope.parent.mr.FitChartScale(logScope.chartScope.chart);
           } else if ( nI != logScope.chartScope.chart.ScaleIndex) {
             logScope.chartScope.chart.ScaleIndex = nI;
-            logScope.chartScope.ph.mr.SetChartScale(logScope.chartScope.chart);
+            logScope.chartScope.parent.mr.SetChartScale(logScope.chartScope.chart);
           }
         }
-        logScope.chartScope.ph.mr.bUpdateListIf();
+        logScope.chartScope.parent.mr.bUpdateListIf();
       }
     }
 
@@ -263,11 +280,11 @@ namespace WellaRex {
         ToolStripItem ti = ea.ClickedItem;
         EBorder eBdr = (object)ti == (object)tsBdrNone ? EBorder.None
           : ((object)ti == (object)tsBdrSingle ? EBorder.Single
-          : ((object)ti == (object)tsBdrShadow ? EBorder.Shadow
-          : ((object)ti == (object)tsBdrResize ? EBorder.Resize
+          : ((object)ti == (object)tsBdrShadow ? EBorder.SingleShadow
+          : ((object)ti == (object)tsBdrResize ? EBorder.Sizable
           : ((object)ti == (object)tsBdrTitle ? EBorder.Title
           : ((object)ti == (object)tsBdrInfo ? EBorder.Info
-          : EBorder.Resize)))));
+          : EBorder.Sizable)))));
         if ( eBdr != oSysState.Border) {
           oSysState.SetBorderStyle(eBdr);
           // Only the Info border adds content to the list, so only it needs a list refresh.
@@ -360,9 +377,9 @@ namespace WellaRex {
           owner.eMod = Control.ModifierKeys;
           // Shift or Ctrl held during the click selects that mode; a plain click toggles between
           // None and Show.
-          eShowChartValue = (owner.eMod == Keys.Shift) ? EShowChartValue.Shift :
-            ((owner.eMod == Keys.Control) ? EShowChartValue.Control :
-            (eShowChartValue == EShowChartValue.None ? EShowChartValue.Show : EShowChartValue.None));
+          eShowChartValue = (owner.eMod == Keys.Shift) ? EShowChartValue.FollowX :
+            ((owner.eMod == Keys.Control) ? EShowChartValue.ChartEdge :
+            (eShowChartValue == EShowChartValue.None ? EShowChartValue.Follow : EShowChartValue.None));
           owner.mr.SetChartMouseMove();
           ufMonitor.SetChartMouseMove();
           if ( ufWellaRex.oWatchProc != null) {
@@ -486,7 +503,7 @@ namespace WellaRex {
         oWatch.SetLogMax( (int)ea.ClickedItem.Tag);
       }
 
-      internal bool SetChartColor(ref int tgt, ref ufWellaRex.bd c) {
+      internal bool SetChartColor(ref int tgt, ref ClickedState c) {
         Color cT = Color.FromArgb( tgt);
         // The dialog title uses the menu text up to "を設定する"; the text must contain it or Substring
         // gets a negative length.
@@ -562,7 +579,7 @@ namespace WellaRex {
           return;
         }
         watchScope.owner.mr.ctActive.Close();
-        ufWellaRex.bd c;
+        ClickedState c;
         c.sClicked = watchScope.owner.t.Text;
         if ( (object)watchScope.owner.t == (object)watchScope.tsShare) {
           watchScope.oStg.ShareColor = !watchScope.oStg.ShareColor;

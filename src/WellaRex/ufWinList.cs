@@ -1136,7 +1136,7 @@ namespace WellaRex {
 											  : "アクティブをコピーする",
 												"Y", false, false, bEnable);
 					oWellaRex.oCapture.eCopyTrgt =
-						(bCopyScreen) ? ECopyTarget.Screen : ECopyTarget.Active;
+						(bCopyScreen) ? ECopyTarget.Screen : ECopyTarget.ActiveWindow;
 					oWellaRex.SetCaptureMenu(
 						(ToolStripMenuItem)oCtArg.Items[iCntAlphaAero]);
 

@@ -1,0 +1,5 @@
+namespace WellaRex {
+	internal static class C {
+		internal const string sCrLf = "\r\n";
+	}
+}
