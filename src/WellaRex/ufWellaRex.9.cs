@@ -609,10 +609,8 @@ namespace WellaRex
           {
             MsgBoxA.MBoxOE( "英語で記述しています。(高齢のため現時点で翻訳不明)", "", MessageBoxButtons.OK,
                   MessageBoxIcon.Information );
-            LaunchLink( csClaimChkHelp );
           }
-          else if( oTsmi == oAbout )
-            LaunchLink( csClaimChkDate );
+          new HelpMenu { oHelp = oHelp, oAbout = oAbout, parent = new an { mr = this, oSrc = oCtSrc } }.OnHelpItemClicked( sender2, e2 );
         };
 
         // テストメニュー
