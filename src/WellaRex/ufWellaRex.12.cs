@@ -631,6 +631,7 @@ namespace WellaRex
             if (oProc == null)
                 return hW;
             try { hW = oProc.MainWindowHandle; } catch { return IntPtr.Zero; }
+            if (hW == IntPtr.Zero) W32.EnumWindows((h, l) => { W32.GetWindowThreadProcessId(h, out uint p); if (p != nProcId || !W32.IsWindowVisible(h) || W32.GetWindow(h, 4/*GW_OWNER*/) != IntPtr.Zero) return true; hW = h; return false; }, 0);
             if (hW == IntPtr.Zero)
                 return IntPtr.Zero;
             iStyle = W32.GetWindowStyle(hW);

@@ -385,7 +385,7 @@ internal partial class ufWellaRex : Form
 		DriveInfo[] drives = DriveInfo.GetDrives();
 		foreach (DriveInfo driveInfo in drives)
 		{
-			if (W32.QueryDosDevice(driveInfo.Name.Substring(0, 2), stringBuilder, 1024) > 0)
+			if (W32.QueryDosDevice(driveInfo.Name.TrimEnd('\\'), stringBuilder, 1024) > 0)
 			{
 				loDrive.Add(new CDrive
 				{

@@ -494,6 +494,7 @@ namespace WellaRex
         // The submenu owner item is tagged with its radio button, and a click compares
         // OwnerItem.Tag against each mode radio button.
         tsmi = AddMenuItem( "動作 ：" + Array.Find( oRbModes, rb => rb.Checked ).Text, "M", false, ctActive.Items.Count > 0 );
+        tsmi.Tag = Array.Find( oRbModes, rb => rb.Checked );
         tsmi.DropDownItemClicked += ( sender2, e2 ) =>
         {
           if( e2.ClickedItem.Tag == null ) return;
@@ -511,7 +512,7 @@ namespace WellaRex
         SetCheckImageMargin( (ToolStripDropDownMenu)tsmi.DropDown, true, true );
         for( int i = 0; i < oRbModes.Length; i++ )
           AddMenuItem( tsmi, oRbModes[ i ].Text, "SHLRDP".Substring( i, 1 ),
-                       oRbModes[ i ].Checked, false, true, i, Color.Empty );
+                       oRbModes[ i ].Checked, false, true, i, Color.Empty ).Tag = oRbModes[ i ];
 
         AddMenuItem( cxAllProcess.Text, "A", cxAllProcess.Checked );
 
@@ -555,22 +556,22 @@ namespace WellaRex
 
         tsmi = AddMenuItem( csMenuOtherStgs, "P" );
 
-        AddMenuItem( tsmi, cxForce.Text, "F", cxForce.Checked );
-        tsItem = AddMenuItem( tsmi, cxForceHung.Text, "G", cxForceHung.Checked );
+        AddMenuItem( tsmi, cxForce.Text, "F", cxForce.Checked ).Tag = cxForce;
+        tsItem = AddMenuItem( tsmi, cxForceHung.Text, "G", cxForceHung.Checked ); tsItem.Tag = cxForceHung;
           if( ! cxForceHung.Enabled )
             tsItem.Enabled = false;
 
-        AddMenuItem( tsmi, cxNetwork.Text, "N", cxNetwork.Checked );
-        AddMenuItem( tsmi, cxIgnoreSave.Text, "I", cxIgnoreSave.Checked );
-        AddMenuItem( tsmi, cxIgnoreNotShare.Text, "K", cxIgnoreNotShare.Checked );
-        AddMenuItem( tsmi, cxTopMost.Text, "M", cxTopMost.Checked );
-        tsItem = AddMenuItem( tsmi, cxCloseAfter.Text, "E", cxCloseAfter.Checked );
+        AddMenuItem( tsmi, cxNetwork.Text, "N", cxNetwork.Checked ).Tag = cxNetwork;
+        AddMenuItem( tsmi, cxIgnoreSave.Text, "I", cxIgnoreSave.Checked ).Tag = cxIgnoreSave;
+        AddMenuItem( tsmi, cxIgnoreNotShare.Text, "K", cxIgnoreNotShare.Checked ).Tag = cxIgnoreNotShare;
+        AddMenuItem( tsmi, cxTopMost.Text, "M", cxTopMost.Checked ).Tag = cxTopMost;
+        tsItem = AddMenuItem( tsmi, cxCloseAfter.Text, "E", cxCloseAfter.Checked ); tsItem.Tag = cxCloseAfter;
         if( ! cxCloseAfter.Enabled )
           tsItem.Enabled = false;
 
         if( cxNotBattery.Enabled )
         {
-          tsItem = AddMenuItem( tsmi, cxNotBattery.Text, "B", false );
+          tsItem = AddMenuItem( tsmi, cxNotBattery.Text, "B", false ); tsItem.Tag = cxNotBattery;
           tsItem.CheckState = cxNotBattery.CheckState;
         }
 
@@ -578,11 +579,11 @@ namespace WellaRex
         {
           if( e2.ClickedItem.Tag == null ) return;
           ToolStripMenuItem oMi = e2.ClickedItem as ToolStripMenuItem;
-          // Each setting item is matched back to its check box through the owner item tag in
+          // Each setting item is matched back to its check box through the item tag in
           // afMenuStg, and the first match is toggled.
           for( int i = 0; i < afMenuStg.Length; i++ )
             for( int j = 0; j < afMenuStg[ i ].Length; j++ )
-              if( afMenuStg[ i ][ j ] == oMi.OwnerItem.Tag )
+              if( afMenuStg[ i ][ j ] == oMi.Tag )
               {
                 afMenuStg[ i ][ j ].Checked = ! afMenuStg[ i ][ j ].Checked;
                 return;
