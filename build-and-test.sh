@@ -7,7 +7,7 @@ out=$(mktemp -d)
 set +e
 MONO_EVENTLOG_TYPE=local:$out/eventlog xvfb-run -a -s "-screen 0 1280x1024x24" \
   mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe \
-  tests/bin/Release/net48/Tests.dll -noshadow -parallel none | tee $out/log
+  tests/bin/Release/net48/Tests.exe -noshadow -parallel none | tee $out/log
 rc=${PIPESTATUS[0]}
 set -e
 line=$(grep -E 'Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+' $out/log | tail -1)
