@@ -1,23 +1,120 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
+namespace System.Runtime.CompilerServices { [AttributeUsage(AttributeTargets.Method)] sealed class ModuleInitializerAttribute : Attribute { } }
+
 namespace Tests
 {
+    // Start-up jobs J01-J04: single instance and priority, command-line options, the mode dialog, the settings file.
     public class StartTests
     {
-        static void CloseMain(Form f)
+        // A dialog shown before the main form (ufMode, a message box) blocks Main, so no scenario can run: with
+        // WR_DIALOG set, the child prints each such dialog's labels and clicks its button whose text contains
+        // WR_DIALOG (or closes it when none does).
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void DialogHook()
         {
-            Console.WriteLine("TITLE " + Ui.On(f, () => f.Text));
-            Ui.On(f, () => f.Close());
+            string press = Environment.GetEnvironmentVariable("WR_DIALOG");
+            if (string.IsNullOrEmpty(press)) return;
+            new Thread(() => {
+                while (WellaRex.WellaRex.oUfWellaRex?.Visible != true) {
+                    Thread.Sleep(300);
+                    Form d;
+                    try { d = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Visible && !(x is WellaRex.ufWellaRex)); } catch { continue; }
+                    if (d != null) Ui.On(d, () => {
+                        var all = All(d).ToList();
+                        Console.WriteLine("DIALOG " + d.GetType().Name + ": " + string.Join(" | ", all.OfType<Label>().Select(l => l.Text)));
+                        var b = all.OfType<Button>().FirstOrDefault(x => x.Text.Contains(press));
+                        if (b != null) b.PerformClick(); else d.Close();
+                    });
+                }
+            }) { IsBackground = true }.Start();
+        }
+        static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+
+        // Prints the mode, wait time, settings under test and the names listed on the 終了待 tab, then leaves through
+        // the menu item 終了する of the window menu.
+        static void Probe(Form f)
+        {
+            bool free;
+            using (var m = new Mutex(false, @"Global\WellaRex")) { free = m.WaitOne(0); if (free) m.ReleaseMutex(); }
+            int ppid = int.Parse(File.ReadAllText("/proc/self/stat").Split(')')[1].Split(' ')[2]);
+            Console.WriteLine($"MUTEXFREE {free} PRIORITY {Process.GetCurrentProcess().PriorityClass}");
+            Console.WriteLine($"PARENT {Process.GetProcessById(ppid).ProcessName}");
+            Ui.On(f, () => {
+                var dg = (DataGridView)Ui.Get(f, "dgActive");
+                Console.WriteLine("ROWS " + string.Join("|", dg.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value)));
+                Console.WriteLine($"MODE {Ui.Get(f, "iMode")} {f.Text} WAIT {((NumericUpDown)Ui.Get(f, "nudWaitTime")).Value}"
+                    + $" STANDBYWAIT {((int[])Ui.Get(f, "iWaitTime"))[0]} INTERVAL {((NumericUpDown)Ui.Get(f, "nudUpdateView")).Value}"
+                    + $" COMMAND {((TextBox)Ui.Get(f, "tbCommand")).Text}");
+                var menu = (ContextMenuStrip)Ui.Get(f, "ctMenu");
+                menu.Show(Cursor.Position);
+                menu.Items.Cast<ToolStripItem>().First(i => i.Text == "終了する").PerformClick();
+            });
+        }
+
+        // Changes a general setting (refresh interval) and a shared per-mode one (command), then leaves.
+        static void Change(Form f)
+        {
+            Ui.On(f, () => {
+                ((NumericUpDown)Ui.Get(f, "nudUpdateView")).Value = 3;
+                ((TextBox)Ui.Get(f, "tbCommand")).Text = "echo wr";
+                f.Close();
+            });
         }
 
         [Fact]
-        public void ModeOptionStartsMainWindowAndSettingsSurviveRestart()
+        public void J01_SingleInstanceMutexPriorityAndExit()
         {
-            var c = new Child().Run("StartTests.CloseMain", 60000, "-s", "-w", "5");
-            Assert.Contains("TITLE ", c.Output);
-            Assert.NotNull(c.Ini);
+            var c = new Child().Run("StartTests.Probe", 60000, "-wait", "-s");
+            Assert.Contains("MUTEXFREE False PRIORITY High", c.Output);
+            Assert.Equal(0, c.ExitCode);
+            Assert.Contains("[Genaral]", c.Ini);
+            c = new Child().Run("StartTests.Probe", 60000, "-z", "-priority", "-s");
+            Assert.Contains("MUTEXFREE True PRIORITY Normal", c.Output);
+        }
+
+        [Fact]
+        public void J02_ModeAndWaitOptionsAndUnknownOption()
+        {
+            var c = new Child().Run("StartTests.Probe", 60000, "-s", "-w", "5");
+            Assert.Contains("MODE 0 スタンバイ WAIT 5 STANDBYWAIT 5", c.Output);
+            c = new Child { Env = { ["WR_DIALOG"] = "OK" } }.Run("StartTests.Probe", 60000, "-s", "-bogus");
+            Assert.Contains("DIALOG MsgBoxA: 起動時の引数 -bogus は登録されていません。", c.Output);
+            Assert.DoesNotContain("MODE", c.Output);
+            Assert.Equal(1, c.ExitCode);
+        }
+
+        [Fact]
+        public void J03_ModeDialogChoosesModeOrEnds()
+        {
+            var c = new Child { Env = { ["WR_DIALOG"] = "再起動" } }.Run("StartTests.Probe", 60000);
+            Assert.Contains("DIALOG ufMode: ", c.Output);
+            Assert.Contains("MODE 3 再起動", c.Output);
+            string parent = c.Output.Split('\n').First(l => l.StartsWith("PARENT ")).Substring(7).Trim();
+            Assert.Contains(parent, c.Output.Split('\n').First(l => l.StartsWith("ROWS ")));
+            c = new Child { Env = { ["WR_DIALOG"] = "-" } }.Run("StartTests.Probe", 60000);
+            Assert.Contains("DIALOG ufMode: ", c.Output);
+            Assert.DoesNotContain("MODE", c.Output);
+            Assert.Equal(0, c.ExitCode);
+        }
+
+        [Fact]
+        public void J04_SettingsRoundTripThroughIniFile()
+        {
+            var c = new Child().Run("StartTests.Change", 60000, "-s", "-w", "5");
+            Assert.Contains("[Genaral]", c.Ini);
+            Assert.Contains("[Standby]\r\nCommand=echo wr", c.Ini);
+            // Logoff shares the Standby section; the general section gives back Standby's wait and the interval.
+            c.Run("StartTests.Probe", 60000, "-l");
+            Assert.Contains("MODE 2 ログオフ", c.Output);
+            Assert.Contains("STANDBYWAIT 5 INTERVAL 3 COMMAND echo wr", c.Output);
         }
     }
 }

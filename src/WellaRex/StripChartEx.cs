@@ -45,8 +45,8 @@ namespace WellaRex {
         internal StripChartEx cwMngr;
         /// <summary>Scale step set by hand, from which semi-auto starts again.</summary>
         internal int cIx;
-        /// <summary>Steps chosen in the scale menu: the top is used in manual mode (-1: none), the bottom is the least step.</summary>
-        internal int ScaleTopIx = -1, ScaleBottomIx;
+        /// <summary>Step chosen from the top or the bottom list of the scale menu, applied by SetScale in manual mode (-1: none).</summary>
+        internal int ScaleTopIx = -1, ScaleBottomIx = -1;
         /// <summary>The log maximum follows the data until it is chosen by hand.</summary>
         internal bool ScaleLogAutoMax = true;
 

@@ -638,9 +638,10 @@ namespace WellaRex
             return hW;
         }
 
+        bool bMenuReShow;
         private void ctMenu_Opened(object sender, EventArgs e)
         {
-            if (bCntxMenuDefectRecover)
+            if (bCntxMenuDefectRecover && !bMenuReShow)
             {
                 int x = Control.MousePosition.X;
                 int y = Control.MousePosition.Y;
@@ -652,7 +653,9 @@ namespace WellaRex
                     xx = x - ctActive.Width;
                 if (y + ctActive.Height > oScreen.Bottom)
                     yy = y - ctActive.Height;
+                bMenuReShow = true;     // Mono raises Opening/Opened again for a menu already shown
                 ctActive.Show(new Point(xx, yy));
+                bMenuReShow = false;
                 if (!ctActive.Visible)
                     ctActive.Visible = true;
             }

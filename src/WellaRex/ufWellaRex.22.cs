@@ -131,8 +131,9 @@ namespace WellaRex
         }
 
         /// <summary>
-        /// Applies the chart's scale: a manual chart takes the step chosen in the menu, otherwise
-        /// fit fits it to the data (the log maximum only while it follows the data).
+        /// Applies the chart's scale: a manual chart takes the step chosen in the menu (which is then
+        /// its hand-set step), otherwise fit fits it to the data (the log maximum only while it
+        /// follows the data).
         /// </summary>
         private void SetScale(StripChartEx c, bool fit)
         {
@@ -140,12 +141,14 @@ namespace WellaRex
             {
                 if (fit && c.ScaleLogAutoMax) FitScaleLog(c);
             }
-            else
+            else if (c.ScaleMode == EScaleMode.Manual)
             {
-                if (c.ScaleMode == EScaleMode.Manual && c.ScaleTopIx >= 0) c.ScaleValueAt(c.ScaleTopIx);
-                else if (fit && c.ScaleMode != EScaleMode.Manual) c.ScaleValueAt(-1);
-                if (c.ScaleIndex < c.ScaleBottomIx) c.ScaleValueAt(c.ScaleBottomIx);
+                int ix = c.ScaleTopIx >= 0 ? c.ScaleTopIx : c.ScaleBottomIx;
+                if (ix >= 0) c.ScaleValueAt(ix);
+                c.cIx = c.ScaleIndex;
+                c.ScaleTopIx = c.ScaleBottomIx = -1;
             }
+            else if (fit) c.ScaleValueAt(-1);
             if (c.cntrl != null) SetChartScale(c);
         }
 

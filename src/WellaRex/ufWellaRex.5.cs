@@ -740,7 +740,7 @@ namespace WellaRex {
 							&& nState >= 0 && nState <= 2
 							&& bIsBool(nText)
 							&& iChartLa >= 0 && iChartLa <= 1023
-							&& iBdrSty >= 0 && iBdrSty <= 3
+							&& iBdrSty >= 0 && iBdrSty <= (int)EBorder.Info
 							&& bIsBool(nTopMost)
 							&& bIsBool(nBkCol)
 						) {

@@ -1195,7 +1195,7 @@ namespace WellaRex
                 ToolStripMenuItem oTsmi3 = e2.ClickedItem as ToolStripMenuItem;
                 if( oTsmi3 == tsmiLog )
                 {
-                  oChart.ScaleLog = tsmiLog.Checked;
+                  oChart.ScaleLog = ! tsmiLog.Checked;
                   SetScale( oChart, tsmiLog.Checked );
                   if( oChart.ScaleLog && oChart.DataCount > 1 )
                   {
@@ -1228,6 +1228,7 @@ namespace WellaRex
             ToolStripMenuItem oTsmiSemiAuto;
             ToolStripMenuItem oTsmiAuto;
             var oScaleMenu = new ChartScaleMenu { chart = oChart, parent = new an { mr = this, tsmi = tsmi } };
+            tsmi.DropDownItemClicked += new LogItemScope { tsmiLog = tsmiLog, chartScope = oScaleMenu }.ctLogItemClicked;
             oTsmiManual = oScaleMenu.AddScaleModeItem( "スケールを手動にする", "M", EScaleMode.Manual );
             if( oChart.ScaleMode != EScaleMode.Manual )
               oTsmiManual.ToolTipText = "手動にするとこのメニューに値が追加表示されます。";
