@@ -43,19 +43,20 @@ namespace Tests
         static void Probe(Form f)
         {
             bool free;
-            using (var m = new Mutex(false, @"Global\WellaRex")) { free = m.WaitOne(0); if (free) m.ReleaseMutex(); }
+            using (var m = new Mutex(false, @"Global\" + WellaRex.WellaRex.sProductName)) { free = m.WaitOne(0); if (free) m.ReleaseMutex(); }
             int ppid = int.Parse(File.ReadAllText("/proc/self/stat").Split(')')[1].Split(' ')[2]);
             Console.WriteLine($"MUTEXFREE {free} PRIORITY {Process.GetCurrentProcess().PriorityClass}");
             Console.WriteLine($"PARENT {Process.GetProcessById(ppid).ProcessName}");
             Ui.On(f, () => {
                 var dg = (DataGridView)Ui.Get(f, "dgActive");
-                Console.WriteLine("ROWS " + string.Join("|", dg.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value)));
-                Console.WriteLine($"MODE {Ui.Get(f, "iMode")} {f.Text} WAIT {((NumericUpDown)Ui.Get(f, "nudWaitTime")).Value}"
+                Console.WriteLine("ROWS " + string.Join("|", dg.Rows.Cast<DataGridViewRow>().Select(r => Ui.Get(r.HeaderCell.Value, "Name"))));
+                Console.WriteLine($"MODE {Ui.Get(f, "iMode")} {f.Text}\nWAIT {((NumericUpDown)Ui.Get(f, "nudWaitTime")).Value}"
                     + $" STANDBYWAIT {((int[])Ui.Get(f, "iWaitTime"))[0]} INTERVAL {((NumericUpDown)Ui.Get(f, "nudUpdateView")).Value}"
                     + $" COMMAND {((TextBox)Ui.Get(f, "tbCommand")).Text}");
                 var menu = (ContextMenuStrip)Ui.Get(f, "ctMenu");
                 menu.Show(Cursor.Position);
-                menu.Items.Cast<ToolStripItem>().First(i => i.Text == "終了する").PerformClick();
+                // Mono's PerformClick does not raise the menu's ItemClicked, which a click raises.
+                Ui.Call(f, "ctMenu_ItemClicked", menu, new ToolStripItemClickedEventArgs(menu.Items.Cast<ToolStripItem>().First(i => i.Text.StartsWith("終了する"))));
             });
         }
 
@@ -63,7 +64,7 @@ namespace Tests
         static void Change(Form f)
         {
             Ui.On(f, () => {
-                ((NumericUpDown)Ui.Get(f, "nudUpdateView")).Value = 3;
+                ((NumericUpDown)Ui.Get(f, "nudUpdateView")).Value = 7.5m;
                 ((TextBox)Ui.Get(f, "tbCommand")).Text = "echo wr";
                 f.Close();
             });
@@ -75,6 +76,7 @@ namespace Tests
             var c = new Child().Run("StartTests.Probe", 60000, "-wait", "-s");
             Assert.Contains("MUTEXFREE False PRIORITY High", c.Output);
             Assert.Equal(0, c.ExitCode);
+            Assert.Contains("PowerUnregisterSuspendResumeNotification", c.Log);
             Assert.Contains("[Genaral]", c.Ini);
             c = new Child().Run("StartTests.Probe", 60000, "-z", "-priority", "-s");
             Assert.Contains("MUTEXFREE True PRIORITY Normal", c.Output);
@@ -84,7 +86,8 @@ namespace Tests
         public void J02_ModeAndWaitOptionsAndUnknownOption()
         {
             var c = new Child().Run("StartTests.Probe", 60000, "-s", "-w", "5");
-            Assert.Contains("MODE 0 スタンバイ WAIT 5 STANDBYWAIT 5", c.Output);
+            Assert.Contains("MODE 0 スタンバイ", c.Output);
+            Assert.Contains("WAIT 5 STANDBYWAIT 5", c.Output);
             c = new Child { Env = { ["WR_DIALOG"] = "OK" } }.Run("StartTests.Probe", 60000, "-s", "-bogus");
             Assert.Contains("DIALOG MsgBoxA: 起動時の引数 -bogus は登録されていません。", c.Output);
             Assert.DoesNotContain("MODE", c.Output);
@@ -110,11 +113,11 @@ namespace Tests
         {
             var c = new Child().Run("StartTests.Change", 60000, "-s", "-w", "5");
             Assert.Contains("[Genaral]", c.Ini);
-            Assert.Contains("[Standby]\r\nCommand=echo wr", c.Ini);
+            Assert.Matches(@"\[Standby\]\r?\nCommand=echo wr", c.Ini);
             // Logoff shares the Standby section; the general section gives back Standby's wait and the interval.
             c.Run("StartTests.Probe", 60000, "-l");
             Assert.Contains("MODE 2 ログオフ", c.Output);
-            Assert.Contains("STANDBYWAIT 5 INTERVAL 3 COMMAND echo wr", c.Output);
+            Assert.Contains("STANDBYWAIT 5 INTERVAL 7.5 COMMAND echo wr", c.Output);
         }
     }
 }

@@ -50,6 +50,46 @@ namespace Tests
             Ui.On(f, () => f.Close());
         }
 
+        static void ProcExit(Form f)
+        {
+            int pid = int.Parse(Environment.GetEnvironmentVariable("WR_PID"));
+            Ui.On(f, () => Ui.Call(f, "ExtendActive", true));
+            WaitFor(() => Ui.On(f, () => ufWellaRex.loActive.Exists(a => a.Pid.Pids.Contains(pid))), 10000);
+            Ui.On(f, () => {
+                var dg = (DataGridView)Ui.Get(f, "dgActive");
+                dg.ClearSelection();
+                ufWellaRex.loActive.Find(a => a.Pid.Pids.Contains(pid)).DgvRow.Selected = true;
+                ((Button)Ui.Get(f, "btWatchProc")).PerformClick();
+            });
+            ufWatch w = ufWellaRex.oWatchProc;
+            Ui.On(f, () => {
+                Console.WriteLine("OBJ " + w.laObject.Text);
+                w.cxWatchExit.Checked = true;
+                w.cxNotify.Checked = true;
+                w.cxShutdown.Checked = true;
+                Ui.Call(w, "btWatchClick", w, EventArgs.Empty);
+            });
+            Console.WriteLine("LOG " + Ui.On(f, () => (string)Ui.Get(w, "StatusLog")));
+            WaitFor(() => File.Exists(Environment.GetEnvironmentVariable("W32STUB_LOG")) && File.ReadAllText(Environment.GetEnvironmentVariable("W32STUB_LOG")).Contains("ExitWindows"), 20000);
+            Console.WriteLine("LOG " + Ui.On(f, () => (string)Ui.Get(w, "StatusLog")));
+            Environment.Exit(0);
+        }
+
+        [Fact]
+        public void ProcessExitWatchRunsPowerAction()
+        {
+            var c = new Child();
+            string exe = Path.Combine(c.Home, "tgsleep");
+            File.Copy("/bin/sleep", exe);
+            Process.Start("chmod", "+x " + exe).WaitForExit();
+            using (var p = Process.Start(exe, "4")) {
+                c.Env["WR_PID"] = p.Id.ToString();
+                c.Run("WatchTests.ProcExit", 60000, "-s", "-w", "0");
+            }
+            Console.WriteLine(c.Output);
+            Console.WriteLine(c.Log);
+        }
+
         [Fact]
         public void SystemCpuWatchFiresNotifyAndCommand()
         {

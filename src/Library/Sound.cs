@@ -39,6 +39,7 @@ namespace Library
 		internal void Play(string path, bool loop)
 		{
 			Stop();
+			if (!File.Exists(path)) return;
 			player = new SoundPlayer(path);
 			player.Load();
 			if (loop) player.PlayLooping(); else player.Play();

@@ -248,7 +248,7 @@ internal class ufWatch : Form
        int iFind = ( oWatchStg.SoundFile == "" ) ?
                       0 :
                       Array.FindIndex( Library.Sound.saSound, ( string s ) => s == oWatchStg.SoundFile ) ;
-       cmSoundFile.SelectedIndex = (iFind == -1) ? 0 : iFind ;
+       cmSoundFile.SelectedIndex = Math.Min( (iFind == -1) ? 0 : iFind, cmSoundFile.Items.Count - 1 ) ;
        SetBtSoundFile() ;
 
        CMail stgML = oWatchStg.Mail ;

@@ -249,9 +249,9 @@ internal partial class ufWellaRex : Form
 	{
 		ufWatch ufWatch2 = ((oWatchSys != null && oWatchSys.Visible) ? oWatchSys : null);
 		bool flag = ufWatch2 != null;
-		bool flag2 = eWatchState > EWatchState.ExitShutdown;
-		// With the system watch window shown, the button is enabled only in states above
-		// ExitShutdown. Otherwise it needs a selection when idle, and it is disabled while
+		bool flag2 = eWatchState >= EWatchState.ExitShutdown;
+		// With the system watch window shown, the button is enabled only from
+		// ExitShutdown on. Otherwise it needs a selection when idle, and it is disabled while
 		// Setting.
 		btWatchProc.Enabled = ((!flag) ? ((eWatchState != 0) ? (eWatchState != EWatchState.Setting) : (dgActive.SelectedRows.Count > 0)) : flag2);
 		cxTimer.Checked = flag2;

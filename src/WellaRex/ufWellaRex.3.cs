@@ -534,7 +534,9 @@ namespace WellaRex
 							// Any exception (for example a protected process refusing StartTime)
 							// leaves CanAccess false, which hides the row unless all processes are
 							// shown.
-							oP = new CProc { Pid = pid, Name = p.ProcessName, };
+							string sName;
+							try { sName = p.ProcessName; } catch (InvalidOperationException) { continue; }	// ended since GetProcesses (Mono reads the name late)
+							oP = new CProc { Pid = pid, Name = sName, };
 							loCache.Add(oP);
 							string fileName = GetProcessFileName(oP);
 							try {

@@ -424,8 +424,9 @@ namespace WellaRex
           else
           {
             // Only the first thread's suspend count decides which label is shown; if the count
-            // cannot be read, the item is disabled.
-            bEnable = bGetSuspendCount( (uint)oProcClicked.Threads[ 0 ].Id, out int nCount );
+            // cannot be read, the item is disabled. Mono lists the threads without objects; its first
+            // (main) thread has the process's id.
+            bEnable = bGetSuspendCount( (uint)( oProcClicked.Threads[ 0 ]?.Id ?? oProcClicked.Id ), out int nCount );
             if( bEnable )
               fSuspend = nCount > 0; // 複数スレッドは非対応、1st だけを見る
           }
