@@ -52,7 +52,7 @@ namespace Tests
                 Console.WriteLine("ROWS " + string.Join("|", dg.Rows.Cast<DataGridViewRow>().Select(r => Ui.Get(r.HeaderCell.Value, "Name"))));
                 Console.WriteLine($"MODE {Ui.Get(f, "iMode")} {f.Text}\nWAIT {((NumericUpDown)Ui.Get(f, "nudWaitTime")).Value}"
                     + $" STANDBYWAIT {((int[])Ui.Get(f, "iWaitTime"))[0]} INTERVAL {((NumericUpDown)Ui.Get(f, "nudUpdateView")).Value}"
-                    + $" COMMAND {((TextBox)Ui.Get(f, "tbCommand")).Text}");
+                    + $" COMMAND {((TextBox)Ui.Get(f, "tbCommand")).Text} BATTERY {((CheckBox)Ui.Get(f, "cxNotBattery")).CheckState}");
                 var menu = (ContextMenuStrip)Ui.Get(f, "ctMenu");
                 menu.Show(Cursor.Position);
                 // Mono's PerformClick does not raise the menu's ItemClicked, which a click raises.
@@ -73,22 +73,24 @@ namespace Tests
         [Fact]
         public void J01_SingleInstanceMutexPriorityAndExit()
         {
-            var c = new Child().Run("StartTests.Probe", 60000, "-wait", "-s");
+            var c = new Child().Run("StartTests.Probe", 30000, "-wait", "-s");
             Assert.Contains("MUTEXFREE False PRIORITY High", c.Output);
             Assert.Equal(0, c.ExitCode);
             Assert.Contains("PowerUnregisterSuspendResumeNotification", c.Log);
             Assert.Contains("[Genaral]", c.Ini);
-            c = new Child().Run("StartTests.Probe", 60000, "-z", "-priority", "-s");
+            c = new Child().Run("StartTests.Probe", 30000, "-z", "-priority", "-s");
             Assert.Contains("MUTEXFREE True PRIORITY Normal", c.Output);
         }
 
         [Fact]
-        public void J02_ModeAndWaitOptionsAndUnknownOption()
+        public void J02_ModeWaitAndBatteryOptionsAndUnknownOption()
         {
-            var c = new Child().Run("StartTests.Probe", 60000, "-s", "-w", "5");
+            // -w before the mode option still sets that mode's wait; -b turns battery notices off.
+            var c = new Child { Env = { ["W32STUB_BATTERY"] = "50,online" } }.Run("StartTests.Probe", 30000, "-w", "5", "-s", "-b");
             Assert.Contains("MODE 0 スタンバイ", c.Output);
             Assert.Contains("WAIT 5 STANDBYWAIT 5", c.Output);
-            c = new Child { Env = { ["WR_DIALOG"] = "OK" } }.Run("StartTests.Probe", 60000, "-s", "-bogus");
+            Assert.Contains("BATTERY Checked", c.Output);
+            c = new Child { Env = { ["WR_DIALOG"] = "OK" } }.Run("StartTests.Probe", 30000, "-s", "-bogus");
             Assert.Contains("DIALOG MsgBoxA: 起動時の引数 -bogus は登録されていません。", c.Output);
             Assert.DoesNotContain("MODE", c.Output);
             Assert.Equal(1, c.ExitCode);
@@ -97,27 +99,37 @@ namespace Tests
         [Fact]
         public void J03_ModeDialogChoosesModeOrEnds()
         {
-            var c = new Child { Env = { ["WR_DIALOG"] = "再起動" } }.Run("StartTests.Probe", 60000);
+            var c = new Child { Env = { ["WR_DIALOG"] = "再起動" } }.Run("StartTests.Probe", 30000);
             Assert.Contains("DIALOG ufMode: ", c.Output);
             Assert.Contains("MODE 3 再起動", c.Output);
             string parent = c.Output.Split('\n').First(l => l.StartsWith("PARENT ")).Substring(7).Trim();
             Assert.Contains(parent, c.Output.Split('\n').First(l => l.StartsWith("ROWS ")));
-            c = new Child { Env = { ["WR_DIALOG"] = "-" } }.Run("StartTests.Probe", 60000);
+            // Closing the dialog without a choice ends the program without saving.
+            c = new Child { Env = { ["WR_DIALOG"] = "-" } }.Run("StartTests.Probe", 30000);
             Assert.Contains("DIALOG ufMode: ", c.Output);
             Assert.DoesNotContain("MODE", c.Output);
             Assert.Equal(0, c.ExitCode);
+            Assert.DoesNotContain("[Genaral]", c.Ini);
         }
 
         [Fact]
         public void J04_SettingsRoundTripThroughIniFile()
         {
-            var c = new Child().Run("StartTests.Change", 60000, "-s", "-w", "5");
+            var c = new Child().Run("StartTests.Change", 30000, "-s", "-w", "5");
             Assert.Contains("[Genaral]", c.Ini);
             Assert.Matches(@"\[Standby\]\r?\nCommand=echo wr", c.Ini);
             // Logoff shares the Standby section; the general section gives back Standby's wait and the interval.
-            c.Run("StartTests.Probe", 60000, "-l");
+            c.Run("StartTests.Probe", 30000, "-l");
             Assert.Contains("MODE 2 ログオフ", c.Output);
             Assert.Contains("STANDBYWAIT 5 INTERVAL 7.5 COMMAND echo wr", c.Output);
+            // A bad value is reported; continuing uses the default and the close writes it back.
+            string ini = Directory.GetFiles(c.Home, "*.ini", SearchOption.AllDirectories)[0];
+            File.WriteAllText(ini, File.ReadAllText(ini).Replace("Interval=7.5", "Interval=abc"));
+            c.Env["WR_DIALOG"] = "はい";
+            c.Run("StartTests.Probe", 30000, "-l");
+            Assert.Contains("[Genaral] Interval の記述は不正です。", c.Output);
+            Assert.Contains("INTERVAL 3 COMMAND echo wr", c.Output);
+            Assert.Contains("Interval=3", c.Ini);
         }
     }
 }

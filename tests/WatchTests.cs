@@ -2,20 +2,24 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using Library;
 using WellaRex;
 using Xunit;
 
 namespace Tests
 {
+    // Watch windows (J29) and their mail (J30), driven through the program's menus and watch windows.
     public class WatchTests
     {
-        // Opens the main window's context menu (no source control: the whole-window menu) and clicks the item.
+        // Opens the main window's context menu and raises a click on the item, as a user's click does.
         internal static void MenuClick(Form f, string text) => Ui.On(f, () => {
             var m = (ContextMenuStrip)Ui.Get(f, "ctMenu");
             m.Show(f, 5, 5);
-            Console.WriteLine("MENU " + Ui.Get(f, "eMenu") + ": " + string.Join("|", m.Items.OfType<ToolStripItem>().Select(i => i.Text)));
             var it = m.Items.OfType<ToolStripItem>().First(i => i.Text.StartsWith(text));
             Ui.Call(m, "OnItemClicked", new ToolStripItemClickedEventArgs(it));
             m.Close();
@@ -28,26 +32,54 @@ namespace Tests
             return false;
         }
 
-        static void SysCpu(Form f)
+        // Presses 開始 and answers OK to a question the watch may ask ("already over the level").
+        static void Start(ufWatch w)
+        {
+            w.BeginInvoke((Action)(() => Ui.Call(w, "btWatchClick", w, EventArgs.Empty)));
+            WaitFor(() => Ui.On(w, () => {
+                var mb = Application.OpenForms.OfType<MsgBoxA>().FirstOrDefault();
+                if (mb != null) { Console.WriteLine("ASKED " + mb.Controls.OfType<Label>().First().Text); mb.DialogResult = DialogResult.OK; }
+                return (bool)Ui.Get(w, "bMailSending") || Ui.Get(w, "StatusLog") != null && mb == null;
+            }), 3000);
+        }
+
+        static string Status(ufWatch w) => Ui.On(w, () => (string)Ui.Get(w, "StatusLog"));
+
+        static ufWatch OpenSysWatch(Form f)
         {
             Ui.On(f, () => Ui.Call(f, "ExtendActive", true));
-            Thread.Sleep(1500);
             MenuClick(f, ufWellaRex.csMenuWatchSys);
-            ufWatch w = ufWellaRex.oWatchSys;
+            return ufWellaRex.oWatchSys;
+        }
+
+        static void SysCpu(Form f)
+        {
+            ufWatch w = OpenSysWatch(f);
             string flag = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "cmd.flag");
             Ui.On(f, () => {
                 w.cmSys.SelectedIndex = (int)EWatchSys.Cpu;
                 w.tbLevel.Text = "50";
                 w.rbOver.Checked = true;
-                w.cxNotify.Checked = true;
-                w.cxCommand.Checked = true;
+                w.cxNotify.Checked = w.cxCommand.Checked = true;
                 w.tbCommand.Text = "touch " + flag;
-                Ui.Call(w, "btWatchClick", w, EventArgs.Empty);
             });
-            bool ok = WaitFor(() => File.Exists(flag), 15000);
-            Console.WriteLine("FLAG " + ok);
-            Console.WriteLine("LOG " + Ui.On(f, () => (string)Ui.Get(w, "StatusLog")));
+            Start(w);
+            Console.WriteLine("FLAG " + WaitFor(() => File.Exists(flag), 15000));
+            Console.WriteLine("STATUS " + Status(w));
             Ui.On(f, () => f.Close());
+        }
+
+        [Fact]
+        public void SystemCpuWatchFiresNotifyAndCommand()
+        {
+            var yes = Enumerable.Range(0, Environment.ProcessorCount).Select(_ => Process.Start(new ProcessStartInfo("sh", "-c \"exec yes > /dev/null\"") { UseShellExecute = false })).ToList();
+            try {
+                var c = new Child().Run("WatchTests.SysCpu", 60000, "-p", "-w", "0");
+                Assert.Contains("FLAG True", c.Output);
+                Assert.Matches("値がレベル以上になりました。[0-9.]+ %", c.Output);
+                Assert.Contains("通知しました。", c.Output);
+                Assert.Contains("コマンド起動。", c.Output);
+            } finally { yes.ForEach(p => { p.Kill(); p.Dispose(); }); }
         }
 
         static void ProcExit(Form f)
@@ -56,23 +88,18 @@ namespace Tests
             Ui.On(f, () => Ui.Call(f, "ExtendActive", true));
             WaitFor(() => Ui.On(f, () => ufWellaRex.loActive.Exists(a => a.Pid.Pids.Contains(pid))), 10000);
             Ui.On(f, () => {
-                var dg = (DataGridView)Ui.Get(f, "dgActive");
-                dg.ClearSelection();
+                ((DataGridView)Ui.Get(f, "dgActive")).ClearSelection();
                 ufWellaRex.loActive.Find(a => a.Pid.Pids.Contains(pid)).DgvRow.Selected = true;
-                ((Button)Ui.Get(f, "btWatchProc")).PerformClick();
+                ((Button)Ui.Get(f, "btWatchProc")).PerformClick();      // 監視 in extended mode opens the process watch
             });
             ufWatch w = ufWellaRex.oWatchProc;
             Ui.On(f, () => {
                 Console.WriteLine("OBJ " + w.laObject.Text);
-                w.cxWatchExit.Checked = true;
-                w.cxNotify.Checked = true;
-                w.cxShutdown.Checked = true;
-                Ui.Call(w, "btWatchClick", w, EventArgs.Empty);
+                w.cxWatchExit.Checked = w.cxNotify.Checked = w.cxShutdown.Checked = true;
             });
-            Console.WriteLine("LOG " + Ui.On(f, () => (string)Ui.Get(w, "StatusLog")));
-            WaitFor(() => File.Exists(Environment.GetEnvironmentVariable("W32STUB_LOG")) && File.ReadAllText(Environment.GetEnvironmentVariable("W32STUB_LOG")).Contains("ExitWindows"), 20000);
-            Console.WriteLine("LOG " + Ui.On(f, () => (string)Ui.Get(w, "StatusLog")));
-            Environment.Exit(0);
+            Start(w);
+            Console.WriteLine("STATUS " + Status(w));
+            Thread.Sleep(20000);    // the power action closes the program
         }
 
         [Fact]
@@ -82,23 +109,108 @@ namespace Tests
             string exe = Path.Combine(c.Home, "tgsleep");
             File.Copy("/bin/sleep", exe);
             Process.Start("chmod", "+x " + exe).WaitForExit();
-            using (var p = Process.Start(exe, "4")) {
+            using (var p = Process.Start(exe, "3")) {
                 c.Env["WR_PID"] = p.Id.ToString();
-                c.Run("WatchTests.ProcExit", 60000, "-s", "-w", "0");
+                c.Run("WatchTests.ProcExit", 40000, "-p", "-w", "0");
+                Assert.Contains("OBJ " + p.Id + " tgsleep", c.Output);
             }
-            Console.WriteLine(c.Output);
-            Console.WriteLine(c.Log);
+            Assert.Contains("プロセスの終了を監視しています。", c.Output);
+            Assert.Contains("ExitWindowsEx(0x8,", c.Log);     // EWX_POWEROFF for -p
+        }
+
+        // A small SMTP server on 127.0.0.1 that takes every message (AUTH LOGIN/PLAIN accepted) and keeps the dialogue.
+        sealed class SmtpSink : IDisposable
+        {
+            readonly TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            readonly StringBuilder got = new StringBuilder();
+            internal int Port => ((IPEndPoint)l.LocalEndpoint).Port;
+            internal string Got { get { lock (got) return got.ToString(); } }
+            internal SmtpSink() { l.Start(); new Thread(Serve) { IsBackground = true }.Start(); }
+            public void Dispose() => l.Stop();
+            void Serve()
+            {
+                try {
+                    while (true)
+                        using (var c = l.AcceptTcpClient()) using (var s = c.GetStream()) {
+                            c.ReceiveTimeout = 20000;
+                            var r = new StreamReader(s, Encoding.UTF8);
+                            var w = new StreamWriter(s, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
+                            w.WriteLine("220 sink");
+                            bool data = false; int auth = 0; string line;
+                            while ((line = r.ReadLine()) != null) {
+                                lock (got) got.AppendLine(line);
+                                string u = line.ToUpperInvariant();
+                                if (data) { if (line == ".") { data = false; w.WriteLine("250 ok"); } }
+                                else if (auth > 0) w.WriteLine(auth++ == 1 ? "334 UGFzc3dvcmQ6" : "235 ok");
+                                else if (u.StartsWith("EHLO")) w.WriteLine("250-sink\r\n250 AUTH LOGIN PLAIN");
+                                else if (u.StartsWith("AUTH LOGIN")) { auth = 1; w.WriteLine("334 VXNlcm5hbWU6"); }
+                                else if (u.StartsWith("AUTH PLAIN")) w.WriteLine("235 ok");
+                                else if (u == "DATA") { data = true; w.WriteLine("354 go"); }
+                                else if (u == "QUIT") { w.WriteLine("221 bye"); break; }
+                                else w.WriteLine("250 ok");
+                                if (auth > 2) auth = 0;
+                            }
+                        }
+                } catch (Exception) { }     // listener stopped
+            }
+        }
+
+        // First run: the mail settings are entered; second run (same HOME): they come back from the settings file.
+        static void Mail(Form f)
+        {
+            Application.ThreadException += (s, e) => Console.WriteLine("EXC " + e.Exception);
+            ufWatch w = OpenSysWatch(f);
+            bool first = Environment.GetEnvironmentVariable("WR_SMTP") != null;
+            Ui.On(f, () => {
+                if (first) {
+                    w.cmSys.SelectedIndex = (int)EWatchSys.Process;
+                    w.tbLevel.Text = "1";
+                    w.rbOver.Checked = true;
+                    w.cxNotify.Checked = false;
+                    w.cxMail.Checked = true;
+                    w.tbServer.Text = "127.0.0.1";
+                    w.tbPort.Text = Environment.GetEnvironmentVariable("WR_SMTP");
+                    w.cxUseTls.Checked = false;
+                    w.rbCreUser.Checked = true;
+                    w.tbUser.Text = "tg";
+                    w.tbPass.Text = "s3cr3t!";
+                    w.tbMailTo.Text = "to@example.test; bcc@example.test";
+                    w.cmBody.SelectedIndex = int.Parse(Environment.GetEnvironmentVariable("WR_BODY") ?? "5");
+                }
+                Console.WriteLine($"MAILSTG {w.tbServer.Text}:{w.tbPort.Text} {w.tbUser.Text}/{w.tbPass.Text} {w.tbMailTo.Text} {w.cmBody.SelectedIndex}");
+            });
+            Thread.Sleep(3000);
+            Ui.On(f, () => { try { Ui.Call(w, "ChartDataString", false); } catch (Exception e) { Console.WriteLine("EXC " + e.InnerException); } });
+            Start(w);
+            WaitFor(() => Status(w).Contains("メール送信終了") || Status(w).Contains("エラー"), 15000);
+            Console.WriteLine("STATUS " + Status(w));
+            Ui.On(f, () => Console.WriteLine($"DBG listing={Ui.Get(f, "bUpdateListing")} dtExec={Ui.Get(w, "dtExec")} sending={Ui.Get(w, "bMailSending")} st={ufWellaRex.eWatchState} exe={w.oWatchStg.Exe} body={w.oWatchStg.Mail.Body} wait={((NumericUpDown)Ui.Get(f, "nudWaitTime")).Value}"));
+            Ui.On(f, () => { foreach (Form o in Application.OpenForms) Console.WriteLine("FORM " + o.GetType() + " " + o.Text + " " + string.Join("|", o.Controls.OfType<Control>().Select(x => x.Text))); });
+            Ui.On(f, () => f.Close());
         }
 
         [Fact]
-        public void SystemCpuWatchFiresNotifyAndCommand()
+        public void MailGoesToTheServerSetAndItsSettingsSurviveRestart()
         {
-            var yes = Enumerable.Range(0, Environment.ProcessorCount).Select(_ => Process.Start(new ProcessStartInfo("sh", "-c \"exec yes > /dev/null\"") { UseShellExecute = false })).ToList();
-            try {
-                var c = new Child().Run("WatchTests.SysCpu", 60000, "-s", "-w", "0");
-                Console.WriteLine(c.Output);
-                Assert.Contains("FLAG True", c.Output);
-            } finally { yes.ForEach(p => { p.Kill(); p.Dispose(); }); }
+            using (var sink = new SmtpSink()) {
+                var c = new Child();
+                c.Env["WR_SMTP"] = sink.Port.ToString(); c.Env["WR_BODY"] = Environment.GetEnvironmentVariable("WR_BODY") ?? "5";
+                c.Run("WatchTests.Mail", 40000, "-p", "-w", "0");
+                Console.WriteLine(c.Output + "\nSINK\n" + sink.Got);
+                Assert.Contains("メール送信終了", c.Output);
+                string m = sink.Got;
+                Assert.Contains("RCPT TO:<to@example.test>", m);
+                Assert.Contains("RCPT TO:<bcc@example.test>", m);
+                Assert.Contains(Convert.ToBase64String(Encoding.UTF8.GetBytes("s3cr3t!")), m);
+                foreach (string a in new[] { "D", "P", "W" })       // value data, process list, window image
+                    Assert.Matches("name=\"?" + a + "[0-9]{10}\\.(txt|png)", m);
+                Assert.DoesNotContain("s3cr3t", c.Ini);
+                c.Env.Remove("WR_SMTP");
+                c.Run("WatchTests.Mail", 40000, "-p", "-w", "0");
+                Assert.Contains($"MAILSTG 127.0.0.1:{sink.Port} tg/s3cr3t! to@example.test; bcc@example.test 5", c.Output);
+                Assert.Contains("メール送信終了", c.Output);
+                Assert.Equal(2, sink.Got.Split('\n').Count(l => l.StartsWith("DATA")));
+            }
         }
     }
 }

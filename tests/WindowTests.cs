@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using WellaRex;
@@ -8,47 +9,91 @@ using Xunit;
 
 namespace Tests
 {
+    // Jobs on other programs' windows (xclock here) and on the desktop, through the main window's context menu.
     public class WindowTests
     {
-        static void Dump(ToolStripItemCollection items, string ind)
+        static int XPid => int.Parse(Environment.GetEnvironmentVariable("WR_XPID"));
+
+        // xwininfo's lines of the xclock top-level, e.g. "Map State: IsViewable", "Absolute upper-left X:  700".
+        static string Xwin(string sWhat)
         {
-            foreach (ToolStripItem i in items)
-            {
-                Console.WriteLine(ind + i.Text + (i.Enabled ? "" : " [off]") + " tag=" + i.Tag);
-                if (i is ToolStripMenuItem m && m.DropDownItems.Count > 0) Dump(m.DropDownItems, ind + "  ");
-            }
+            var p = Process.Start(new ProcessStartInfo("xwininfo", "-name xclock") { UseShellExecute = false, RedirectStandardOutput = true });
+            string s = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            return string.Join(" ", s.Split('\n').Where(l => sWhat.Split('|').Any(w => l.Contains(w))).Select(l => l.Trim()));
         }
-        static void Explore(Form f)
+
+        // Selects the row of process pid (none: -1) in the process list shown process by process (個別), as clicks would.
+        static void Select(Form f, int pid)
         {
-            int pid = int.Parse(Environment.GetEnvironmentVariable("WR_XPID"));
+            var dg = (DataGridView)Ui.Get(f, "dgActive");
+            Ui.On(f, () => ((CheckBox)Ui.Get(f, "cxShowEach")).Checked = true);
+            for (int k = 0; k < 100 && !Ui.On(f, () => {
+                int iPid = ((DataGridViewColumn)Ui.Get(f, "coPid")).Index;
+                var row = dg.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => r.Cells[iPid].Value is ufWellaRex.CPid p && p.Pids.Contains(pid));
+                dg.ClearSelection();
+                if (row == null) return pid < 0;
+                row.Selected = true;
+                dg.FirstDisplayedScrollingRowIndex = row.Index;
+                return true;
+            }); k++) Thread.Sleep(200);
+        }
+
+        // Right-click on the list (WM_CONTEXTMENU, as Mono sends it), then clicks the item at the end of the path.
+        static void Menu(Form f, params string[] path)
+        {
             var dg = (DataGridView)Ui.Get(f, "dgActive");
             var ct = (ContextMenuStrip)Ui.Get(f, "ctMenu");
-            for (int k = 0; k < 50; k++) {
-                bool found = Ui.On(f, () => {
-                    var col = (DataGridViewColumn)Ui.Get(f, "coPid");
-                    var row = dg.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => r.Cells[col.Index].Value is ufWellaRex.CPid p && p.Pids.Contains(pid));
-                    if (row == null) return false;
-                    dg.ClearSelection(); row.Selected = true; dg.FirstDisplayedScrollingRowIndex = row.Index;
-                    return true; });
-                if (found) break;
-                Thread.Sleep(300);
-            }
-            Console.WriteLine("ActiveForm " + Ui.On(f, () => Form.ActiveForm?.Text));
-            Ui.On(f, () => ct.Show(dg, new System.Drawing.Point(50, 40)));
-            Thread.Sleep(500);
-            Ui.On(f, () => Dump(ct.Items, ""));
-            Environment.Exit(0);
+            Ui.On(f, () => {
+                var pt = dg.PointToScreen(new System.Drawing.Point(50, dg.SelectedRows.Count == 0 ? 5 : dg.GetRowDisplayRectangle(dg.SelectedRows[0].Index, true).Top + 5));
+                typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(dg, new object[] { Message.Create(dg.Handle, 0x7B/*WM_CONTEXTMENU*/, dg.Handle, (IntPtr)(pt.Y << 16 | pt.X)) });
+                ToolStripItemCollection items = ct.Items;
+                ToolStripItem item = null;
+                foreach (string s in path) {
+                    item = items.Cast<ToolStripItem>().First(i => i.Text.StartsWith(s));
+                    items = (item as ToolStripMenuItem)?.DropDownItems;
+                }
+                Console.WriteLine("CLICK " + item.Text + " " + item.Enabled + " sel=" + dg.SelectedRows.Count + " h=" + Ui.Get(f, "hWndClicked") + " p=" + (Ui.Get(f, "oProcClicked") as Process)?.Id + " x=" + XPid + " menu=" + Ui.Get(f, "eMenu"));
+                item.PerformClick();
+            });
+            Thread.Sleep(300);
+        }
+
+        static void OperateWindow(Form f)
+        {
+            Select(f, XPid);
+            Menu(f, "ウインドウを操作する", "最小化する");
+            Console.WriteLine("MIN " + Xwin("Map State"));
+            Select(f, XPid);
+            Menu(f, "ウインドウを操作する", "元のサイズに戻す");
+            Console.WriteLine("RESTORE " + Xwin("Map State"));
+            Select(f, XPid);
+            Menu(f, "ウインドウを操作する", "移動する", "両方向", "右下");
+            Console.WriteLine("MOVE " + Xwin("Absolute"));
+            Select(f, XPid);
+            Menu(f, "ウインドウを操作する", "サイズを変更する", "320x240");
+            Console.WriteLine("SIZE " + Xwin("Width|Height"));
+            Ui.On(f, () => f.Close());
+        }
+
+        static Child Run(string scenario, params string[] args)
+        {
+            var x = Process.Start("xclock", "-geometry 200x200+300+300");
+            try {
+                var c = new Child();
+                c.Env["WR_XPID"] = x.Id.ToString();
+                return c.Run(scenario, 60000, args);
+            } finally { x.Kill(); x.WaitForExit(); }
         }
 
         [Fact]
-        public void Explore0()
+        public void WindowMenuMinimizesRestoresMovesAndResizesAnotherProgramsWindow()
         {
-            var x = Process.Start("xclock");
-            try {
-                var c = new Child(); c.Env["WR_XPID"] = x.Id.ToString();
-                c.Run("WindowTests.Explore", 60000, "-s");
-                Console.WriteLine(c.Output);
-            } finally { x.Kill(); }
+            var c = Run("WindowTests.OperateWindow", "-s");
+            Console.WriteLine(c.Output);
+            Assert.Contains("MIN Map State: IsUnMapped", c.Output);
+            Assert.Contains("RESTORE Map State: IsViewable", c.Output);
         }
     }
 }

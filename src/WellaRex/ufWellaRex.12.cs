@@ -377,7 +377,7 @@ namespace WellaRex
 
             ReadIniReproduce(false, true);
             EnableControl();
-            SetWaitTime(iWaitTime[iMode]);
+            SetWaitTime(iArgWaitTime >= 0 ? iArgWaitTime : iWaitTime[iMode]);
 
             nUpdateInterval = (int)(nudUpdateView.Value * 1000);
             if (bExtendActive && bShowChart)

@@ -472,9 +472,9 @@ namespace WellaRex
                 }
             }
 
-            // The checkbox state combines two flags: NotBattery without resume gives Checked,
-            // neither gives Indeterminate, and any case with resume on gives Unchecked.
-            CheckState csNotBattery = bNotBattery && !bBattResume ? CheckState.Checked
+            // The checkbox state combines two flags: NotBattery (also from -b) gives Checked,
+            // neither gives Indeterminate, and resume alone gives Unchecked.
+            CheckState csNotBattery = bNotBattery ? CheckState.Checked
                                 : !bNotBattery && !bBattResume ? CheckState.Indeterminate
                                 : CheckState.Unchecked;
 

@@ -5,6 +5,8 @@ namespace WellaRex
 {
     partial class ufWellaRex
     {
+        private int iArgWaitTime = -1;  // -w の秒数（モード指定より前でも Load で反映する）
+
         private bool bGetArguments( ref string sError )
         {
             string[] Args = Environment.GetCommandLineArgs();
@@ -44,6 +46,7 @@ namespace WellaRex
                             if ( dTmp >= nudWaitTime.Minimum && dTmp <= nudWaitTime.Maximum )
                             {
                                 nudWaitTime.Value = dTmp;
+                                iArgWaitTime = (int)dTmp;
                             }
                             bErr = false;
                         }

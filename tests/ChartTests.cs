@@ -1,0 +1,99 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using WellaRex;
+using Xunit;
+using static Tests.WatchTests;
+
+namespace Tests
+{
+    // Chart jobs J23-J28: main-window charts, chart menu, 拡張 menu, system status panel, statistics and
+    // frequency analysis, monitor windows. Menus are opened on their real source controls and clicked.
+    public class ChartTests
+    {
+        static ufWellaRex W => (ufWellaRex)WellaRex.WellaRex.oUfWellaRex;
+
+        // Opens the main context menu as a right-click on src does: Mono's Show(control, point) leaves SourceControl unset.
+        static ContextMenuStrip Menu(Control src) { var m = (ContextMenuStrip)Ui.Get(W, "ctMenu");
+            Ui.Call(m, "SetSourceControl", src); m.Show(src, new Point(5, 5)); return m; }
+        static ToolStripItem Item(ToolStrip s, string t) => s.Items.OfType<ToolStripItem>().FirstOrDefault(i => i.Text.StartsWith(t))
+            ?? throw new Exception($"no {t} in {Ui.Get(W, "eMenu")}: " + string.Join("|", s.Items.OfType<ToolStripItem>().Select(i => i.Text)));
+        static void Click(ToolStrip s, params string[] path)
+        {
+            for (int i = 0; i < path.Length - 1; i++) s = ((ToolStripMenuItem)Item(s, path[i])).DropDown;
+            Ui.Call(s, "OnItemClicked", new ToolStripItemClickedEventArgs(Item(s, path[path.Length - 1])));
+        }
+        static void MenuClick(Control src, params string[] path) { var m = Menu(src); Click(m, path); m.Close(); }
+
+        // Holds Shift/Ctrl for Control.ModifierKeys as the X11 keyboard state does while a key is down.
+        static void Mods(Keys k)
+        {
+            const BindingFlags bf = BindingFlags.Static | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+            var drv = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetField("driver", bf).GetValue(null);
+            var kb = drv.GetType().GetField("Keyboard", bf).GetValue(drv);
+            var t = (byte[])kb.GetType().GetField("key_state_table", bf).GetValue(kb);
+            t[0x10] = (byte)((k & Keys.Shift) != 0 ? 0x80 : 0);
+            t[0x11] = (byte)((k & Keys.Control) != 0 ? 0x80 : 0);
+        }
+
+        // 拡張 on as a click on its check box, with a short refresh interval.
+        static void Extend(Form f)
+        {
+            Ui.On(f, () => { ((NumericUpDown)Ui.Get(f, "nudUpdateView")).Value = 0.5m; ((CheckBox)Ui.Get(f, "cxExtend")).Checked = true; });
+            WaitFor(() => Ui.On(f, () => ufWellaRex.chartCpu.DataCount >= 4), 15000);
+        }
+
+        static Child RunWithLoad(string scenario, params string[] args)
+        {
+            var yes = Process.Start(new ProcessStartInfo("sh", "-c \"exec yes > /dev/null\"") { UseShellExecute = false });
+            try {
+                var c = new Child().Run(scenario, 60000, args.Length == 0 ? new[] { "-s" } : args);
+                Console.WriteLine(c.Output);
+                Assert.DoesNotContain("SCENARIO-ERROR", c.Output);
+                return c;
+            } finally { yes.Kill(); yes.Dispose(); }
+        }
+
+        // J23: the CPU chart takes the load; the right chart of the main window switches to ディスク and ネット;
+        // double-click sorts the list by the chart's column; middle-click at the top raises the scale.
+        static void MainCharts(Form f)
+        {
+            Extend(f);
+            Ui.On(f, () => MenuClick(ufWellaRex.oSysState.pnCpu, "システム状況パネルを表示する"));
+            Thread.Sleep(1500);
+            Ui.On(f, () => {
+                var c = ufWellaRex.chartCpu; var d = c.GetData(0);
+                Console.WriteLine($"CPU {d.Value0 + d.Value1:0} N {c.DataCount} PANEL {ufWellaRex.oSysState.Visible} ON {c.cntrl == Ui.Get(f, "pnCpu")}");
+                var pn = (Panel)Ui.Get(f, "pnRight");
+                foreach (var (t, ch) in new[] { ("ディスクを表示する", ufWellaRex.chartDisk), ("ネットを表示する", ufWellaRex.chartNet) }) {
+                    MenuClick(pn, t);
+                    Console.WriteLine($"RIGHT {t} {Ui.Get(f, "chartRight") == ch} {ch.cntrl == pn && pn.Visible && ch.Enabled}");
+                }
+                f.Activate();
+                W.PanelDoubleClick(pn, EventArgs.Empty);
+                Console.WriteLine("SORT " + ((DataGridView)Ui.Get(f, "dgActive")).Columns[(int)Ui.Get(f, "iSortActive")].Name);
+                int ix = c.ScaleIndex = 3;
+                Ui.Call(f, "PanelMouseUp", Ui.Get(f, "pnCpu"), new MouseEventArgs(MouseButtons.Middle, 1, 5, 1, 0));
+                Console.WriteLine($"SCALE {ix}->{c.ScaleIndex} {c.ScaleMax}");
+                f.Close();
+            });
+        }
+
+        [Fact]
+        public void J23_MainChartsFollowLoadAndSwitch()
+        {
+            var o = RunWithLoad("ChartTests.MainCharts").Output;
+            int cpu = int.Parse(o.Split(new[] { "CPU " }, StringSplitOptions.None)[1].Split(' ')[0]);
+            Assert.True(cpu >= 100 / Environment.ProcessorCount / 2, o);
+            Assert.Contains("PANEL False ON True", o);
+            Assert.Contains("RIGHT ディスクを表示する True True", o);
+            Assert.Contains("RIGHT ネットを表示する True True", o);
+            Assert.Contains("SORT coNetTotalDelta", o);
+            Assert.Contains("SCALE 3->4 20", o);
+        }
+    }
+}
