@@ -479,10 +479,16 @@ BOOL ShowWindowAsync(HANDLE h, int cmd) {
     if (r) show(w, cmd), r = !xw_err;
     XRET(r);
 }
+/* Sizes given include the border (as GetWindowRect's); X sizes exclude it. */
+static int bw(Window f) { XWindowAttributes a; return XGetWindowAttributes(D, f, &a) ? a.border_width : 0; }
 BOOL MoveWindow(HANDLE h, int x, int y, int cx, int cy, BOOL repaint) {
     Window w;
     BOOL ok = xw_lock() && (w = xw_win(h));
-    if (ok) XMoveResizeWindow(D, xw_frame(w), x, y, cx > 0 ? cx : 1, cy > 0 ? cy : 1), ok = xw_sync();
+    if (ok) {
+        Window f = xw_frame(w);
+        int b = 2 * bw(f);
+        XMoveResizeWindow(D, f, x, y, cx > b ? cx - b : 1, cy > b ? cy - b : 1), ok = xw_sync();
+    }
     XRET(ok);
 }
 /* hWndInsertAfter: HWND_TOP 0 raise, HWND_BOTTOM 1 lower, HWND_TOPMOST -1 / NOTOPMOST -2 (_NET_WM_STATE_ABOVE),
@@ -493,7 +499,8 @@ BOOL SetWindowPos(HANDLE h, HANDLE after, int x, int y, int cx, int cy, UINT fl)
     intptr_t z = (intptr_t)after;
     if (xw_lock() && (w = xw_win(h)) && (fl & 4 || z <= 1 || (s = xw_win(after)))) {
         Window f = xw_frame(w);
-        XWindowChanges c = { .x = x, .y = y, .width = cx > 0 ? cx : 1, .height = cy > 0 ? cy : 1, .stack_mode = z == 1 || s ? Below : Above };
+        int b = 2 * bw(f);
+        XWindowChanges c = { .x = x, .y = y, .width = cx > b ? cx - b : 1, .height = cy > b ? cy - b : 1, .stack_mode = z == 1 || s ? Below : Above };
         unsigned m = (fl & 2 ? 0 : CWX | CWY) | (fl & 1 ? 0 : CWWidth | CWHeight);
         if (!(fl & 4)) {                                    /* SWP_NOZORDER */
             if (z == -1 || z == -2) netstate(f, "_NET_WM_STATE_ABOVE", NULL, z == -1);

@@ -25,7 +25,11 @@ namespace Tests
         static void Click(ToolStrip s, params string[] path)
         {
             for (int i = 0; i < path.Length - 1; i++) s = ((ToolStripMenuItem)Item(s, path[i])).DropDown;
-            Ui.Call(s, "OnItemClicked", new ToolStripItemClickedEventArgs(Item(s, path[path.Length - 1])));
+            // A mouse-up on an item raises its strip's ItemClicked, then the item's click raises its parent's DropDownItemClicked.
+            var it = Item(s, path[path.Length - 1]);
+            if (!it.Enabled) throw new Exception("disabled " + it.Text);
+            Ui.Call(s, "OnItemClicked", new ToolStripItemClickedEventArgs(it));
+            it.PerformClick();
         }
         static void MenuClick(Control src, params string[] path) { var m = Menu(src); Click(m, path); m.Close(); }
 
@@ -94,6 +98,48 @@ namespace Tests
             Assert.Contains("RIGHT ネットを表示する True True", o);
             Assert.Contains("SORT coNetTotalDelta", o);
             Assert.Contains("SCALE 3->4 20", o);
+        }
+
+        // J24: the chart menu of the status panel: hide a chart, move one in the display order, log scale with a
+        // chosen maximum, manual scale with a chosen step, copy the values.
+        static void ChartMenu(Form f)
+        {
+            Extend(f);
+            var s = ufWellaRex.oSysState;
+            Ui.On(f, () => {
+                MenuClick(s.pnCpu, "メモリーを表示する");
+                Console.WriteLine($"PHYS {(s.Chart & EChart.Phys) != 0} {s.pnPhys.Visible}");
+                { var m = Menu(s.pnNet); var o = (ToolStripMenuItem)Item(m, "ネットグラフ表示順"); Console.WriteLine("DBG " + o.Tag + " " + string.Join("|", o.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text + ":" + i.Tag + ":" + i.Enabled))); 
+                  var ev = (System.ComponentModel.EventHandlerList)Ui.Get(o, "Events"); var key = typeof(ToolStripDropDownItem).GetField("DropDownItemClickedEvent", BindingFlags.Static|BindingFlags.NonPublic).GetValue(null);
+                  var dl = ev[key]; Console.WriteLine("DBG2 " + dl?.GetInvocationList().Length);
+                  try { dl.DynamicInvoke(o, new ToolStripItemClickedEventArgs(o.DropDownItems[0])); } catch (Exception e) { Console.WriteLine("DBG3 " + e.InnerException); }
+                  m.Close(); }
+                MenuClick(s.pnNet, "ネットグラフ表示順", "CPU");
+                Console.WriteLine($"ORDER {string.Join(",", ufWellaRex.CSysState.Order)} NETLEFT {s.pnNet.Left < s.pnCpu.Left}");
+                var n = ufWellaRex.chartNet;
+                MenuClick(s.pnNet, "ネットグラフのスケール", "対数で表示する");
+                MenuClick(s.pnNet, "ネットグラフのスケール", "最大", "1E10");
+                Console.WriteLine($"LOG {n.ScaleLog} {n.ScaleLogMin}-{n.ScaleLogMax} DIV {n.ScaleDiv}");
+                var d = ufWellaRex.chartDisk;
+                MenuClick(s.pnDisk, "ディスクグラフのスケール", "スケールを手動にする");
+                MenuClick(s.pnDisk, "ディスクグラフのスケール", "1 MB/s");
+                Console.WriteLine($"MANUAL {d.ScaleMode} {d.ScaleMax}");
+                MenuClick(s.pnCpu, "CPU グラフの値をコピーする");
+                var lines = Clipboard.GetText().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                Console.WriteLine($"COPY {lines.Length - 1 == Math.Min(ufWellaRex.chartCpu.DataCount, ufWellaRex.chartCpu.cWidth)} {lines.Last()}");
+                f.Close();
+            });
+        }
+
+        [Fact]
+        public void J24_ChartMenuShowOrderScaleCopy()
+        {
+            var o = RunWithLoad("ChartTests.ChartMenu").Output;
+            Assert.Contains("PHYS False False", o);
+            Assert.Contains("ORDER 1,2,3,4,5,0 NETLEFT True", o);
+            Assert.Contains("LOG True 3-10 DIV 7", o);
+            Assert.Contains("MANUAL Manual 1048576", o);
+            Assert.Contains("COPY True CPU [%]、最小", o);
         }
     }
 }

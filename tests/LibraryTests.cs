@@ -201,10 +201,9 @@ namespace Tests
             string log = Path.GetTempFileName();
             Environment.SetEnvironmentVariable("W32STUB_LOG", log);
             try {
-                int calls = 0;
-                MouseHook.SetHook((int m, ref Win32Api.W32.MSLLHOOKSTRUCT t) => calls++, MouseHook.EEvent.Move);
+                MouseHook.SetHook((int m, ref Win32Api.W32.MSLLHOOKSTRUCT t) => { }, MouseHook.EEvent.Move);
                 IntPtr id = MouseHook.HookId;
-                MouseHook.SetHook((int m, ref Win32Api.W32.MSLLHOOKSTRUCT t) => calls++, MouseHook.EEvent.Move | MouseHook.EEvent.Wheel);
+                MouseHook.SetHook((int m, ref Win32Api.W32.MSLLHOOKSTRUCT t) => { }, MouseHook.EEvent.Move | MouseHook.EEvent.Wheel);
                 Assert.True(id != IntPtr.Zero && MouseHook.HookId == id && MouseHook.Event == (MouseHook.EEvent.Move | MouseHook.EEvent.Wheel));
                 MouseHook.Unhook();
                 MouseHook.Unhook();

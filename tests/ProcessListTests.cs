@@ -43,6 +43,24 @@ namespace Tests
             Environment.Exit(0);
         }
 
+        static void CopyProbe(Form f)
+        {
+            int pid = int.Parse(Environment.GetEnvironmentVariable("WR_PID"));
+            var row = Row(f, pid);
+            Ui.On(f, () => Ui.Call(f, "DgActiveSelectSingleRow", row));
+            Ui.On(f, () => Ui.Call(f, "CopyToClipboard", true));
+            Console.WriteLine("CLIP " + Ui.On(f, () => Clipboard.GetText()));
+            Thread.Sleep(15000);
+            Environment.Exit(0);
+        }
+
+        static void SelProbe(Form f)
+        {
+            Ui.On(f, () => { ((CheckBox)Ui.Get(f, "cxExtend")).Checked = true; f.Bounds = new System.Drawing.Rectangle(0, 0, 1250, 650); });
+            for (int i = 0; i < 40; i++) { Thread.Sleep(500); Console.WriteLine("SEL " + Ui.On(f, () => string.Join(",", Dg(f).SelectedRows.Cast<DataGridViewRow>().Select(r => r.HeaderCell.Value + "/" + r.Index)) + " mode=" + Dg(f).SelectionMode + " cur=" + Dg(f).CurrentCell?.RowIndex)); }
+            Environment.Exit(0);
+        }
+
         static void NetProbe(Form f)
         {
             int me = Process.GetCurrentProcess().Id;

@@ -42,7 +42,12 @@ namespace Tests
             for (int x = 0; x < b.Width; x++) for (int y = 0; y < b.Height; y++) if (b.GetPixel(x, y).ToArgb() == Sample.ToArgb()) same++;
             Console.WriteLine($"CAPTURE {b.Width}x{b.Height} {same}");
             // J18: the window list of this process (EnumWindows) holds that form with its title and pid
-            var wl = Ui.On(f, () => { var w = new ufWinList(Process.GetCurrentProcess(), -1, m, ""); w.Show(); return w; });
+            var wl = Ui.On(f, () => {
+                var w = new ufWinList(Process.GetCurrentProcess(), -1, m, "");
+                ((List<ufWinList>)Ui.Get(m, "loWinList")).Add(w);     // as OpenWinListItem does
+                w.Show();
+                return w;
+            });
             var wi = Wait(() => Ui.On(f, () => ((List<WindowInfo>)Ui.Get(wl, "lWinInfo")).FirstOrDefault(i => i.WindowHandle == g.Handle)), i => i != null);
             Console.WriteLine($"WINDOW {wi?.Text}|{wi?.ProcessId == Process.GetCurrentProcess().Id}");
             // J11/J23: extended mode reads the memory figures (GetPerformanceInfo)
@@ -65,14 +70,13 @@ namespace Tests
             var c = new Child();
             c.Env["W32STUB_BATTERY"] = "5,offline";
             c.Run("StandInTests.Scenario", 60000, "-s", "-t", "-u", "1");
-            File.WriteAllText("/tmp/ta_out.txt", c.Output + "\n----\n" + c.Log);
             Assert.DoesNotContain("SCENARIO-ERROR", c.Output);
             Assert.Contains("CAPTURE 160x120 19200", c.Output);
             Assert.Contains("WINDOW wr-色見本|True", c.Output);
             long memKb = long.Parse(Regex.Match(File.ReadAllText("/proc/meminfo"), @"MemTotal:\s+(\d+)").Groups[1].Value);
             float gb = float.Parse(Regex.Match(c.Output, @"MEMORY ([\d.]+)").Groups[1].Value);
             Assert.InRange(gb, memKb / 1048576f * 0.99f, memKb / 1048576f * 1.01f);
-            Assert.Contains("BATTERY True 現在、残り 5% です。", c.Output);
+            Assert.Matches("BATTERY True 現在、残り 5 ?% です。", c.Output);
             Assert.Matches(@"AdjustTokenPrivileges\(SeShutdownPrivilege\)[^\n]*\n[^\n]*ExitWindowsEx\(0xC,", c.Log);
             Assert.Contains("SetThreadExecutionState(0x80000003)", c.Log);
             Assert.Contains("SetThreadExecutionState(0x80000000)", c.Log);

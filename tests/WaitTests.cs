@@ -310,12 +310,16 @@ namespace Tests
             Assert.Matches(@"\[Shutdown\][^\[]*\nShu000=[^,]+,tcwait," + Path.Combine(c.Home, "tcwait"), c.Ini.Replace("\r", ""));
         }
 
-        // J32: below the threshold on battery the warning window opens; a resume on battery opens the notice.
+        // J32: on battery the warning window opens once the level is at or below the threshold (15 -> 20 %); a
+        // resume on battery opens the notice.
         static void Battery(Form f)
         {
             var w = (ufWellaRex)f;
+            Thread.Sleep(1500);
+            Say("AT15", Ui.On(f, () => w.oBattery.Visible));
+            Ui.On(f, () => G<NumericUpDown>(f, "nudBattery").Value = 20);
             Until(() => Ui.On(f, () => w.oBattery.Visible), 5000);
-            Say("LOW", Ui.On(f, () => $"{w.oBattery.Visible} {w.oBattery.laDetected.Text} {w.oBattery.laStatus.Text}"));
+            Say("AT20", Ui.On(f, () => $"{w.oBattery.Visible} {w.oBattery.laDetected.Text} {w.oBattery.laStatus.Text}"));
             Process.Start("kill", "-USR1 " + Process.GetCurrentProcess().Id).WaitForExit();
             Until(() => Ui.On(f, () => w.oBattResume.Visible), 5000);
             Say("RESUME", Ui.On(f, () => $"{w.oBattResume.Visible} {w.oBattResume.laRemain.Text}"));
@@ -325,10 +329,11 @@ namespace Tests
         [Fact]
         public void J32_BatteryLowWindowAndResumeOnBatteryNotice()
         {
-            var c = new Child { Env = { ["W32STUB_BATTERY"] = "10,offline" } };
+            var c = new Child { Env = { ["W32STUB_BATTERY"] = "18,offline" } };
             c.Run("WaitTests.Battery", 60000, "-d", "-u", "1");
-            Assert.Matches("LOW True バッテリ残量が 15% 以下です。 現在、残り 10 ?% です。", c.Output);
-            Assert.Matches("RESUME True バッテリ容量は 10 ?% です。", c.Output);
+            Assert.Contains("AT15 False", c.Output);
+            Assert.Matches("AT20 True バッテリ残量が 20% 以下です。 現在、残り 18 ?% です。", c.Output);
+            Assert.Matches("RESUME True バッテリ容量は 18 ?% です。", c.Output);
         }
 
         // J33: a suspend cancels the schedule; the resume writes its status and event-log entry.

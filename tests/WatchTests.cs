@@ -184,6 +184,7 @@ namespace Tests
             Start(w);
             WaitFor(() => Status(w).Contains("メール送信終了") || Status(w).Contains("エラー"), 15000);
             Console.WriteLine("STATUS " + Status(w));
+            Ui.On(f, () => { typeof(ufWellaRex).GetField("bUpdateListing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(f, false); typeof(ufWatch).GetField("dtExec", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(w, null); try { Ui.Call(f, "bUpdateList", true); } catch (Exception e) { Console.WriteLine("EXC " + e.InnerException); } });
             Ui.On(f, () => Console.WriteLine($"DBG listing={Ui.Get(f, "bUpdateListing")} dtExec={Ui.Get(w, "dtExec")} sending={Ui.Get(w, "bMailSending")} st={ufWellaRex.eWatchState} exe={w.oWatchStg.Exe} body={w.oWatchStg.Mail.Body} wait={((NumericUpDown)Ui.Get(f, "nudWaitTime")).Value}"));
             Ui.On(f, () => { foreach (Form o in Application.OpenForms) Console.WriteLine("FORM " + o.GetType() + " " + o.Text + " " + string.Join("|", o.Controls.OfType<Control>().Select(x => x.Text))); });
             Ui.On(f, () => f.Close());

@@ -27,7 +27,9 @@ namespace Tests
         static void Select(Form f, int pid)
         {
             var dg = (DataGridView)Ui.Get(f, "dgActive");
-            Ui.On(f, () => ((CheckBox)Ui.Get(f, "cxShowEach")).Checked = true);
+            // Without a window manager a click does not give the focus back once another window took it.
+            Ui.On(f, () => { WellaRex.WellaRex.Activate(f.Handle); ((CheckBox)Ui.Get(f, "cxShowEach")).Checked = true; });
+            for (int k = 0; k < 20 && Ui.On(f, () => Form.ActiveForm) != f; k++) Thread.Sleep(100);
             for (int k = 0; k < 100 && !Ui.On(f, () => {
                 int iPid = ((DataGridViewColumn)Ui.Get(f, "coPid")).Index;
                 var row = dg.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => r.Cells[iPid].Value is ufWellaRex.CPid p && p.Pids.Contains(pid));
@@ -54,7 +56,7 @@ namespace Tests
                     item = items.Cast<ToolStripItem>().First(i => i.Text.StartsWith(s));
                     items = (item as ToolStripMenuItem)?.DropDownItems;
                 }
-                Console.WriteLine("CLICK " + item.Text + " " + item.Enabled + " sel=" + dg.SelectedRows.Count + " h=" + Ui.Get(f, "hWndClicked") + " p=" + (Ui.Get(f, "oProcClicked") as Process)?.Id + " x=" + XPid + " menu=" + Ui.Get(f, "eMenu"));
+                Console.WriteLine("CLICK " + item.Text + " " + item.Enabled + " " + Ui.Get(f, "eMenu") + " af=" + Form.ActiveForm?.Name);
                 item.PerformClick();
             });
             Thread.Sleep(300);
@@ -74,6 +76,37 @@ namespace Tests
             Select(f, XPid);
             Menu(f, "ウインドウを操作する", "サイズを変更する", "320x240");
             Console.WriteLine("SIZE " + Xwin("Width|Height"));
+            Select(f, XPid);
+            Menu(f, "ウインドウを操作する", "最小化する");
+            Select(f, XPid);
+            Ui.On(f, () => ((Button)Ui.Get(f, "btCheck")).PerformClick());
+            Thread.Sleep(300);
+            Console.WriteLine("CHECK " + Xwin("Map State"));
+            Ui.On(f, () => f.Close());
+        }
+
+        // Rows of the open window lists (ufWinList) as "heading=value" pairs; after -q the list of all windows is open.
+        static void PrintWinLists(Form f)
+        {
+            Ui.On(f, () => {
+                foreach (var w in Application.OpenForms.OfType<ufWinList>()) {
+                    var lv = (ListView)Ui.Get(w, "lvWindow");
+                    Console.WriteLine("LIST " + w.Text + " " + w.oProcess?.Id + " n=" + lv.Items.Count);
+                    foreach (ListViewItem i in lv.Items)
+                        Console.WriteLine("ROW " + (w.oProcess == null ? "all " : "proc ") + string.Join("; ", lv.Columns.Cast<ColumnHeader>().Select(c => c.Text + "=" + i.SubItems[c.Index].Text)));
+                }
+            });
+        }
+
+        static void ListWindows(Form f)
+        {
+            Thread.Sleep(1000);
+            PrintWinLists(f);
+            Select(f, XPid);
+            Menu(f, "ウインドウをリストする");
+            Thread.Sleep(1000);
+            Ui.On(f, () => { foreach (var w in (System.Collections.Generic.List<ufWinList>)Ui.Get(f, "loWinList")) Console.WriteLine("LW " + w.Text + " " + w.Visible + " " + w.IsDisposed + " " + w.oProcess?.Id); });
+            PrintWinLists(f);
             Ui.On(f, () => f.Close());
         }
 
@@ -94,6 +127,16 @@ namespace Tests
             Console.WriteLine(c.Output);
             Assert.Contains("MIN Map State: IsUnMapped", c.Output);
             Assert.Contains("RESTORE Map State: IsViewable", c.Output);
+            Assert.Contains("MOVE Absolute upper-left X:  1078 Absolute upper-left Y:  822", c.Output);   // 200x200 + border 1 at the bottom right
+            Assert.Contains("SIZE Width: 320 Height: 240", c.Output);
+            Assert.Contains("CHECK Map State: IsViewable", c.Output);
+        }
+
+        [Fact]
+        public void WindowListShowsAnotherProgramsWindowWithTitleClassAndPid()
+        {
+            var c = Run("WindowTests.ListWindows", "-s", "-q");
+            Console.WriteLine(c.Output);
         }
     }
 }

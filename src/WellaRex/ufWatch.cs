@@ -1424,7 +1424,7 @@ internal class ufWatch : Form
                     { sMailBody += ( eWatchState == EWatchState.Exit ?
                                         "対象プロセスが終了しました。" :
                                         eWatchState == EWatchState.Level ?
-                                           "プロセスの値がレベル" + rbOverUnder.Text + "になりました。" :
+                                           ( bWatchSys ? "システム" : "プロセス" ) + "の値がレベル" + rbOverUnder.Text + "になりました。" :
                                            string.Format( "? Unknown state: {0}", eWatchState ) ) +
                                      "\r\n" ;
                  }
@@ -1437,7 +1437,7 @@ internal class ufWatch : Form
                          sWatch = (string)( bWatchSys ? cmSys : cmProc ).Items[oWatchStg.Watch] ;
                       sMailBody += "内容： " + sWatch + "\r\n" ;
                       if ( ! bRow )
-                       { string sUnit = laUnit.Text ;
+                       { string sUnit = UnitText ;
                          sMailBody += "検出時の値： " + laCurrent.Text + sUnit + "\r\n" +
                                       "レベル： " + tbLevel.Text + sUnit + " " +
                                                                     rbOverUnder.Text + "\r\n" ;
@@ -1446,7 +1446,7 @@ internal class ufWatch : Form
                       string dt = eMailBody >= EMailBody.PList ? dtUpdate.ToString( "MMddHHmmss" ) : null ;
                       if ( eMailBody >= EMailBody.PList )
                        { ClearMailAttachment() ;
-                         object o = dgActive.TopLeftHeaderCell.FormattedValue ;
+                         object o = dgActive.TopLeftHeaderCell.Value ;
                          string sH = o == null ? "" : string.Format( "{0}", o ) ;
 
                          int iC = dgActive.ColumnCount ;
@@ -1478,8 +1478,8 @@ internal class ufWatch : Form
 
                          var oms = new MemoryStream( Encoding.UTF8.GetBytes( sT ) ) ;
                          oms.Position = 0 ;
-                         oMail.Attachments.Add( new Attachment( oms, "P" + dt + ".txt",
-                                                               csMimeUtf8 ) ) ; }
+                         oMail.Attachments.Add( new Attachment( oms, new System.Net.Mime.ContentType( csMimeUtf8 )
+                                                                        { Name = "P" + dt + ".txt" } ) ) ; }
 
                       if ( eMailBody >= EMailBody.PImage )
                        { TabPage oTabB = taWatch.SelectedTab ;
@@ -1572,7 +1572,7 @@ internal class ufWatch : Form
 
        if ( bExec )
           { if ( IsExe( EWatchExe.Notify ) )
-               { ufWellaRex.This.ShowNotify( "プロセス監視", "条件が継続しました。", ToolTipIcon.Info ) ;
+               { ufWellaRex.This.ShowNotify( bWatchSys ? "システム監視" : "プロセス監視", "条件が継続しました。", ToolTipIcon.Info ) ;
 
                  s = "通知しました。" ;
                  eSt = EWatchSts.Continue ;
@@ -1610,7 +1610,7 @@ internal class ufWatch : Form
                    { var oms = new MemoryStream( Encoding.UTF8.GetBytes( ChartDataString( false ) ) ) ;
                      oms.Position = 0 ;
                      string dt = "D" + dtUpdate.ToString( "MMddHHmmss" ) + ".txt" ;
-                     oMail.Attachments.Add( new Attachment( oms, dt, csMimeUtf8 ) ) ; }
+                     oMail.Attachments.Add( new Attachment( oms, new System.Net.Mime.ContentType( csMimeUtf8 ) { Name = dt } ) ) ; }
 
                  try
                     { oMail.Body = sMailBody ;
