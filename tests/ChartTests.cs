@@ -109,11 +109,6 @@ namespace Tests
             Ui.On(f, () => {
                 MenuClick(s.pnCpu, "メモリーを表示する");
                 Console.WriteLine($"PHYS {(s.Chart & EChart.Phys) != 0} {s.pnPhys.Visible}");
-                { var m = Menu(s.pnNet); var o = (ToolStripMenuItem)Item(m, "ネットグラフ表示順"); Console.WriteLine("DBG " + o.Tag + " " + string.Join("|", o.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text + ":" + i.Tag + ":" + i.Enabled))); 
-                  var ev = (System.ComponentModel.EventHandlerList)Ui.Get(o, "Events"); var key = typeof(ToolStripDropDownItem).GetField("DropDownItemClickedEvent", BindingFlags.Static|BindingFlags.NonPublic).GetValue(null);
-                  var dl = ev[key]; Console.WriteLine("DBG2 " + dl?.GetInvocationList().Length);
-                  try { dl.DynamicInvoke(o, new ToolStripItemClickedEventArgs(o.DropDownItems[0])); } catch (Exception e) { Console.WriteLine("DBG3 " + e.InnerException); }
-                  m.Close(); }
                 MenuClick(s.pnNet, "ネットグラフ表示順", "CPU");
                 Console.WriteLine($"ORDER {string.Join(",", ufWellaRex.CSysState.Order)} NETLEFT {s.pnNet.Left < s.pnCpu.Left}");
                 var n = ufWellaRex.chartNet;
@@ -140,6 +135,73 @@ namespace Tests
             Assert.Contains("LOG True 3-10 DIV 7", o);
             Assert.Contains("MANUAL Manual 1048576", o);
             Assert.Contains("COPY True CPU [%]、最小", o);
+        }
+
+        // J25: the 拡張 check box menu: top processes kept with each value, split current-value width, common
+        // manual scale, the value under the mouse (on by default), and プロセスを見つける.
+        static void ExtendMenu(Form f)
+        {
+            Extend(f);
+            var cx = (CheckBox)Ui.Get(f, "cxExtend");
+            Ui.On(f, () => {
+                MenuClick(cx, "拡張時グラフ表示", "値上位プロセスの記憶と表示", "2 プロセス");
+                MenuClick(cx, "拡張時グラフ表示", "現在値の分割表示", "現在値の幅 10 ");
+                MenuClick(cx, "拡張時グラフ表示", "スケールを手動にする");
+            });
+            Thread.Sleep(1500);
+            Ui.On(f, () => {
+                var c = ufWellaRex.chartCpu;
+                Console.WriteLine($"TOP {((CSCDataTag)c.GetData(0).Tag).Info.Replace("\r\n", "|")} WIDTH {c.WidthLast} SCALE {Ui.Get(f, "eScaleMode")}");
+                var pn = ufWellaRex.oSysState.pnCpu;
+                Ui.Call(pn, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, pn.Width - 3, pn.Height / 2, 0));
+                Console.WriteLine($"TIP {ufWellaRex.TipA.Visible} {ufWellaRex.TipA.lbText.Text.Replace("\r\n", "|")}");
+                MenuClick(cx, "プロセスを見つける", "CPU Δ% が大きい");
+                var dg = (DataGridView)Ui.Get(f, "dgActive");
+                Console.WriteLine($"FIND {dg.Columns[(int)Ui.Get(f, "iSortActive")].Name} {dg.SelectedRows.Count}");
+                f.Close();
+            });
+        }
+
+        [Fact]
+        public void J25_ExtendMenuChartSettings()
+        {
+            var o = RunWithLoad("ChartTests.ExtendMenu").Output;
+            Assert.Matches(@"TOP \d+ \S+ [\d.]+ %\|\d+ \S+ [\d.]+ % WIDTH 10 SCALE Manual", o);
+            Assert.Matches(@"TIP True [\d.]+ % \([\d.]+ %\)\|U [\d.]+ %\|K [\d.]+ %\|.*最新値\)\|\d+ ", o);
+            Assert.Contains("FIND coCpu 1", o);
+        }
+
+        // J26: the system status panel opens with its six charts; the Shift+right-click menu stacks them
+        // vertically, keeps it on top, changes the border (the DWM policy reaches the stand-in), the labels and
+        // the chart width.
+        static void SysPanel(Form f)
+        {
+            Extend(f);
+            var s = ufWellaRex.oSysState;
+            Ui.On(f, () => {
+                var pns = new Control[] { s.pnCpu, s.pnPhys, s.pnCommit, s.pnIo, s.pnDisk, s.pnNet };
+                Console.WriteLine($"PANEL {s.Visible} {pns.Count(p => p.Visible)} {pns.All(p => p.Top == s.pnCpu.Top)}");
+                Mods(Keys.Shift);
+                MenuClick(s.pnCpu, "縦に並べる");
+                MenuClick(s.pnCpu, "常に最前面に表示する");
+                MenuClick(s.pnCpu, "パネルの縁", "シングル(影あり)");
+                MenuClick(s.pnCpu, "パネルの縁", "シングル(影なし)");
+                MenuClick(s.pnCpu, "グラフ・ラベル", "値の平均を表示する");
+                MenuClick(s.pnCpu, "グラフの幅", "300、");
+                Mods(Keys.None);
+                Console.WriteLine($"VERT {s.Vertical} {pns.All(p => p.Left == s.pnCpu.Left)} TOP {s.TopMost} BORDER {s.Border} {s.FormBorderStyle}"
+                    + $" AVE {(ufWellaRex.CSysState.ChartLabel & EChartLa.Average) != 0} WIDTH {ufWellaRex.chartCpu.cWidth}");
+                f.Close();
+            });
+        }
+
+        [Fact]
+        public void J26_SystemStatusPanelMenu()
+        {
+            var c = RunWithLoad("ChartTests.SysPanel");
+            Assert.Contains("PANEL True 6 True", c.Output);
+            Assert.Contains("VERT True True TOP True BORDER Single FixedSingle AVE True WIDTH 300", c.Output);
+            Assert.Contains("dwmapi DwmSetWindowAttribute(", c.Log);
         }
     }
 }

@@ -177,7 +177,7 @@ namespace Tests
         {
             using var host = new Form { Text = "wr-color-host" };
             host.Show();
-            var cd = new ColorDialogWithTitle { Title = "グラフの色" };
+            using var cd = new ColorDialogWithTitle { Title = "グラフの色" };
             foreach (var c in new[] { Color.FromArgb(1, 2, 3), Color.FromArgb(4, 5, 6), Color.FromArgb(1, 2, 3) }) {
                 cd.Color = c;
                 var t = new System.Windows.Forms.Timer { Interval = 300 };

@@ -57,7 +57,7 @@ namespace Tests
         static void SelProbe(Form f)
         {
             Ui.On(f, () => { ((CheckBox)Ui.Get(f, "cxExtend")).Checked = true; f.Bounds = new System.Drawing.Rectangle(0, 0, 1250, 650); });
-            for (int i = 0; i < 40; i++) { Thread.Sleep(500); Console.WriteLine("SEL " + Ui.On(f, () => string.Join(",", Dg(f).SelectedRows.Cast<DataGridViewRow>().Select(r => r.HeaderCell.Value + "/" + r.Index)) + " mode=" + Dg(f).SelectionMode + " cur=" + Dg(f).CurrentCell?.RowIndex)); }
+            for (int i = 0; i < 40; i++) { Thread.Sleep(500); Console.WriteLine("SEL " + Ui.On(f, () => string.Join(",", Dg(f).SelectedRows.Cast<DataGridViewRow>().Select(r => r.HeaderCell.Value + "/" + r.Index)) + " h=" + Dg(f).HorizontalScrollingOffset + " first=" + Dg(f).FirstDisplayedScrollingRowIndex)); }
             Environment.Exit(0);
         }
 

@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
-using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
@@ -12,8 +10,8 @@ using Xunit;
 
 namespace Tests
 {
-    // The program's own code against the Windows stand-in (stubs/) under Mono: windows, capture, memory,
-    // battery and power requests in one run of the program. (Processes and network: LibraryTests.)
+    // The program's own code against the Windows stand-in (stubs/) under Mono, in one run of the program: screen capture,
+    // memory figures, idle requests. (Processes, network: LibraryTests; window list: WindowTests; battery, ExitWindowsEx: WaitTests.)
     public class StandInTests
     {
         static readonly Color Sample = Color.FromArgb(20, 160, 90);
@@ -41,43 +39,25 @@ namespace Tests
             int same = 0;
             for (int x = 0; x < b.Width; x++) for (int y = 0; y < b.Height; y++) if (b.GetPixel(x, y).ToArgb() == Sample.ToArgb()) same++;
             Console.WriteLine($"CAPTURE {b.Width}x{b.Height} {same}");
-            // J18: the window list of this process (EnumWindows) holds that form with its title and pid
-            var wl = Ui.On(f, () => {
-                var w = new ufWinList(Process.GetCurrentProcess(), -1, m, "");
-                ((List<ufWinList>)Ui.Get(m, "loWinList")).Add(w);     // as OpenWinListItem does
-                w.Show();
-                return w;
-            });
-            var wi = Wait(() => Ui.On(f, () => ((List<WindowInfo>)Ui.Get(wl, "lWinInfo")).FirstOrDefault(i => i.WindowHandle == g.Handle)), i => i != null);
-            Console.WriteLine($"WINDOW {wi?.Text}|{wi?.ProcessId == Process.GetCurrentProcess().Id}");
             // J11/J23: extended mode reads the memory figures (GetPerformanceInfo)
             Ui.On(f, () => m.cxExtend.Checked = true);
             Console.WriteLine("MEMORY " + Wait(() => (float)Ui.Get(m, "fPhysMemory"), v => v > 0));
-            // J32: the battery of W32STUB_BATTERY is below the warning level
-            var bat = (Form)Ui.Get(m, "oBattery");
-            Wait(() => bat.Visible, v => v);
-            Console.WriteLine($"BATTERY {bat.Visible} {((Label)Ui.Get(bat, "laStatus")).Text}");
-            // J07/J20: power requests reach the stand-in
-            ExitWin.ExitWin.DoExitWindowsEx(ExitWin.ExitWin.EWX_POWEROFF | ExitWin.ExitWin.EWX_FORCE);
-            Idle.DisableIdle(true);
-            Idle.DisableIdle(false);
-            Ui.On(f, () => { wl.Close(); g.Close(); f.Close(); });
+            // J20 アイドルを抑止する, twice (as the menu toggles it)
+            Idle.DisableIdle(!Idle.Disable);
+            Idle.DisableIdle(!Idle.Disable);
+            Ui.On(f, () => { g.Close(); f.Close(); });
         }
 
         [Fact]
-        public void ProgramSeesWindowsScreenMemoryBatteryAndSendsPowerRequests()
+        public void ProgramCapturesTheScreenReadsMemoryAndKeepsAwake()
         {
             var c = new Child();
-            c.Env["W32STUB_BATTERY"] = "5,offline";
             c.Run("StandInTests.Scenario", 60000, "-s", "-t", "-u", "1");
             Assert.DoesNotContain("SCENARIO-ERROR", c.Output);
             Assert.Contains("CAPTURE 160x120 19200", c.Output);
-            Assert.Contains("WINDOW wr-色見本|True", c.Output);
             long memKb = long.Parse(Regex.Match(File.ReadAllText("/proc/meminfo"), @"MemTotal:\s+(\d+)").Groups[1].Value);
             float gb = float.Parse(Regex.Match(c.Output, @"MEMORY ([\d.]+)").Groups[1].Value);
             Assert.InRange(gb, memKb / 1048576f * 0.99f, memKb / 1048576f * 1.01f);
-            Assert.Matches("BATTERY True 現在、残り 5 ?% です。", c.Output);
-            Assert.Matches(@"AdjustTokenPrivileges\(SeShutdownPrivilege\)[^\n]*\n[^\n]*ExitWindowsEx\(0xC,", c.Log);
             Assert.Contains("SetThreadExecutionState(0x80000003)", c.Log);
             Assert.Contains("SetThreadExecutionState(0x80000000)", c.Log);
         }

@@ -65,20 +65,33 @@ namespace Tests
             });
             Start(w);
             Console.WriteLine("FLAG " + WaitFor(() => File.Exists(flag), 15000));
-            Console.WriteLine("STATUS " + Status(w));
-            Ui.On(f, () => f.Close());
+            Console.WriteLine("SOUND " + ufWellaRex.SoundA.IsPlaying);
+            Ui.On(f, () => {        // the watch menu's status history items
+                Ui.Call(f, "WatchMenuClicked", "ステータス履歴をコピーする", Keys.None);
+                Console.WriteLine("COPIED " + Clipboard.GetText());
+                Ui.Call(f, "WatchMenuClicked", "直ちにステータス履歴を空にする", Keys.None);
+                Console.WriteLine("CLEARED " + (Status(w) == null));
+                f.Close();
+            });
         }
 
         [Fact]
         public void SystemCpuWatchFiresNotifyAndCommand()
         {
+            var c = new Child();
+            string wav = Path.Combine(c.Home, "Media", "Windows Notify System Generic.wav");     // the default sound; no %windir% here
+            Directory.CreateDirectory(Path.GetDirectoryName(wav));
+            File.WriteAllBytes(wav, Encoding.ASCII.GetBytes("RIFF\x24\x1f\0\0WAVEfmt \x10\0\0\0\x01\0\x01\0\x40\x1f\0\0\x40\x1f\0\0\x01\0\x08\0data\0\x1f\0\0").Concat(new byte[8000]).ToArray());
             var yes = Enumerable.Range(0, Environment.ProcessorCount).Select(_ => Process.Start(new ProcessStartInfo("sh", "-c \"exec yes > /dev/null\"") { UseShellExecute = false })).ToList();
             try {
-                var c = new Child().Run("WatchTests.SysCpu", 60000, "-p", "-w", "0");
+                c.Run("WatchTests.SysCpu", 60000, "-p", "-w", "0");
                 Assert.Contains("FLAG True", c.Output);
                 Assert.Matches("値がレベル以上になりました。[0-9.]+ %", c.Output);
                 Assert.Contains("通知しました。", c.Output);
                 Assert.Contains("コマンド起動。", c.Output);
+                Assert.Contains("SOUND True", c.Output);
+                Assert.Matches("COPIED .*システムの値を監視しています。", c.Output);
+                Assert.Contains("CLEARED True", c.Output);
             } finally { yes.ForEach(p => { p.Kill(); p.Dispose(); }); }
         }
 
@@ -158,7 +171,6 @@ namespace Tests
         // First run: the mail settings are entered; second run (same HOME): they come back from the settings file.
         static void Mail(Form f)
         {
-            Application.ThreadException += (s, e) => Console.WriteLine("EXC " + e.Exception);
             ufWatch w = OpenSysWatch(f);
             bool first = Environment.GetEnvironmentVariable("WR_SMTP") != null;
             Ui.On(f, () => {
@@ -175,18 +187,13 @@ namespace Tests
                     w.tbUser.Text = "tg";
                     w.tbPass.Text = "s3cr3t!";
                     w.tbMailTo.Text = "to@example.test; bcc@example.test";
-                    w.cmBody.SelectedIndex = int.Parse(Environment.GetEnvironmentVariable("WR_BODY") ?? "5");
+                    w.cmBody.SelectedIndex = (int)ufWellaRex.EMailBody.PImage;
                 }
                 Console.WriteLine($"MAILSTG {w.tbServer.Text}:{w.tbPort.Text} {w.tbUser.Text}/{w.tbPass.Text} {w.tbMailTo.Text} {w.cmBody.SelectedIndex}");
             });
-            Thread.Sleep(3000);
-            Ui.On(f, () => { try { Ui.Call(w, "ChartDataString", false); } catch (Exception e) { Console.WriteLine("EXC " + e.InnerException); } });
             Start(w);
             WaitFor(() => Status(w).Contains("メール送信終了") || Status(w).Contains("エラー"), 15000);
             Console.WriteLine("STATUS " + Status(w));
-            Ui.On(f, () => { typeof(ufWellaRex).GetField("bUpdateListing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(f, false); typeof(ufWatch).GetField("dtExec", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(w, null); try { Ui.Call(f, "bUpdateList", true); } catch (Exception e) { Console.WriteLine("EXC " + e.InnerException); } });
-            Ui.On(f, () => Console.WriteLine($"DBG listing={Ui.Get(f, "bUpdateListing")} dtExec={Ui.Get(w, "dtExec")} sending={Ui.Get(w, "bMailSending")} st={ufWellaRex.eWatchState} exe={w.oWatchStg.Exe} body={w.oWatchStg.Mail.Body} wait={((NumericUpDown)Ui.Get(f, "nudWaitTime")).Value}"));
-            Ui.On(f, () => { foreach (Form o in Application.OpenForms) Console.WriteLine("FORM " + o.GetType() + " " + o.Text + " " + string.Join("|", o.Controls.OfType<Control>().Select(x => x.Text))); });
             Ui.On(f, () => f.Close());
         }
 
@@ -195,9 +202,8 @@ namespace Tests
         {
             using (var sink = new SmtpSink()) {
                 var c = new Child();
-                c.Env["WR_SMTP"] = sink.Port.ToString(); c.Env["WR_BODY"] = Environment.GetEnvironmentVariable("WR_BODY") ?? "5";
+                c.Env["WR_SMTP"] = sink.Port.ToString();
                 c.Run("WatchTests.Mail", 40000, "-p", "-w", "0");
-                Console.WriteLine(c.Output + "\nSINK\n" + sink.Got);
                 Assert.Contains("メール送信終了", c.Output);
                 string m = sink.Got;
                 Assert.Contains("RCPT TO:<to@example.test>", m);

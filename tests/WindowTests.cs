@@ -41,23 +41,25 @@ namespace Tests
             }); k++) Thread.Sleep(200);
         }
 
-        // Right-click on the list (WM_CONTEXTMENU, as Mono sends it), then clicks the item at the end of the path.
-        static void Menu(Form f, params string[] path)
+        // Right-click on the list (WM_CONTEXTMENU, as Mono sends it), then a click on the item at the end of the path.
+        static void Menu(Form f, params string[] path) => Menu(f, (Control)Ui.Get(f, "dgActive"), (ContextMenuStrip)Ui.Get(f, "ctMenu"), path);
+
+        static void Menu(Form f, Control src, ContextMenuStrip ct, params string[] path)
         {
-            var dg = (DataGridView)Ui.Get(f, "dgActive");
-            var ct = (ContextMenuStrip)Ui.Get(f, "ctMenu");
             Ui.On(f, () => {
-                var pt = dg.PointToScreen(new System.Drawing.Point(50, dg.SelectedRows.Count == 0 ? 5 : dg.GetRowDisplayRectangle(dg.SelectedRows[0].Index, true).Top + 5));
+                var pt = src.PointToScreen(new System.Drawing.Point(50, src is DataGridView dg && dg.SelectedRows.Count > 0 ? dg.GetRowDisplayRectangle(dg.SelectedRows[0].Index, true).Top + 5 : 30));
                 typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(dg, new object[] { Message.Create(dg.Handle, 0x7B/*WM_CONTEXTMENU*/, dg.Handle, (IntPtr)(pt.Y << 16 | pt.X)) });
+                    .Invoke(src, new object[] { Message.Create(src.Handle, 0x7B/*WM_CONTEXTMENU*/, src.Handle, (IntPtr)(pt.Y << 16 | pt.X)) });
                 ToolStripItemCollection items = ct.Items;
                 ToolStripItem item = null;
                 foreach (string s in path) {
                     item = items.Cast<ToolStripItem>().First(i => i.Text.StartsWith(s));
                     items = (item as ToolStripMenuItem)?.DropDownItems;
                 }
-                Console.WriteLine("CLICK " + item.Text + " " + item.Enabled + " " + Ui.Get(f, "eMenu") + " af=" + Form.ActiveForm?.Name);
-                item.PerformClick();
+                // What Mono does on a left click of an item (PerformClick alone does not raise the menu's ItemClicked)
+                const BindingFlags bf = BindingFlags.Instance | BindingFlags.NonPublic;
+                typeof(ToolStrip).GetMethod("OnItemClicked", bf).Invoke(item.Owner, new object[] { new ToolStripItemClickedEventArgs(item) });
+                typeof(ToolStripItem).GetMethod("HandleClick", bf).Invoke(item, new object[] { 1, EventArgs.Empty });
             });
             Thread.Sleep(300);
         }
@@ -85,28 +87,33 @@ namespace Tests
             Ui.On(f, () => f.Close());
         }
 
-        // Rows of the open window lists (ufWinList) as "heading=value" pairs; after -q the list of all windows is open.
-        static void PrintWinLists(Form f)
+        // Rows of the open window lists (ufWinList) as "heading=value" pairs.
+        static void PrintWinLists(Form f, string sTag)
         {
             Ui.On(f, () => {
                 foreach (var w in Application.OpenForms.OfType<ufWinList>()) {
                     var lv = (ListView)Ui.Get(w, "lvWindow");
-                    Console.WriteLine("LIST " + w.Text + " " + w.oProcess?.Id + " n=" + lv.Items.Count);
                     foreach (ListViewItem i in lv.Items)
-                        Console.WriteLine("ROW " + (w.oProcess == null ? "all " : "proc ") + string.Join("; ", lv.Columns.Cast<ColumnHeader>().Select(c => c.Text + "=" + i.SubItems[c.Index].Text)));
+                        Console.WriteLine(sTag + (w.oProcess == null ? " all " : " proc ") + string.Join("; ", lv.Columns.Cast<ColumnHeader>().Select(c => c.Text + "=" + i.SubItems[c.Index].Text)));
                 }
             });
         }
 
+        // -q opened the list of all windows; the process's own list comes from its row's menu. The list's own menu
+        // minimizes the window and the list shows it at its next refresh.
         static void ListWindows(Form f)
         {
             Thread.Sleep(1000);
-            PrintWinLists(f);
             Select(f, XPid);
             Menu(f, "ウインドウをリストする");
             Thread.Sleep(1000);
-            Ui.On(f, () => { foreach (var w in (System.Collections.Generic.List<ufWinList>)Ui.Get(f, "loWinList")) Console.WriteLine("LW " + w.Text + " " + w.Visible + " " + w.IsDisposed + " " + w.oProcess?.Id); });
-            PrintWinLists(f);
+            PrintWinLists(f, "LIST");
+            var wl = Ui.On(f, () => Application.OpenForms.OfType<ufWinList>().First(w => w.oProcess != null));
+            var lv = (ListView)Ui.Get(wl, "lvWindow");
+            Ui.On(f, () => lv.Items[0].Selected = true);
+            Menu(wl, lv, (ContextMenuStrip)Ui.Get(wl, "ctMenuWin"), "最小化する");
+            Thread.Sleep(3500);
+            PrintWinLists(f, "AFTER");
             Ui.On(f, () => f.Close());
         }
 
@@ -116,7 +123,7 @@ namespace Tests
             try {
                 var c = new Child();
                 c.Env["WR_XPID"] = x.Id.ToString();
-                return c.Run(scenario, 60000, args);
+                return c.Run(scenario, 30000, args);
             } finally { x.Kill(); x.WaitForExit(); }
         }
 
@@ -136,7 +143,12 @@ namespace Tests
         public void WindowListShowsAnotherProgramsWindowWithTitleClassAndPid()
         {
             var c = Run("WindowTests.ListWindows", "-s", "-q");
+            string sRow = "タイトル=xclock; PID=" + c.Env["WR_XPID"] + "; 表示状態=";
             Console.WriteLine(c.Output);
+            Assert.Contains("LIST all " + sRow + "表示", c.Output);
+            Assert.Contains("LIST proc " + sRow + "表示", c.Output);
+            Assert.Contains("クラス名=XClock", c.Output);
+            Assert.Contains("AFTER proc " + sRow + "最小化", c.Output);
         }
     }
 }

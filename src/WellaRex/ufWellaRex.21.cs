@@ -394,6 +394,14 @@ namespace WellaRex
         }
         #endregion
 
+        // Mono's DataGridView drops the selection when the current cell is cleared: the selected rows are put back.
+        private void ClearCurrentCellActive()
+        {
+            var oRows = dgActive.SelectedRows.Cast<DataGridViewRow>().ToArray();
+            dgActive.CurrentCell = null;
+            foreach (DataGridViewRow r in oRows) r.Selected = true;
+        }
+
         #region ファイル・リスト
         // Paths of the selection: the ignore list on its tab, the process list otherwise.
         private List<string> lsSelectedPath()

@@ -864,7 +864,7 @@ namespace WellaRex
 					} else {
 						if (active.DgvRow.Index >= 0) {
 							// The current cell is cleared before the row is removed.
-							dgActive.CurrentCell = null;	// SelectionUrlBack != null & SelectAll 対策
+							ClearCurrentCellActive();	// SelectionUrlBack != null & SelectAll 対策
 							dgActive.Rows.RemoveAt(active.DgvRow.Index);
 						}
 						loActive.RemoveAt(i);
@@ -1195,7 +1195,7 @@ namespace WellaRex
 					}
 					int st = loActive[i].DgvRow.Index;
 					if (st >= 0) {
-						dgActive.CurrentCell = null;	// SelectionUrlBack != null & SelectAll 対策
+						ClearCurrentCellActive();	// SelectionUrlBack != null & SelectAll 対策
 						dgActive.Rows.RemoveAt(st);
 					}
 					loActive.RemoveAt(i);

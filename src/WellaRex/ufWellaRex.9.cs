@@ -1018,12 +1018,12 @@ namespace WellaRex
             tsmi.DropDownItemClicked += ( sndr, ea ) =>
               {
                 // Clicks from nested submenus are ignored; only direct children of this submenu
-                // count.
-                if( ea.ClickedItem.Owner != tsmi.DropDown )
+                // count. The item's Tag is the display slot clicked (-1 resets the order).
+                if( ea.ClickedItem.OwnerItem != sndr )
                   return;
-                var aTag = (int[])tsmi.Tag;
-                var oDest = (EntryChart[])ea.ClickedItem.Tag;
-                ToolStripMenuItem oSrcPar = (ToolStripMenuItem)tsmi.OwnerItem;
+                var aTag = new[]{ Array.IndexOf( chartAll, oChart ) };
+                var oDest = new[]{ new EntryChart( chartAll[ Math.Max( 0, Array.IndexOf( CSysState.Order, (int)ea.ClickedItem.Tag ) ) ], (int)ea.ClickedItem.Tag ) };
+                ToolStripMenuItem oSrcPar = (ToolStripMenuItem)sndr;
                 if( ! ModifierKeys.HasFlag( Keys.Shift ) )
                 {
                   oSrcPar.CheckState = tsmi.CheckState; // 元に戻す
@@ -1166,6 +1166,7 @@ namespace WellaRex
                 oChart.ScaleLogMin = Math.Min( oChart.ScaleLogMin, iNew );
                 oChart.ScaleLogAutoMax = false;
                 oChart.ScaleLogMax = iNew;
+                SetChartScale( oChart );
                };
 
             tsItem = AddMenuItem( tsmi, "最小", "I", false );
@@ -1189,6 +1190,7 @@ namespace WellaRex
                 // turns auto-max off.
                 oChart.ScaleLogMax = Math.Max( oChart.ScaleLogMax, iNew );
                 oChart.ScaleLogMin = iNew;
+                SetChartScale( oChart );
                };
 
             tsmi.DropDownItemClicked += ( sender2, e2 ) =>
