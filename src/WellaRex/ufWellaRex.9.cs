@@ -1560,10 +1560,7 @@ namespace WellaRex
                          : oT == tsBdrInfo ?   EBorder.Info
                                              : EBorder.Sizable;
             if( oWin.Border != eNew )
-            {
-              oWin.Border = eNew;
-              oSysState.SetForm( false );
-            }
+              oWin.SetBorderStyle( eNew );
           };
 
         new an { mr = this }.ChartWidthMake( "W", oSysState, chartCpu, true );
