@@ -781,7 +781,19 @@ static BOOL message(const char *fn, HANDLE h, UINT msg, uint32_t wp, intptr_t lp
 }
 intptr_t SendMessageW(HANDLE h, UINT msg, uintptr_t wp, intptr_t lp) { return message("SendMessage", h, msg, wp, lp), 0; }
 BOOL SendNotifyMessageW(HANDLE h, UINT msg, uintptr_t wp, intptr_t lp) { return message("SendNotifyMessage", h, msg, wp, (int32_t)lp) && (W32_OK(), TRUE); }
-BOOL LockWorkStation(void) { w32log("user32 LockWorkStation()"); return W32_OK(), TRUE; }
+/* Mono reads a ClientMessage of type _SWF_PostMessageAtom as a message posted to the window (hwnd, msg, wParam, lParam). */
+BOOL xw_post(HANDLE h, UINT msg, uintptr_t wp, intptr_t lp) {
+    Window w;
+    BOOL ok = xw_lock() && (w = xw_win(h));
+    if (ok) {
+        XEvent e = { .xclient = { .type = ClientMessage, .window = w, .message_type = xw_atom("_SWF_PostMessageAtom"), .format = 32 } };
+        e.xclient.data.l[0] = (long)w, e.xclient.data.l[1] = msg, e.xclient.data.l[2] = (long)wp, e.xclient.data.l[3] = (long)lp;
+        XSendEvent(D, w, False, NoEventMask, &e);
+        ok = xw_sync();
+    }
+    XRET(ok);
+}
+BOOL LockWorkStation(void) { w32log("user32 LockWorkStation()"); wts_notify(7/*WTS_SESSION_LOCK*/); return W32_OK(), TRUE; }
 BOOL ExitWindowsEx(UINT flags, DWORD reason) { w32log("user32 ExitWindowsEx(0x%X, 0x%X)", flags, reason); return W32_OK(), TRUE; }
 /* The region (gdi32.c) is only recorded: X windows keep their rectangular shape. */
 int SetWindowRgn(HANDLE h, HANDLE rgn, BOOL redraw) {

@@ -60,4 +60,8 @@ int GdipReleaseDC(void *g, void *hdc);
 
 /* Registers a GpBitmap as an HICON (CopyIcon/GetIconInfo/DestroyIcon know it); returns the handle. */
 HANDLE xw_icon(void *bmp, int xhot, int yhot, int fIcon);
+/* Posts a message to a Mono window (user32.c); wts_notify sends WM_WTSSESSION_CHANGE to the windows registered
+ * for session notifications (wtsapi32.c). */
+BOOL xw_post(HANDLE h, UINT msg, uintptr_t wp, intptr_t lp);
+void wts_notify(int event);
 #endif

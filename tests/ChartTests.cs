@@ -101,10 +101,12 @@ namespace Tests
         }
 
         // J24: the chart menu of the status panel: hide a chart, move one in the display order, log scale with a
-        // chosen maximum, manual scale with a chosen step, copy the values.
+        // chosen maximum, manual scale with a chosen step, copy the values (with the separator of an interval change).
         static void ChartMenu(Form f)
         {
             Extend(f);
+            Ui.On(f, () => ((NumericUpDown)Ui.Get(f, "nudUpdateView")).Value = 0.6m);
+            Thread.Sleep(1500);
             var s = ufWellaRex.oSysState;
             Ui.On(f, () => {
                 MenuClick(s.pnCpu, "メモリーを表示する");
@@ -122,6 +124,7 @@ namespace Tests
                 MenuClick(s.pnCpu, "CPU グラフの値をコピーする");
                 var lines = Clipboard.GetText().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
                 Console.WriteLine($"COPY {lines.Length - 1 == Math.Min(ufWellaRex.chartCpu.DataCount, ufWellaRex.chartCpu.cWidth)} {lines.Last()}");
+                Console.WriteLine("SEP " + lines.FirstOrDefault(l => l.StartsWith("-----")));
                 f.Close();
             });
         }
@@ -135,6 +138,7 @@ namespace Tests
             Assert.Contains("LOG True 3-10 DIV 7", o);
             Assert.Contains("MANUAL Manual 1048576", o);
             Assert.Contains("COPY True CPU [%]、最小", o);
+            Assert.Contains("SEP ----- 更新周期変更 0.6 秒", o);
         }
 
         // J25: the 拡張 check box menu: top processes kept with each value, split current-value width, common
@@ -187,10 +191,11 @@ namespace Tests
                 MenuClick(s.pnCpu, "パネルの縁", "シングル(影あり)");
                 MenuClick(s.pnCpu, "パネルの縁", "シングル(影なし)");
                 MenuClick(s.pnCpu, "グラフ・ラベル", "値の平均を表示する");
+                int w0 = s.Width;
                 MenuClick(s.pnCpu, "グラフの幅", "300、");
                 Mods(Keys.None);
                 Console.WriteLine($"VERT {s.Vertical} {pns.All(p => p.Left == s.pnCpu.Left)} TOP {s.TopMost} BORDER {s.Border} {s.FormBorderStyle}"
-                    + $" AVE {(ufWellaRex.CSysState.ChartLabel & EChartLa.Average) != 0} WIDTH {ufWellaRex.chartCpu.cWidth}");
+                    + $" AVE {s.ChartLabel(0).HasFlag(EChartLa.Average)} WIDTH {s.Width - w0}");
                 f.Close();
             });
         }
@@ -200,8 +205,146 @@ namespace Tests
         {
             var c = RunWithLoad("ChartTests.SysPanel");
             Assert.Contains("PANEL True 6 True", c.Output);
-            Assert.Contains("VERT True True TOP True BORDER Single FixedSingle AVE True WIDTH 300", c.Output);
+            Assert.Contains("VERT True True TOP True BORDER Single FixedSingle AVE True WIDTH 200", c.Output);
             Assert.Contains("dwmapi DwmSetWindowAttribute(", c.Log);
         }
+
+        // J27: a square wave with a 16 s period (256 values at 1 s) in the CPU chart; its statistics (all data,
+        // Shift) and its spectrum, by FFT and by DFT, through the chart menu.
+        static void Analysis(Form f)
+        {
+            Extend(f);
+            var s = ufWellaRex.oSysState;
+            Ui.On(f, () => {
+                ((NumericUpDown)Ui.Get(f, "nudUpdateView")).Value = 1;
+                var c = ufWellaRex.chartCpu; var t0 = DateTime.Now.AddSeconds(-300);
+                c.Clear(true, false, false, true);
+                for (int i = 0; i < 256; i++)
+                    c.UpdateData(new Library.StripChart.CData { Value0 = i / 8 % 2 == 0 ? 60 : 20, Value1 = 10, Tag = new CSCDataTag { Date = t0.AddSeconds(i) } });
+                foreach (var t in new[] { "CPU グラフの統計値", "CPU グラフの周波数分析" }) {
+                    var m = Menu(s.pnCpu); Mods(Keys.Shift); Click(m, t); Mods(Keys.None); m.Close();
+                }
+                var st = ufStatistics.loStatistics.Last();
+                Console.WriteLine("STAT " + ((Label)Ui.Get(st, "laB")).Text.Replace("\r\n", "|"));
+                var ff = ufFourier.loFourier.Last();
+                foreach (var n in new[] { "FFT", "DFT" }) {
+                    var d = (Library.StripChartDbl.CData[])Ui.Get(ff, "DstData");
+                    int k = Enumerable.Range(1, d.Length - 1).OrderByDescending(i => d[i].Value0).First();
+                    Console.WriteLine($"PEAK {n} {k * (double)Ui.Call(ff, "FreqStep"):0.0000} Hz {d[k].Value0:0.0} of {d.Length} {ff.Text}");
+                    Ui.Call(ff, "btFftClick", null, EventArgs.Empty);
+                }
+                f.Close();
+            });
+        }
+
+        [Fact]
+        public void J27_StatisticsAndSpectrumOfChart()
+        {
+            var o = RunWithLoad("ChartTests.Analysis").Output;
+            Assert.Contains("値数 256全、間隔 1 秒|", o);
+            Assert.Matches(@"平均  50\.000\|RMS  [\d.]+\|中央  [\d.]+\|最大  70\.000\|最小  30\.000\|分散  400（標準偏差 20）", o);
+            Assert.Contains("PEAK FFT 0.0625 Hz", o);
+            Assert.Contains("PEAK DFT 0.0625 Hz", o);
+        }
+
+        // J28: プロセスをモニタする on the loaded process opens a monitor with its values; the statistics of a
+        // monitor chart are those of the values shown; items are added and removed; システムをモニタする too.
+        static void Monitor(Form f)
+        {
+            Extend(f);
+            int pid = int.Parse(Environment.GetEnvironmentVariable("YES_PID"));
+            ufMonitor mon = null;
+            Ui.On(f, () => {
+                var dg = (DataGridView)Ui.Get(f, "dgActive"); int co = ((DataGridViewColumn)Ui.Get(f, "coPid")).Index;
+                dg.ClearSelection();
+                dg.Rows.Cast<DataGridViewRow>().First(r => r.Cells[co].Value is ufWellaRex.CPid p && p.Pids.Contains(pid)).Selected = true;
+                MenuClick((Control)Ui.Get(f, "cxExtend"), ufWellaRex.csMenuMonitor);
+                mon = Application.OpenForms.OfType<ufMonitor>().Last();
+            });
+            WaitFor(() => Ui.On(f, () => mon.oMonitor.Items[0].Chart.DataCount >= 6), 15000);
+            Ui.On(f, () => {
+                var it = mon.oMonitor.Items; var ch = it[0].Chart;
+                int n = Math.Min(ch.DataCount, ch.cWidth);
+                var shown = Enumerable.Range(0, n).Select(i => ch.GetData(-i).Value0).ToList();
+                Console.WriteLine($"MON {mon.oMonitor.Obj.Any(p => p.Pid == pid)} {it[0].cmMonitor.SelectedItem} {it[0].laCurrent.Text} COUNT {n} MAX {shown.Max():#,0.000} MIN {shown.Min():#,0.000}");
+                Cursor.Position = it[0].pnChart.PointToScreen(new Point(5, 5));
+                MenuClick(mon, ufWellaRex.csMenuChartStat);
+                Console.WriteLine("STAT " + ((Label)Ui.Get(ufStatistics.loStatistics.Last(), "laB")).Text.Replace("\r\n", "|"));
+                MenuClick(mon, "項目を追加する");
+                int added = it.Count;
+                MenuClick(mon, "項目を削除する");
+                Console.WriteLine($"ITEMS {added} {it.Count(i => !i.Removed)}");
+                MenuClick((Control)Ui.Get(f, "cxExtend"), ufWellaRex.csMenuMoniSys);
+            });
+            Thread.Sleep(2000);
+            Ui.On(f, () => {
+                var sys = Application.OpenForms.OfType<ufMonitor>().Last();
+                Console.WriteLine($"SYS {sys != mon} {string.Join(",", sys.oMonitor.Items.Select(i => i.cmMonitor.SelectedItem + "=" + i.Chart.DataCount))}");
+                f.Close();
+            });
+        }
+
+        [Fact]
+        public void J28_MonitorProcessAndSystem()
+        {
+            var yes = Process.Start(new ProcessStartInfo("sh", "-c \"exec yes > /dev/null\"") { UseShellExecute = false });
+            try {
+                var c = new Child { Env = { ["YES_PID"] = yes.Id.ToString() } }.Run("ChartTests.Monitor", 60000, "-s");
+                Console.WriteLine(c.Output);
+                var m = System.Text.RegularExpressions.Regex.Match(c.Output, @"MON True CPU \S+ 日:時:分:秒 COUNT (\d+) MAX (\S+) MIN (\S+)");
+                Assert.True(m.Success && double.Parse(m.Groups[2].Value) > 0, c.Output);
+                Assert.Contains($"値数 {m.Groups[1].Value}、", c.Output);
+                Assert.Contains($"最大  {m.Groups[2].Value}|最小  {m.Groups[3].Value}|", c.Output);
+                Assert.Contains("ITEMS 4 3", c.Output);
+                Assert.Matches(@"SYS True CPU=[1-9]\d*,Physical memory=[1-9]", c.Output);
+            } finally { yes.Kill(); yes.Dispose(); }
+        }
+    }
+}
+namespace Tests
+{
+    public class ScratchTF
+    {
+        static void Periodic(System.Windows.Forms.Form f)
+        {
+            var W = (WellaRex.ufWellaRex)f;
+            Ui.On(f, () => { ((System.Windows.Forms.NumericUpDown)Ui.Get(f, "nudUpdateView")).Value = 1m; ((System.Windows.Forms.CheckBox)Ui.Get(f, "cxExtend")).Checked = true; });
+            System.Threading.Thread.Sleep(3000);
+            int pid = int.Parse(System.Environment.GetEnvironmentVariable("LOOP_PID"));
+            WellaRex.ufMonitor mon = null;
+            Ui.On(f, () => {
+                var dg = (System.Windows.Forms.DataGridView)Ui.Get(f, "dgActive"); int co = ((System.Windows.Forms.DataGridViewColumn)Ui.Get(f, "coPid")).Index;
+                dg.ClearSelection();
+                System.Linq.Enumerable.First(System.Linq.Enumerable.Cast<System.Windows.Forms.DataGridViewRow>(dg.Rows), r => r.Cells[co].Value is WellaRex.ufWellaRex.CPid p && System.Linq.Enumerable.Contains(p.Pids, pid)).Selected = true;
+                var m = (System.Windows.Forms.ContextMenuStrip)Ui.Get(W, "ctMenu"); var cx = (System.Windows.Forms.Control)Ui.Get(f, "cxExtend");
+                Ui.Call(m, "SetSourceControl", cx); m.Show(cx, new System.Drawing.Point(5, 5));
+                var it = System.Linq.Enumerable.First(System.Linq.Enumerable.OfType<System.Windows.Forms.ToolStripItem>(m.Items), i => i.Text.StartsWith("プロセスをモニタする"));
+                Ui.Call(m, "OnItemClicked", new System.Windows.Forms.ToolStripItemClickedEventArgs(it)); m.Close();
+                mon = System.Linq.Enumerable.Last(System.Linq.Enumerable.OfType<WellaRex.ufMonitor>(System.Windows.Forms.Application.OpenForms));
+                var cm = mon.oMonitor.Items[0].cmMonitor;
+                System.Console.WriteLine("ITEMS " + string.Join("|", System.Linq.Enumerable.Cast<object>(cm.Items)));
+                for (int i = 0; i < cm.Items.Count; i++) if (cm.Items[i].ToString().StartsWith("CPU Δ%")) cm.SelectedIndex = i;
+                System.Console.WriteLine("SEL " + cm.SelectedItem);
+            });
+            System.Threading.Thread.Sleep(150000);
+            Ui.On(f, () => {
+                var ch = mon.oMonitor.Items[0].Chart;
+                System.Console.WriteLine("N " + ch.DataCount);
+                System.Windows.Forms.Cursor.Position = mon.oMonitor.Items[0].pnChart.PointToScreen(new System.Drawing.Point(5, 5));
+                var m = (System.Windows.Forms.ContextMenuStrip)Ui.Get(W, "ctMenu");
+                Ui.Call(m, "SetSourceControl", mon); m.Show(mon, new System.Drawing.Point(5, 5));
+                var it = System.Linq.Enumerable.First(System.Linq.Enumerable.OfType<System.Windows.Forms.ToolStripItem>(m.Items), i => i.Text.StartsWith("グラフの周波数分析"));
+                ChartTestsMods(System.Windows.Forms.Keys.Shift);
+                Ui.Call(m, "OnItemClicked", new System.Windows.Forms.ToolStripItemClickedEventArgs(it)); m.Close();
+                ChartTestsMods(System.Windows.Forms.Keys.None);
+                var ff = System.Linq.Enumerable.Last(WellaRex.ufFourier.loFourier);
+                var d = (Library.StripChartDbl.CData[])Ui.Get(ff, "DstData");
+                int k = System.Linq.Enumerable.First(System.Linq.Enumerable.OrderByDescending(System.Linq.Enumerable.Range(1, d.Length - 1), i => d[i].Value0));
+                System.Console.WriteLine($"PEAK {k * (double)Ui.Call(ff, "FreqStep"):0.0000} Hz of {d.Length} {ff.Text} {((System.Windows.Forms.Label)Ui.Get(ff, "laA")).Text} {((System.Windows.Forms.Label)Ui.Get(ff, "laB")).Text}");
+            });
+            System.Threading.Thread.Sleep(20000);
+            Ui.On(f, () => f.Close());
+        }
+        static void ChartTestsMods(System.Windows.Forms.Keys k) => typeof(ChartTests).GetMethod("Mods", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, new object[] { k });
     }
 }

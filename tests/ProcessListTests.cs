@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using WellaRex;
@@ -8,73 +11,284 @@ using Xunit;
 
 namespace Tests
 {
+    // Jobs J11-J15, J17: the extended process list, its columns and sorting, list keys and double-click,
+    // copy / folder / properties, Process Explorer detection, priority / suspend / resume / kill.
     public class ProcessListTests
     {
-        static DataGridView Dg(Form f) => (DataGridView)Ui.Get(f, "dgActive");
-
-        // The row of the process with the given pid (waits for a refresh to list it).
-        static DataGridViewRow Row(Form f, int pid)
+        static string Home => Environment.GetEnvironmentVariable("HOME");
+        static T G<T>(object o, string n) => (T)Ui.Get(o, n);
+        static DataGridView Dg(Form f) => G<DataGridView>(f, "dgActive");
+        static int Col(Form f, string co) => G<DataGridViewColumn>(f, co).Index;
+        static void Say(string what, object v) => Console.WriteLine(what + " " + v);
+        static bool Until(Func<bool> ok, int ms = 15000)
         {
-            for (int k = 0; k < 60; k++, Thread.Sleep(250)) {
-                var r = Ui.On(f, () => Dg(f).Rows.Cast<DataGridViewRow>().FirstOrDefault(x =>
-                    x.Cells[((DataGridViewColumn)Ui.Get(f, "coPid")).Index].Value is ufWellaRex.CPid p && p.Pids.Contains(pid)));
-                if (r != null) return r;
+            for (var sw = Stopwatch.StartNew(); sw.ElapsedMilliseconds < ms; Thread.Sleep(200)) if (ok()) return true;
+            return false;
+        }
+
+        // A copy of sleep (or of another program) under its own name in the child's HOME.
+        static Process Spawn(string name, string prog = "/bin/sleep", string args = "60")
+        {
+            string exe = Path.Combine(Home, name);
+            if (!File.Exists(exe)) Process.Start("cp", prog + " " + exe).WaitForExit();
+            return Process.Start(new ProcessStartInfo("sh", $"-c 'exec {exe} {args}'") { UseShellExecute = false });
+        }
+        static DataGridViewRow Row(int pid) => ufWellaRex.loActive.Find(a => a.Pid.Pids.Contains(pid))?.DgvRow;
+        static bool Shown(Form f, int pid) => Ui.On(f, () => Row(pid) != null);
+        static object Value(Form f, int pid, string co) => Ui.On(f, () => Row(pid)?.Cells[Col(f, co)].Value);
+        static void Extend(Form f) => Ui.On(f, () => G<CheckBox>(f, "cxExtend").Checked = true);
+        static string Clip(Form f) => Ui.On(f, () => Clipboard.GetText());
+        static Form Box(Form f) => Ui.On(f, () => Application.OpenForms.OfType<Library.MsgBoxA>().FirstOrDefault());
+        static string Texts(Control c) => c.Text + " " + string.Join(" ", c.Controls.Cast<Control>().Select(Texts));
+        static string BoxText(Form f) => Ui.On(f, () => Texts(Box(f)));
+        static void Key(Form f, Keys k) => Ui.On(f, () => Ui.Call(f, "ufWellaRex_KeyDown", f, new KeyEventArgs(k)));
+        static void ListKey(Form f, Keys k) => Ui.On(f, () => Ui.Call(f, "dgActive_PreviewKeyDown", Dg(f), new PreviewKeyDownEventArgs(k)));
+
+        // Opens the list's context menu as a right-click at the point (the selected row's cell, or a column
+        // header) and returns its item at the text path ("(&X)" accelerators ignored).
+        static ToolStripItem Menu(Form f, int pid, string header, params string[] path) => Ui.On(f, () => {
+            var dg = Dg(f);
+            var ct = G<ContextMenuStrip>(f, "ctMenu");
+            ct.Close();
+            var r = Row(pid);
+            if (r != null) {
+                dg.FirstDisplayedScrollingRowIndex = r.Index;
+                Ui.Call(f, "DgActiveSelectSingleRow", r);
             }
-            return null;
-        }
-        static string Cell(Form f, int pid, string header) => Ui.On(f, () => {
-            var r = Row(f, pid); return r == null ? null : r.Cells.Cast<DataGridViewCell>().First(c => c.OwningColumn.HeaderText == header).FormattedValue?.ToString(); });
+            var rc = header == null ? dg.GetCellDisplayRectangle(Col(f, "coPid"), r.Index, false)
+                : dg.GetCellDisplayRectangle(dg.Columns.Cast<DataGridViewColumn>().First(c => c.HeaderText.StartsWith(header)).Index, -1, false);
+            var pt = new System.Drawing.Point(rc.X + rc.Width / 2, rc.Y + rc.Height / 2);
+            Cursor.Position = dg.PointToScreen(pt);
+            ct.Show(dg, pt);
+            ToolStripItemCollection items = ct.Items;
+            ToolStripItem item = null;
+            foreach (string p in path) {
+                item = items.Cast<ToolStripItem>().FirstOrDefault(i => i.Text.Split(new[] { "(&" }, StringSplitOptions.None)[0] == p);
+                if (item == null) { Say("MENU-ITEMS", string.Join(",", items.Cast<ToolStripItem>().Select(i => i.Text)) + " active=" + Form.ActiveForm); break; }
+                items = (item as ToolStripMenuItem)?.DropDownItems;
+            }
+            return item;
+        });
+        static void Click(Form f, ToolStripItem i) => f.BeginInvoke(new Action(() => i.PerformClick()));
 
-        static void Probe(Form f)
+        // J11: with 拡張 on, a busy process shows a growing CPU time, a CPU Δ% near one core's share and its
+        // command line; a loopback TCP transfer counts bytes for its process (administrator), else the
+        // network columns are marked "NA:".
+        static void ExtendedColumns(Form f)
         {
-            int pid = int.Parse(Environment.GetEnvironmentVariable("WR_PID"));
-            Ui.On(f, () => ((CheckBox)Ui.Get(f, "cxExtend")).Checked = true);
-            Thread.Sleep(5000);
-            var row = Row(f, pid);
-            Ui.On(f, () => { foreach (DataGridViewCell c in row.Cells) Console.WriteLine(c.OwningColumn.HeaderText + " = " + c.FormattedValue + (c.OwningColumn.Visible ? "" : " [hidden]")); });
-            Thread.Sleep(int.Parse(Environment.GetEnvironmentVariable("WR_WAIT") ?? "0"));
-            Environment.Exit(0);
-        }
-
-        static void KeyProbe(Form f)
-        {
-            Ui.On(f, () => { Dg(f).PreviewKeyDown += (s, e) => Console.WriteLine("DGPREVIEW " + e.KeyData); f.KeyDown += (s, e) => Console.WriteLine("FORMKEY " + e.KeyData + " sel=" + string.Join(",", Dg(f).SelectedRows.Cast<DataGridViewRow>().Select(r => r.HeaderCell.Value))); Dg(f).KeyDown += (s, e) => Console.WriteLine("DGKEY " + e.KeyData); ((CheckBox)Ui.Get(f, "cxExtend")).Checked = true; f.Bounds = new System.Drawing.Rectangle(0, 0, 1250, 650); });
-            Thread.Sleep(20000);
-            Environment.Exit(0);
-        }
-
-        static void CopyProbe(Form f)
-        {
-            int pid = int.Parse(Environment.GetEnvironmentVariable("WR_PID"));
-            var row = Row(f, pid);
-            Ui.On(f, () => Ui.Call(f, "DgActiveSelectSingleRow", row));
-            Ui.On(f, () => Ui.Call(f, "CopyToClipboard", true));
-            Console.WriteLine("CLIP " + Ui.On(f, () => Clipboard.GetText()));
-            Thread.Sleep(15000);
-            Environment.Exit(0);
-        }
-
-        static void SelProbe(Form f)
-        {
-            Ui.On(f, () => { ((CheckBox)Ui.Get(f, "cxExtend")).Checked = true; f.Bounds = new System.Drawing.Rectangle(0, 0, 1250, 650); });
-            for (int i = 0; i < 40; i++) { Thread.Sleep(500); Console.WriteLine("SEL " + Ui.On(f, () => string.Join(",", Dg(f).SelectedRows.Cast<DataGridViewRow>().Select(r => r.HeaderCell.Value + "/" + r.Index)) + " h=" + Dg(f).HorizontalScrollingOffset + " first=" + Dg(f).FirstDisplayedScrollingRowIndex)); }
-            Environment.Exit(0);
-        }
-
-        static void NetProbe(Form f)
-        {
-            int me = Process.GetCurrentProcess().Id;
-            var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0); l.Start();
-            var cl = new System.Net.Sockets.TcpClient(); cl.Connect(System.Net.IPAddress.Loopback, ((System.Net.IPEndPoint)l.LocalEndpoint).Port);
+            var y = Spawn("tdyes", "/usr/bin/yes", "tdarg > /dev/null");
+            var l = new TcpListener(IPAddress.Loopback, 0); l.Start();
+            var cl = new TcpClient(); cl.Connect(IPAddress.Loopback, ((IPEndPoint)l.LocalEndpoint).Port);
             var sv = l.AcceptTcpClient();
             new Thread(() => { var b = new byte[65536]; var s = sv.GetStream(); while (s.Read(b, 0, b.Length) > 0) { } }) { IsBackground = true }.Start();
-            new Thread(() => { var b = new byte[65536]; var s = cl.GetStream(); for (int i = 0; i < 300; i++) { s.Write(b, 0, b.Length); Thread.Sleep(20); } }) { IsBackground = true }.Start();
-            Ui.On(f, () => ((CheckBox)Ui.Get(f, "cxExtend")).Checked = true);
-            for (int i = 0; i < 6; i++) {
-                Thread.Sleep(1000);
-                Console.WriteLine("NET " + Cell(f, me, "Net receive") + " / " + Cell(f, me, "Net send") + " / " + Cell(f, me, "Net Δ"));
+            new Thread(() => { var b = new byte[65536]; var s = cl.GetStream(); for (int i = 0; i < 500; i++) { s.Write(b, 0, b.Length); Thread.Sleep(20); } }) { IsBackground = true }.Start();
+            Extend(f);
+            Until(() => Value(f, y.Id, "coCpu") is IConvertible);
+            var t0 = Value(f, y.Id, "coCpuTime");
+            int me = Process.GetCurrentProcess().Id;
+            Until(() => ((IComparable)Value(f, y.Id, "coCpuTime")).CompareTo(t0) > 0 && Convert.ToInt64(Value(f, me, "coNetReceive") ?? 0L) > 0);
+            Say("CPU", $"{((IComparable)Value(f, y.Id, "coCpuTime")).CompareTo(t0) > 0} {Convert.ToDouble(Value(f, y.Id, "coCpu")) * Environment.ProcessorCount}");
+            Say("CMDLINE", Value(f, y.Id, "coCmdLine"));
+            Say("NET", $"{CMy.Administrator} {Ui.On(f, () => G<DataGridViewColumn>(f, "coNetReceive").HeaderText)} {Value(f, me, "coNetReceive")}");
+            y.Kill();
+            Ui.On(f, () => f.Close());
+        }
+
+        [Fact]
+        public void J11_ExtendShowsCpuCommandLineAndNetwork()
+        {
+            var c = new Child().Run("ProcessListTests.ExtendedColumns", 60000, "-s", "-t", "-m");
+            Assert.Contains("CPU True", c.Output);
+            // CPU Δ% is a share of all processors: busy on one core it is about 100 / processors.
+            Assert.True(double.Parse(c.Output.Split(new[] { "CPU True " }, 2, StringSplitOptions.None)[1].Split('\n')[0]) > 40, c.Output);
+            Assert.Matches(@"CMDLINE \S*tdyes tdarg", c.Output);
+            Assert.Matches(@"NET (True Net receive [1-9][\d,]*|False NA: Net receive)", c.Output);
+        }
+
+        // J12: 列を非表示 from the header menu hides the column and a restart keeps it hidden; a header click
+        // sorts by that column (again: the other way); `/` pauses sorting, so a new process is not sorted in.
+        static void HideColumnAndSort(Form f)
+        {
+            Extend(f);
+            bool bSecond = Environment.GetEnvironmentVariable("WR_SECOND") != null;
+            Until(() => Shown(f, Process.GetCurrentProcess().Id) || Ui.On(f, () => Dg(f).RowCount > 20));
+            if (!bSecond) {
+                Menu(f, int.MinValue, "Command line", "列を非表示").PerformClick();
+                Ui.On(f, () => { });
+                var pid = new DataGridViewCellMouseEventArgs(Col(f, "coPid"), -1, 0, 0, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+                Func<int[]> pids = () => Ui.On(f, () => Dg(f).Rows.Cast<DataGridViewRow>().Select(r => ((ufWellaRex.CPid)r.Cells[Col(f, "coPid")].Value).Pids[0]).ToArray());
+                Func<int[], bool> asc = a => a.Zip(a.Skip(1), (x, z) => x <= z).All(b => b);
+                Ui.On(f, () => Ui.Call(f, "dgActive_ColumnHeaderMouseClick", Dg(f), pid));
+                Say("ASC", Until(() => asc(pids())));
+                Ui.On(f, () => Ui.Call(f, "dgActive_ColumnHeaderMouseClick", Dg(f), pid));
+                Say("DESC", Until(() => asc(Enumerable.Reverse(pids()).ToArray())));
+                Key(f, Keys.OemQuestion);
+                var p = Spawn("tdsort");
+                Until(() => Shown(f, p.Id));
+                Say("PAUSED", Ui.On(f, () => Row(p.Id).Index > Dg(f).RowCount / 2));
+                Key(f, Keys.OemQuestion);
+                Say("RESUMED", Until(() => asc(Enumerable.Reverse(pids()).ToArray())));
+                p.Kill();
             }
-            Environment.Exit(0);
+            Say(bSecond ? "HIDDEN-AFTER-RESTART" : "HIDDEN", Ui.On(f, () => !Dg(f).Columns[Col(f, "coCmdLine")].Visible));
+            Ui.On(f, () => f.Close());
+        }
+
+        [Fact]
+        public void J12_HiddenColumnStaysHiddenAndHeaderClickSorts()
+        {
+            var c = new Child().Run("ProcessListTests.HideColumnAndSort", 60000, "-s", "-t");
+            Assert.Contains("HIDDEN True", c.Output);
+            Assert.Contains("ASC True", c.Output);
+            Assert.Contains("DESC True", c.Output);
+            Assert.Contains("PAUSED True", c.Output);
+            Assert.Contains("RESUMED True", c.Output);
+            c.Env["WR_SECOND"] = "1";
+            c.Run("ProcessListTests.HideColumnAndSort", 60000, "-s", "-t");
+            Assert.Contains("HIDDEN-AFTER-RESTART True", c.Output);
+        }
+
+        // J13: typed letters select the first matching row; Enter and double-click run the chosen double-click
+        // action (here コピーする, from the settings file); Ctrl+A selects all; Delete moves the row to the
+        // ignore list, whose double-click runs its own action (コピーする).
+        static void ListKeys(Form f)
+        {
+            var p = Spawn("tdfind");
+            Until(() => Shown(f, p.Id));
+            Ui.On(f, () => Dg(f).ClearSelection());
+            foreach (Keys k in new[] { Keys.T, Keys.D, Keys.F }) Key(f, k);
+            Say("FIND", Ui.On(f, () => Dg(f).SelectedRows.Count == 1 && Dg(f).SelectedRows[0] == Row(p.Id)));
+            ListKey(f, Keys.Return);
+            Say("ENTER", Clip(f).Contains(": tdfind\r\n"));
+            Ui.On(f, () => Clipboard.SetText("-"));
+            Ui.On(f, () => Ui.Call(f, "dgActive_CellDoubleClick", Dg(f), new DataGridViewCellEventArgs(0, Row(p.Id).Index)));
+            Say("DOUBLE", Clip(f).Contains(": tdfind\r\n"));
+            ListKey(f, Keys.A | Keys.Control);
+            Say("ALL", Ui.On(f, () => Dg(f).SelectedRows.Count == Dg(f).RowCount));
+            Ui.On(f, () => Ui.Call(f, "DgActiveSelectSingleRow", Row(p.Id)));
+            ListKey(f, Keys.Delete);
+            Until(() => !Shown(f, p.Id));
+            Ui.On(f, () => {
+                G<TabControl>(f, "tabWellaRex").SelectedTab = G<TabPage>(f, "tpIgnore");
+                var lv = G<ListView>(f, "lvIgnore");
+                var it = lv.Items.Cast<ListViewItem>().FirstOrDefault(i => i.Text.StartsWith("tdfind"));
+                Say("IGNORED", it != null);
+                it.Selected = true;
+                Clipboard.SetText("-");
+                Ui.Call(f, "lvIgnore_DoubleClick", lv, EventArgs.Empty);
+            });
+            Say("IGNORE-DOUBLE", Clip(f).Contains(Path.Combine(Home, "tdfind")));
+            p.Kill();
+            Ui.On(f, () => f.Close());
+        }
+
+        [Fact]
+        public void J13_KeysAndDoubleClickRunTheChosenActions()
+        {
+            var c = new Child();
+            Directory.CreateDirectory(Path.Combine(c.Home, ".config", "Tests"));
+            File.WriteAllText(Path.Combine(c.Home, ".config", "Tests", "Tests.ini"), "[Genaral]\r\nDblClkActive=4,1\r\nDblClkIgnore=1\r\n");
+            c.Run("ProcessListTests.ListKeys", 60000, "-s", "-t");
+            foreach (string s in new[] { "FIND", "ENTER", "DOUBLE", "ALL", "IGNORED", "IGNORE-DOUBLE" })
+                Assert.Contains(s + " True", c.Output);
+        }
+
+        // J14: コピーする puts the row's "heading: value" lines on the clipboard (the window list's copy also
+        // names the style flags); フォルダを開く and プロパティを表示する need the Windows shell and say so.
+        static void CopyFolderProperty(Form f)
+        {
+            var p = Spawn("tdcopy");
+            Until(() => Shown(f, p.Id));
+            Menu(f, p.Id, null, "コピーする").PerformClick();
+            Say("COPY", Clip(f).Replace("\r\n", "|"));
+            foreach (string m in new[] { "フォルダを開く", "プロパティを表示する" }) {
+                Click(f, Menu(f, p.Id, null, m));
+                Until(() => Box(f) != null, 5000);
+                Say("BOX", BoxText(f).Replace("\n", "|"));
+                Ui.On(f, () => Box(f).Close());
+            }
+            Ui.On(f, () => Ui.Call(f, "OpenWinListItem", true));
+            var wl = Ui.On(f, () => Application.OpenForms.OfType<ufWinList>().First());
+            var lv = G<ListView>(wl, "lvWindow");
+            Until(() => Ui.On(f, () => lv.Items.Cast<ListViewItem>().Any(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Any(s => s.Text == f.Text))), 5000);
+            Ui.On(f, () => {
+                (lv.Items.Cast<ListViewItem>().FirstOrDefault(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Any(s => s.Text == f.Text)) ?? lv.Items[0]).Selected = true;
+                Ui.Call(f, "CopyToClipboard", lv, G<ColumnHeader>(wl, "colStyle").Index, G<ColumnHeader>(wl, "colExStyle").Index, true);
+                wl.Close();
+            });
+            Say("WINCOPY", Clip(f).Replace("\r\n", "|"));
+            p.Kill();
+            Ui.On(f, () => f.Close());
+        }
+
+        [Fact]
+        public void J14_CopyPutsNameValueLinesFolderAndPropertiesFailHonestly()
+        {
+            var c = new Child().Run("ProcessListTests.CopyFolderProperty", 60000, "-s", "-t");
+            Assert.Matches(@"COPY 名前: tdcopy\|.*ファイル: /\S+/tdcopy\|.*PID: \d+\|", c.Output);
+            Assert.Contains("フォルダを開くことができません。", c.Output);
+            Assert.Contains("プロパティを表示することができません。", c.Output);
+            Assert.Matches(@"WINCOPY .*: [0-9A-F,]+: WS_\w+", c.Output);
+        }
+
+        // J15: a running "procexp" is found, its signature is checked (WinTrust) and, unsigned as every file
+        // here is, the Process Explorer item stays out of the menu.
+        static void ProcessExplorer(Form f)
+        {
+            int pid = int.Parse(Environment.GetEnvironmentVariable("WR_PID"));
+            Until(() => Shown(f, pid));
+            Say("MENU", Menu(f, pid, null, "コピーする") != null);
+            Say("PROCEXP", Menu(f, pid, null, "Process Explorer") != null);
+            Ui.On(f, () => f.Close());
+        }
+
+        [Fact]
+        public void J15_UnsignedProcessExplorerGetsNoMenuItem()
+        {
+            var c = new Child();
+            Process.Start("cp", "/bin/sleep " + c.Home + "/procexp").WaitForExit();
+            using (var p = Process.Start(new ProcessStartInfo(Path.Combine(c.Home, "procexp"), "60") { UseShellExecute = false })) {
+                c.Env["WR_PID"] = p.Id.ToString();
+                c.Run("ProcessListTests.ProcessExplorer", 60000, "-s", "-t");
+                p.Kill();
+            }
+            Assert.Contains($"WinVerifyTrust({c.Home}/procexp) -> 0x800B0100", c.Log);
+            Assert.Contains("MENU True", c.Output);
+            Assert.Contains("PROCEXP False", c.Output);
+        }
+
+        // J17: 優先順を変更する ▸ 標準より下 lowers the process's priority (nice > 0); 一時停止する stops it and the
+        // menu then offers 再開する, which continues it; 強制終了する asks, then ends it and its row goes.
+        static string State(int pid) => File.ReadAllText($"/proc/{pid}/stat").Split(')')[1].Trim().Split(' ')[0];
+        static void PriorityRunKill(Form f)
+        {
+            var p = Spawn("tdctl");
+            Until(() => Shown(f, p.Id));
+            Menu(f, p.Id, null, "優先順を変更する", "標準より下").PerformClick();
+            Say("NICE", File.ReadAllText($"/proc/{p.Id}/stat").Split(')')[1].Trim().Split(' ')[16]);
+            Menu(f, p.Id, null, "一時停止する").PerformClick();
+            Until(() => State(p.Id) == "T", 3000);
+            Say("SUSPENDED", State(p.Id));
+            Menu(f, p.Id, null, "再開する").PerformClick();
+            Until(() => State(p.Id) != "T", 3000);
+            Say("RESUMED", State(p.Id));
+            Click(f, Menu(f, p.Id, null, "強制終了する"));
+            Until(() => Box(f) != null, 5000);
+            Ui.On(f, () => Box(f).DialogResult = DialogResult.OK);
+            Say("EXITED", p.WaitForExit(5000));
+            Say("ROW-GONE", Until(() => !Shown(f, p.Id)));
+            Ui.On(f, () => f.Close());
+        }
+
+        [Fact]
+        public void J17_PrioritySuspendResumeKill()
+        {
+            var c = new Child().Run("ProcessListTests.PriorityRunKill", 60000, "-s", "-t");
+            Assert.Matches(@"NICE [1-9]", c.Output);
+            Assert.Contains("SUSPENDED T", c.Output);
+            Assert.Matches(@"RESUMED [SR]", c.Output);
+            Assert.Contains("EXITED True", c.Output);
+            Assert.Contains("ROW-GONE True", c.Output);
         }
     }
 }

@@ -122,7 +122,7 @@ namespace Tests
             string exe = Path.Combine(c.Home, "tgsleep");
             File.Copy("/bin/sleep", exe);
             Process.Start("chmod", "+x " + exe).WaitForExit();
-            using (var p = Process.Start(exe, "3")) {
+            using (var p = Process.Start(exe, "6")) {
                 c.Env["WR_PID"] = p.Id.ToString();
                 c.Run("WatchTests.ProcExit", 40000, "-p", "-w", "0");
                 Assert.Contains("OBJ " + p.Id + " tgsleep", c.Output);

@@ -117,6 +117,47 @@ namespace Tests
             Ui.On(f, () => f.Close());
         }
 
+        // The menu of the whole desktop: right-click on the list with no row selected.
+        static void Desk(Form f, params string[] path)
+        {
+            Select(f, -1);
+            Menu(f, path);
+        }
+
+        static void MinimizeAll(Form f)
+        {
+            Desk(f, "全て最小化する");
+            Console.WriteLine("MINALL " + Xwin("Map State") + " " + Ui.On(f, () => f.WindowState));
+            Desk(f, "全て最小化を戻す");
+            Console.WriteLine("UNDO " + Xwin("Map State"));
+            Ui.On(f, () => f.Close());
+        }
+
+        static void LockMonitorIdle(Form f)
+        {
+            Desk(f, "スクリーンをロックする");
+            Desk(f, "モニタを省電力にする");
+            Desk(f, "アイドルを抑止する");
+            Thread.Sleep(6000);   // the monitor is put to power-save 5 s after the lock
+            Ui.On(f, () => f.Close());
+        }
+
+        static void Volume(Form f)
+        {
+            Desk(f, "音量を設定する", "50 ");
+            Desk(f, "音量を設定する", "消音");
+            Ui.On(f, () => f.Close());
+        }
+
+        static void CopyScreen(Form f)
+        {
+            Desk(f, "スクリーンをコピーする", "コピー先", "PNG");
+            Desk(f, "スクリーンをコピーする", "コピーする");
+            Select(f, XPid);
+            Menu(f, "画像をコピーする", "コピーする");
+            Ui.On(f, () => f.Close());
+        }
+
         static Child Run(string scenario, params string[] args)
         {
             var x = Process.Start("xclock", "-geometry 200x200+300+300");
@@ -124,14 +165,13 @@ namespace Tests
                 var c = new Child();
                 c.Env["WR_XPID"] = x.Id.ToString();
                 return c.Run(scenario, 30000, args);
-            } finally { x.Kill(); x.WaitForExit(); }
+            } finally { if (!x.HasExited) x.Kill(); x.WaitForExit(); }
         }
 
         [Fact]
         public void WindowMenuMinimizesRestoresMovesAndResizesAnotherProgramsWindow()
         {
             var c = Run("WindowTests.OperateWindow", "-s");
-            Console.WriteLine(c.Output);
             Assert.Contains("MIN Map State: IsUnMapped", c.Output);
             Assert.Contains("RESTORE Map State: IsViewable", c.Output);
             Assert.Contains("MOVE Absolute upper-left X:  1078 Absolute upper-left Y:  822", c.Output);   // 200x200 + border 1 at the bottom right
@@ -144,11 +184,53 @@ namespace Tests
         {
             var c = Run("WindowTests.ListWindows", "-s", "-q");
             string sRow = "タイトル=xclock; PID=" + c.Env["WR_XPID"] + "; 表示状態=";
-            Console.WriteLine(c.Output);
             Assert.Contains("LIST all " + sRow + "表示", c.Output);
             Assert.Contains("LIST proc " + sRow + "表示", c.Output);
             Assert.Contains("クラス名=XClock", c.Output);
-            Assert.Contains("AFTER proc " + sRow + "最小化", c.Output);
+            Assert.Contains("AFTER proc " + sRow + "最小表示", c.Output);
+        }
+    
+        [Fact]
+        public void MinimizeAllHidesOtherWindowsAndUndoShowsThem()
+        {
+            var c = Run("WindowTests.MinimizeAll", "-s");
+            Assert.Contains("MINALL Map State: IsUnMapped Normal", c.Output);
+            Assert.Contains("UNDO Map State: IsViewable", c.Output);
+        }
+
+        [Fact]
+        public void LockMonitorPowerSaveAndIdleSuppressionReachTheSystem()
+        {
+            string sLog = Run("WindowTests.LockMonitorIdle", "-s").Log;
+            Assert.Contains("user32 LockWorkStation()", sLog);
+            // モニタを省電力にする: lock, then on the session's lock notice SC_MONITORPOWER
+            Assert.Matches(@"WTSRegisterSessionNotification[^\n]*\n[^\n]*LockWorkStation[\s\S]*WTSUnRegisterSessionNotification[\s\S]*SC_MONITORPOWER", sLog);
+            Assert.Contains("SetThreadExecutionState(0x80000003)", sLog);   // CONTINUOUS | DISPLAY_REQUIRED | SYSTEM_REQUIRED
+        }
+
+        [Fact]
+        public void VolumeMenuSetsLevelAndMutes()
+        {
+            string sLog = Run("WindowTests.Volume", "-s").Log;
+            Assert.Contains("SetMasterVolumeLevelScalar(0.500)", sLog);
+            Assert.Contains("SetMute(1)", sLog);
+        }
+
+        // S000.png: the whole screen with xclock's white face at 300,300 on the black root; S001.png: xclock's window alone.
+        [Fact]
+        public void ScreenAndWindowCopiesArePngFilesOfTheScreensPixels()
+        {
+            var c = Run("WindowTests.CopyScreen", "-s");
+            string sDesk = System.IO.Path.Combine(c.Home, "Desktop");
+            using (var b = new System.Drawing.Bitmap(System.IO.Path.Combine(sDesk, "S000.png"))) {
+                Assert.Equal(new System.Drawing.Size(1280, 1024), b.Size);
+                Assert.Equal(-1, b.GetPixel(310, 310).ToArgb());
+                Assert.Equal(System.Drawing.Color.Black.ToArgb(), b.GetPixel(100, 1000).ToArgb());
+            }
+            using (var b = new System.Drawing.Bitmap(System.IO.Path.Combine(sDesk, "S001.png"))) {
+                Assert.Equal(new System.Drawing.Size(202, 202), b.Size);
+                Assert.Equal(-1, b.GetPixel(10, 10).ToArgb());
+            }
         }
     }
 }

@@ -473,6 +473,7 @@ namespace WellaRex {
 			}
 			// save
 			string	sSaveTo	= System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
+			Directory.CreateDirectory(sSaveTo);		// Windows always has it; a Linux home may not
 			int		nExt	= (int)oCapture.OutputTo - 1;
 			string	sSaveF	= null;
 			bool	bFound	= false;

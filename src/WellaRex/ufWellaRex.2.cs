@@ -373,6 +373,8 @@ namespace WellaRex
                 bError = true;
                 return;
             }
+            // Set before the window exists: a later change recreates it, and Mono then leaves the old child windows on top.
+            if (iSysTrayIcon == ESysTrayIcon.Always) ShowInTaskbar = false;
 
             // 引数から指定されなかった場合には選択状態で開く
             if (iMode < 0) {

@@ -636,6 +636,7 @@ namespace WellaRex
           tsShExc.ToolTipText = string.Format( "例外数： {0:#,0}", Library.StripChart.Excepts );
           var tsIconAlt = AddMenuItem( tsmi, "代替アイコン設定", "I", bIconAlt );
           tsIconAlt.ToolTipText = string.Format( "登録数 {0}", loIconAlt.Count );
+          foreach( ToolStripItem o in tsmi.DropDownItems ) o.Tag = o.Text.Substring( o.Text.Length - 2, 1 );   // the access letter tells the items apart below
 
           tsmi.DropDownItemClicked += ( sender2, e2 ) =>
           {
@@ -648,7 +649,7 @@ namespace WellaRex
             {
               // The sign toggles on each click: positive means enabled and negative disabled, with
               // the same duration.
-              nHome = nHome > 0 ? Math.Abs( nHome ) : -nHome;
+              nHome = nHome > 0 ? -Math.Abs( nHome ) : -nHome;
               SetHomeDefaultIfNeed( nHome );
               if( Keyboard.Alt && Keyboard.Shift )
                 new tfTest( nHome > 0 ).Show();
