@@ -25,6 +25,18 @@ namespace Tests
             m.Close();
         });
 
+        // A right-click on the watch window opens the watch menu; its item (or submenu item) is clicked.
+        static void WatchMenu(Form f, ufWatch w, string item, string sub = null) => Ui.On(f, () => {
+            var m = (ContextMenuStrip)Ui.Get(f, "ctMenu");
+            typeof(ContextMenuStrip).GetField("source_control", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(m, w);
+            m.Show(w.PointToScreen(new System.Drawing.Point(20, 20)));
+            Console.WriteLine("WMENU " + Ui.Get(f, "eMenu") + " " + Form.ActiveForm + ": " + string.Join("|", m.Items.OfType<ToolStripItem>().Select(i => i.Text)));
+            var it = m.Items.OfType<ToolStripItem>().First(i => i.Text.StartsWith(item));
+            if (sub == null) Ui.Call(m, "OnItemClicked", new ToolStripItemClickedEventArgs(it));
+            else Ui.Call(it, "OnDropDownItemClicked", new ToolStripItemClickedEventArgs(((ToolStripMenuItem)it).DropDownItems.OfType<ToolStripItem>().First(i => i.Text.StartsWith(sub))));
+            m.Close();
+        });
+
         internal static bool WaitFor(Func<bool> cond, int ms)
         {
             for (var sw = Stopwatch.StartNew(); sw.ElapsedMilliseconds < ms; Thread.Sleep(200))
@@ -66,13 +78,13 @@ namespace Tests
             Start(w);
             Console.WriteLine("FLAG " + WaitFor(() => File.Exists(flag), 15000));
             Console.WriteLine("SOUND " + ufWellaRex.SoundA.IsPlaying);
-            Ui.On(f, () => {        // the watch menu's status history items
-                Ui.Call(f, "WatchMenuClicked", "ステータス履歴をコピーする", Keys.None);
-                Console.WriteLine("COPIED " + Clipboard.GetText());
-                Ui.Call(f, "WatchMenuClicked", "直ちにステータス履歴を空にする", Keys.None);
-                Console.WriteLine("CLEARED " + (Status(w) == null));
-                f.Close();
-            });
+            WatchMenu(f, w, "ステータス履歴をコピーする");
+            Ui.On(f, () => Console.WriteLine("COPIED " + Clipboard.GetText()));
+            WatchMenu(f, w, "直ちにステータス履歴を空にする");
+            Console.WriteLine("CLEARED " + (Status(w) == null));
+            WatchMenu(f, w, "ステータス履歴項目最大数", "5 ");
+            Console.WriteLine("LOGMAX " + w.oWatchStg.LogMax);
+            Ui.On(f, () => f.Close());
         }
 
         [Fact]
@@ -92,6 +104,8 @@ namespace Tests
                 Assert.Contains("SOUND True", c.Output);
                 Assert.Matches("COPIED .*システムの値を監視しています。", c.Output);
                 Assert.Contains("CLEARED True", c.Output);
+                Assert.Contains("LOGMAX 5", c.Output);
+                Console.WriteLine(c.Output);
             } finally { yes.ForEach(p => { p.Kill(); p.Dispose(); }); }
         }
 

@@ -25,7 +25,7 @@ namespace WellaRex
     internal enum EMode { Standby, Hibernate, Logoff, Reboot, Shutdown, PowerOff, General }
     internal enum EWatch { Stop, System, Process, ProcessAll, ProcessGroup }
     // Value kept in GWL_USERDATA to recognise the program's windows.
-    internal enum EUserData { dtm = 1, AboutC, Monitor1, Monitor2, MonitorProc, MonitorSys, WatchProc, WatchSys, ufBattResume, ufBattery, ufFourier, ufMode, ufSchedule, ufStatistics, ufSysState, ufWinList }
+    internal enum EUserData { dtm = 1, AboutC, Monitor1, Monitor2, MonitorProc, MonitorSys, WatchProc, WatchSys, ufBattResume, ufBattery, ufFourier, ufMode, ufSchedule, ufStatistics, ufSysState, ufWinList, ufPanel }
     internal enum EShowChartValue { None, Follow, FollowX, ChartEdge }
     internal enum ECopyTarget { None, Screen, Window, ActiveWindow }
     internal enum EDispItem { None = -1, Phys, Commit, Io, Disk, Net }

@@ -1,6 +1,6 @@
 /*
  * A borderless white 200 by 200 form that appears without taking focus from the active window, and
- * once shown, registers its window handle with WellaRex.SetUSERDATA under the EUserData.ufMode
+ * once shown, registers its window handle with WellaRex.SetUSERDATA under the EUserData.ufPanel
  * tag.
  */
 using System;
@@ -41,7 +41,7 @@ namespace WellaRex {
       private void ufPanel_Shown(object sender, EventArgs e)
       {
          // パネルの設定
-         WellaRex.SetUSERDATA(this.Handle, EUserData.ufMode);
+         WellaRex.SetUSERDATA(this.Handle, EUserData.ufPanel);
       }
       #region Windows フォーム デザイナで生成されたコード
 
