@@ -141,7 +141,8 @@ namespace Tests
             Assert.Contains("SEP ----- 更新周期変更 0.6 秒", o);
         }
 
-        // J25: the 拡張 check box menu: top processes kept with each value, split current-value width, common
+        // J25: the 拡張 check box menu: top processes kept with each value, split current-value width (item, typed %),
+        // numbers on/off, common
         // manual scale, the value under the mouse (on by default), and プロセスを見つける.
         static void ExtendMenu(Form f)
         {
@@ -151,6 +152,15 @@ namespace Tests
                 MenuClick(cx, "拡張時グラフ表示", "値上位プロセスの記憶と表示", "2 プロセス");
                 MenuClick(cx, "拡張時グラフ表示", "現在値の分割表示", "現在値の幅 10 ");
                 MenuClick(cx, "拡張時グラフ表示", "スケールを手動にする");
+                var m = Menu(cx);
+                var tb = ((ToolStripMenuItem)Item(((ToolStripMenuItem)Item(m, "拡張時グラフ表示")).DropDown, "現在値の分割表示")).DropDownItems.OfType<ToolStripTextBox>().Single();
+                tb.Text = "20 %";
+                Ui.Call(tb, "OnKeyDown", new KeyEventArgs(Keys.Return));
+                m.Close();
+                Console.WriteLine($"PERCENT {Ui.Get(f, "nWidthLast")} {ufWellaRex.chartCpu.WidthLast == (ufWellaRex.chartCpu.cWidth + 21) / 5}");
+                bool txt = (bool)Ui.Get(f, "bShowText");
+                MenuClick(cx, "拡張時数値表示", "数値を表示する");
+                Console.WriteLine($"TEXT {txt} {Ui.Get(f, "bShowText")}");
             });
             Thread.Sleep(1500);
             Ui.On(f, () => {
@@ -173,11 +183,13 @@ namespace Tests
             Assert.Matches(@"TOP \d+ \S+ [\d.]+ %\|\d+ \S+ [\d.]+ % WIDTH 10 SCALE Manual", o);
             Assert.Matches(@"TIP True [\d.]+ % \([\d.]+ %\)\|U [\d.]+ %\|K [\d.]+ %\|.*最新値\)\|\d+ ", o);
             Assert.Contains("FIND coCpu 1", o);
+            Assert.Contains("PERCENT -20 True", o);
+            Assert.Matches("TEXT (True False|False True)", o);
         }
 
         // J26: the system status panel opens with its six charts; the Shift+right-click menu stacks them
-        // vertically, keeps it on top, changes the border (the DWM policy reaches the stand-in), the labels and
-        // the chart width.
+        // vertically, keeps it on top, changes the border (the DWM policy reaches the stand-in), the numbers, the
+        // labels (also from the title's menu) and the chart width.
         static void SysPanel(Form f)
         {
             Extend(f);
@@ -191,9 +203,13 @@ namespace Tests
                 MenuClick(s.pnCpu, "パネルの縁", "シングル(影あり)");
                 MenuClick(s.pnCpu, "パネルの縁", "シングル(影なし)");
                 MenuClick(s.pnCpu, "グラフ・ラベル", "値の平均を表示する");
+                bool txt = s.ShowTextE;
+                MenuClick(s.pnCpu, "数値を表示する");
                 int w0 = s.Width;
                 MenuClick(s.pnCpu, "グラフの幅", "300、");
                 Mods(Keys.None);
+                MenuClick(s.laCpuTitle, "グラフ・ラベル", "値の最大を表示する");
+                Console.WriteLine($"TEXT {txt} {s.ShowTextE} MAX {s.ChartLabel(0).HasFlag(EChartLa.Max)}");
                 Console.WriteLine($"VERT {s.Vertical} {pns.All(p => p.Left == s.pnCpu.Left)} TOP {s.TopMost} BORDER {s.Border} {s.FormBorderStyle}"
                     + $" AVE {s.ChartLabel(0).HasFlag(EChartLa.Average)} WIDTH {s.Width - w0}");
                 f.Close();
@@ -207,6 +223,7 @@ namespace Tests
             Assert.Contains("PANEL True 6 True", c.Output);
             Assert.Contains("VERT True True TOP True BORDER Single FixedSingle AVE True WIDTH 200", c.Output);
             Assert.Contains("dwmapi DwmSetWindowAttribute(", c.Log);
+            Assert.Contains("TEXT True False MAX True", c.Output);
         }
 
         // J27: a square wave with a 16 s period (256 values at 1 s) in the CPU chart; its statistics (all data,
@@ -248,7 +265,8 @@ namespace Tests
         }
 
         // J28: プロセスをモニタする on the loaded process opens a monitor with its values; the statistics of a
-        // monitor chart are those of the values shown; items are added and removed; システムをモニタする too.
+        // monitor chart are those of the values shown; items are added and removed, all scales set, values cleared;
+        // Shift monitors every process of the same file; システムをモニタする too.
         static void Monitor(Form f)
         {
             Extend(f);
@@ -274,6 +292,15 @@ namespace Tests
                 int added = it.Count;
                 MenuClick(mon, "項目を削除する");
                 Console.WriteLine($"ITEMS {added} {it.Count(i => !i.Removed)}");
+                MenuClick(mon, "全グラフのスケール", "手動");
+                MenuClick(mon, "全グラフの値を消去する");
+                Console.WriteLine($"SCALE {string.Join(",", it.Select(i => i.cmScale.SelectedIndex))} CLEAR {it.Sum(i => i.Chart.DataCount)}");
+                Mods(Keys.Shift);
+                MenuClick((Control)Ui.Get(f, "cxExtend"), ufWellaRex.csMenuMonitor);
+                Mods(Keys.None);
+                var grp = Application.OpenForms.OfType<ufMonitor>().Last().oMonitor.Obj;
+                int pid2 = int.Parse(Environment.GetEnvironmentVariable("YES_PID2"));
+                Console.WriteLine($"GROUP {mon.oMonitor.Obj.Count} {grp.Any(p => p.Pid == pid2) && grp.All(p => p.Name == "yes")}");
                 MenuClick((Control)Ui.Get(f, "cxExtend"), ufWellaRex.csMenuMoniSys);
             });
             Thread.Sleep(2000);
@@ -287,64 +314,19 @@ namespace Tests
         [Fact]
         public void J28_MonitorProcessAndSystem()
         {
-            var yes = Process.Start(new ProcessStartInfo("sh", "-c \"exec yes > /dev/null\"") { UseShellExecute = false });
+            var yes = Enumerable.Range(0, 2).Select(_ => Process.Start(new ProcessStartInfo("sh", "-c \"exec yes > /dev/null\"") { UseShellExecute = false })).ToList();
             try {
-                var c = new Child { Env = { ["YES_PID"] = yes.Id.ToString() } }.Run("ChartTests.Monitor", 60000, "-s");
+                var c = new Child { Env = { ["YES_PID"] = yes[0].Id.ToString(), ["YES_PID2"] = yes[1].Id.ToString() } }.Run("ChartTests.Monitor", 60000, "-s");
                 Console.WriteLine(c.Output);
                 var m = System.Text.RegularExpressions.Regex.Match(c.Output, @"MON True CPU \S+ 日:時:分:秒 COUNT (\d+) MAX (\S+) MIN (\S+)");
                 Assert.True(m.Success && double.Parse(m.Groups[2].Value) > 0, c.Output);
                 Assert.Contains($"値数 {m.Groups[1].Value}、", c.Output);
                 Assert.Contains($"最大  {m.Groups[2].Value}|最小  {m.Groups[3].Value}|", c.Output);
                 Assert.Contains("ITEMS 4 3", c.Output);
+                Assert.Contains("SCALE 0,0,0 CLEAR 0", c.Output);
+                Assert.Contains("GROUP 1 True", c.Output);
                 Assert.Matches(@"SYS True CPU=[1-9]\d*,Physical memory=[1-9]", c.Output);
-            } finally { yes.Kill(); yes.Dispose(); }
+            } finally { yes.ForEach(p => { p.Kill(); p.Dispose(); }); }
         }
-    }
-}
-namespace Tests
-{
-    public class ScratchTF
-    {
-        static void Periodic(System.Windows.Forms.Form f)
-        {
-            var W = (WellaRex.ufWellaRex)f;
-            Ui.On(f, () => { ((System.Windows.Forms.NumericUpDown)Ui.Get(f, "nudUpdateView")).Value = 1m; ((System.Windows.Forms.CheckBox)Ui.Get(f, "cxExtend")).Checked = true; });
-            System.Threading.Thread.Sleep(3000);
-            int pid = int.Parse(System.Environment.GetEnvironmentVariable("LOOP_PID"));
-            WellaRex.ufMonitor mon = null;
-            Ui.On(f, () => {
-                var dg = (System.Windows.Forms.DataGridView)Ui.Get(f, "dgActive"); int co = ((System.Windows.Forms.DataGridViewColumn)Ui.Get(f, "coPid")).Index;
-                dg.ClearSelection();
-                System.Linq.Enumerable.First(System.Linq.Enumerable.Cast<System.Windows.Forms.DataGridViewRow>(dg.Rows), r => r.Cells[co].Value is WellaRex.ufWellaRex.CPid p && System.Linq.Enumerable.Contains(p.Pids, pid)).Selected = true;
-                var m = (System.Windows.Forms.ContextMenuStrip)Ui.Get(W, "ctMenu"); var cx = (System.Windows.Forms.Control)Ui.Get(f, "cxExtend");
-                Ui.Call(m, "SetSourceControl", cx); m.Show(cx, new System.Drawing.Point(5, 5));
-                var it = System.Linq.Enumerable.First(System.Linq.Enumerable.OfType<System.Windows.Forms.ToolStripItem>(m.Items), i => i.Text.StartsWith("プロセスをモニタする"));
-                Ui.Call(m, "OnItemClicked", new System.Windows.Forms.ToolStripItemClickedEventArgs(it)); m.Close();
-                mon = System.Linq.Enumerable.Last(System.Linq.Enumerable.OfType<WellaRex.ufMonitor>(System.Windows.Forms.Application.OpenForms));
-                var cm = mon.oMonitor.Items[0].cmMonitor;
-                System.Console.WriteLine("ITEMS " + string.Join("|", System.Linq.Enumerable.Cast<object>(cm.Items)));
-                for (int i = 0; i < cm.Items.Count; i++) if (cm.Items[i].ToString().StartsWith("CPU Δ%")) cm.SelectedIndex = i;
-                System.Console.WriteLine("SEL " + cm.SelectedItem);
-            });
-            System.Threading.Thread.Sleep(150000);
-            Ui.On(f, () => {
-                var ch = mon.oMonitor.Items[0].Chart;
-                System.Console.WriteLine("N " + ch.DataCount);
-                System.Windows.Forms.Cursor.Position = mon.oMonitor.Items[0].pnChart.PointToScreen(new System.Drawing.Point(5, 5));
-                var m = (System.Windows.Forms.ContextMenuStrip)Ui.Get(W, "ctMenu");
-                Ui.Call(m, "SetSourceControl", mon); m.Show(mon, new System.Drawing.Point(5, 5));
-                var it = System.Linq.Enumerable.First(System.Linq.Enumerable.OfType<System.Windows.Forms.ToolStripItem>(m.Items), i => i.Text.StartsWith("グラフの周波数分析"));
-                ChartTestsMods(System.Windows.Forms.Keys.Shift);
-                Ui.Call(m, "OnItemClicked", new System.Windows.Forms.ToolStripItemClickedEventArgs(it)); m.Close();
-                ChartTestsMods(System.Windows.Forms.Keys.None);
-                var ff = System.Linq.Enumerable.Last(WellaRex.ufFourier.loFourier);
-                var d = (Library.StripChartDbl.CData[])Ui.Get(ff, "DstData");
-                int k = System.Linq.Enumerable.First(System.Linq.Enumerable.OrderByDescending(System.Linq.Enumerable.Range(1, d.Length - 1), i => d[i].Value0));
-                System.Console.WriteLine($"PEAK {k * (double)Ui.Call(ff, "FreqStep"):0.0000} Hz of {d.Length} {ff.Text} {((System.Windows.Forms.Label)Ui.Get(ff, "laA")).Text} {((System.Windows.Forms.Label)Ui.Get(ff, "laB")).Text}");
-            });
-            System.Threading.Thread.Sleep(20000);
-            Ui.On(f, () => f.Close());
-        }
-        static void ChartTestsMods(System.Windows.Forms.Keys k) => typeof(ChartTests).GetMethod("Mods", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, new object[] { k });
     }
 }

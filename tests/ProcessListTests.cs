@@ -26,13 +26,16 @@ namespace Tests
             return false;
         }
 
-        // A copy of sleep (or of another program) under its own name in the child's HOME.
+        // A copy of sleep (or of another program) under its own name in the child's HOME, started through sh so
+        // that it is no child of the program (Mono names its own children by their path).
         static Process Spawn(string name, string prog = "/bin/sleep", string args = "60")
         {
             string exe = Path.Combine(Home, name);
             if (!File.Exists(exe)) Process.Start("cp", prog + " " + exe).WaitForExit();
-            return Process.Start(new ProcessStartInfo("sh", $"-c 'exec {exe} {args}'") { UseShellExecute = false });
+            var sh = Process.Start(new ProcessStartInfo("sh", $"-c '{exe} {args} & echo $!'") { UseShellExecute = false, RedirectStandardOutput = true });
+            return Process.GetProcessById(int.Parse(sh.StandardOutput.ReadLine()));
         }
+        static bool Ended(int pid) => Until(() => !File.Exists($"/proc/{pid}/stat") || State(pid) == "Z", 5000);
         static DataGridViewRow Row(int pid) => ufWellaRex.loActive.Find(a => a.Pid.Pids.Contains(pid))?.DgvRow;
         static bool Shown(Form f, int pid) => Ui.On(f, () => Row(pid) != null);
         static object Value(Form f, int pid, string co) => Ui.On(f, () => Row(pid)?.Cells[Col(f, co)].Value);
@@ -59,6 +62,7 @@ namespace Tests
                 : dg.GetCellDisplayRectangle(dg.Columns.Cast<DataGridViewColumn>().First(c => c.HeaderText.StartsWith(header)).Index, -1, false);
             var pt = new System.Drawing.Point(rc.X + rc.Width / 2, rc.Y + rc.Height / 2);
             Cursor.Position = dg.PointToScreen(pt);
+            Ui.Call(ct, "SetSourceControl", dg);    // as a right-click does; Mono's Show(control, point) does not
             ct.Show(dg, pt);
             ToolStripItemCollection items = ct.Items;
             ToolStripItem item = null;
@@ -69,7 +73,10 @@ namespace Tests
             }
             return item;
         });
-        static void Click(Form f, ToolStripItem i) => f.BeginInvoke(new Action(() => i.PerformClick()));
+        // A mouse-up on an item: its strip's ItemClicked, then the item's click (a submenu's DropDownItemClicked).
+        static void Press(ToolStripItem i) { Ui.Call(i.Owner, "OnItemClicked", new ToolStripItemClickedEventArgs(i)); i.PerformClick(); }
+        static void Click(Form f, ToolStripItem i) => f.Invoke(new Action(() => Press(i)));
+        static void ClickAsync(Form f, ToolStripItem i) => f.BeginInvoke(new Action(() => Press(i)));
 
         // J11: with 拡張 on, a busy process shows a growing CPU time, a CPU Δ% near one core's share and its
         // command line; a loopback TCP transfer counts bytes for its process (administrator), else the
@@ -113,7 +120,7 @@ namespace Tests
             bool bSecond = Environment.GetEnvironmentVariable("WR_SECOND") != null;
             Until(() => Shown(f, Process.GetCurrentProcess().Id) || Ui.On(f, () => Dg(f).RowCount > 20));
             if (!bSecond) {
-                Menu(f, int.MinValue, "Command line", "列を非表示").PerformClick();
+                Click(f, Menu(f, int.MinValue, "Command line", "列を非表示"));
                 Ui.On(f, () => { });
                 var pid = new DataGridViewCellMouseEventArgs(Col(f, "coPid"), -1, 0, 0, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
                 Func<int[]> pids = () => Ui.On(f, () => Dg(f).Rows.Cast<DataGridViewRow>().Select(r => ((ufWellaRex.CPid)r.Cells[Col(f, "coPid")].Value).Pids[0]).ToArray());
@@ -199,10 +206,10 @@ namespace Tests
         {
             var p = Spawn("tdcopy");
             Until(() => Shown(f, p.Id));
-            Menu(f, p.Id, null, "コピーする").PerformClick();
+            Click(f, Menu(f, p.Id, null, "コピーする"));
             Say("COPY", Clip(f).Replace("\r\n", "|"));
             foreach (string m in new[] { "フォルダを開く", "プロパティを表示する" }) {
-                Click(f, Menu(f, p.Id, null, m));
+                ClickAsync(f, Menu(f, p.Id, null, m));
                 Until(() => Box(f) != null, 5000);
                 Say("BOX", BoxText(f).Replace("\n", "|"));
                 Ui.On(f, () => Box(f).Close());
@@ -257,6 +264,16 @@ namespace Tests
             Assert.Contains("PROCEXP False", c.Output);
         }
 
+        static void NameProbe(Form f)
+        {
+            var p = Spawn("tdname");
+            Say("PN0", Process.GetProcessById(p.Id).ProcessName);
+            Until(() => Shown(f, p.Id));
+            Say("PN1", Process.GetProcessById(p.Id).ProcessName);
+            Say("ROW", Ui.On(f, () => Ui.Get(Row(p.Id).HeaderCell.Value, "Name")));
+            Environment.Exit(0);
+        }
+
         // J17: 優先順を変更する ▸ 標準より下 lowers the process's priority (nice > 0); 一時停止する stops it and the
         // menu then offers 再開する, which continues it; 強制終了する asks, then ends it and its row goes.
         static string State(int pid) => File.ReadAllText($"/proc/{pid}/stat").Split(')')[1].Trim().Split(' ')[0];
@@ -264,18 +281,18 @@ namespace Tests
         {
             var p = Spawn("tdctl");
             Until(() => Shown(f, p.Id));
-            Menu(f, p.Id, null, "優先順を変更する", "標準より下").PerformClick();
+            Click(f, Menu(f, p.Id, null, "優先順を変更する", "標準より下"));
             Say("NICE", File.ReadAllText($"/proc/{p.Id}/stat").Split(')')[1].Trim().Split(' ')[16]);
-            Menu(f, p.Id, null, "一時停止する").PerformClick();
+            Click(f, Menu(f, p.Id, null, "一時停止する"));
             Until(() => State(p.Id) == "T", 3000);
             Say("SUSPENDED", State(p.Id));
-            Menu(f, p.Id, null, "再開する").PerformClick();
+            Click(f, Menu(f, p.Id, null, "再開する"));
             Until(() => State(p.Id) != "T", 3000);
             Say("RESUMED", State(p.Id));
-            Click(f, Menu(f, p.Id, null, "強制終了する"));
+            ClickAsync(f, Menu(f, p.Id, null, "強制終了する"));
             Until(() => Box(f) != null, 5000);
             Ui.On(f, () => Box(f).DialogResult = DialogResult.OK);
-            Say("EXITED", p.WaitForExit(5000));
+            Say("EXITED", Ended(p.Id));
             Say("ROW-GONE", Until(() => !Shown(f, p.Id)));
             Ui.On(f, () => f.Close());
         }

@@ -30,8 +30,9 @@ namespace Tests
         // Ctrl + right-click away from any control opens the settings menu; its item (or the item of its submenu) is clicked.
         static void SettingsMenu(Form f, string item, string sub = null, Keys hold = Keys.None) => f.BeginInvoke((Action)(() => {
             var m = (ContextMenuStrip)Ui.Get(f, "ctMenu");
+            typeof(ContextMenuStrip).GetField("source_control", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(m, null);
             Hold(Keys.Control);
-            m.Show(f, 5, 5);
+            m.Show(f.PointToScreen(new System.Drawing.Point(5, 5)));
             Hold(hold);
             Console.WriteLine("MENU " + string.Join("|", m.Items.OfType<ToolStripItem>().Select(i => i.Text)));
             var it = m.Items.OfType<ToolStripItem>().First(i => i.Text.StartsWith(item));
@@ -89,7 +90,7 @@ namespace Tests
             Console.WriteLine("IND " + Ui.On(f, () => la.Text));
             f.BeginInvoke((Action)(() => Ui.Call(f, "laIndicator_DoubleClick", la, EventArgs.Empty)));
             Answer(f, DialogResult.Yes);        // 動作インジケータを無効に
-            Answer(f, DialogResult.No);         // ビジー・インジケータはそのまま
+            Answer(f, DialogResult.Yes);        // ビジー・インジケータも
             Thread.Sleep(2500);
             Console.WriteLine("IND2 [" + Ui.On(f, () => la.Text) + "]");
             Ui.On(f, () => f.Close());
@@ -109,6 +110,8 @@ namespace Tests
             var ni = (NotifyIcon)Ui.Get(f, "niWellaRex");
             var tips = (System.Collections.IList)Ui.Get(ufWellaRex.TipA, "loTooltip");
             Ui.On(f, () => Console.WriteLine("TIP " + tips.Cast<object>().Where(t => Ui.Get(t, "oComponent") == ni).Select(t => Ui.Get(t, "onShowing")).FirstOrDefault()));
+            var xw = Process.Start(new ProcessStartInfo("xwininfo", "-root -tree") { UseShellExecute = false, RedirectStandardOutput = true });
+            Console.WriteLine("BUTTONS " + xw.StandardOutput.ReadToEnd().Split('\n').Count(l => l.Contains("\"即実行\"")));   // no stale copy over the live one
             Ui.On(f, () => {    // the minimize button sends WM_SYSCOMMAND SC_MINIMIZE
                 var m = Message.Create(f.Handle, 0x0112, (IntPtr)0xF020, IntPtr.Zero);
                 typeof(ufWellaRex).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { m });
@@ -124,6 +127,7 @@ namespace Tests
         {
             var c = new Child().Run("ShellTests.Tray", 30000, "-p", "-e", "2");
             Assert.Matches(@"TIP 電源切.*\r\n.+", c.Output);
+            Assert.Contains("BUTTONS 1", c.Output);
             Assert.Contains("MIN False icon True", c.Output);      // hidden (Mono reports a hidden window as Normal)
             Assert.Contains("BACK True Normal icon True", c.Output);
         }

@@ -16,21 +16,12 @@ namespace Tests
     // Watch windows (J29) and their mail (J30), driven through the program's menus and watch windows.
     public class WatchTests
     {
-        // Opens the main window's context menu and raises a click on the item, as a user's click does.
-        internal static void MenuClick(Form f, string text) => Ui.On(f, () => {
+        // A right-click on the source (null: no control under the cursor) opens the program's context menu; the item (or the
+        // item of its submenu) is clicked.
+        internal static void Menu(Form f, Control src, string item, string sub = null) => Ui.On(f, () => {
             var m = (ContextMenuStrip)Ui.Get(f, "ctMenu");
-            m.Show(f, 5, 5);
-            var it = m.Items.OfType<ToolStripItem>().First(i => i.Text.StartsWith(text));
-            Ui.Call(m, "OnItemClicked", new ToolStripItemClickedEventArgs(it));
-            m.Close();
-        });
-
-        // A right-click on the watch window opens the watch menu; its item (or submenu item) is clicked.
-        static void WatchMenu(Form f, ufWatch w, string item, string sub = null) => Ui.On(f, () => {
-            var m = (ContextMenuStrip)Ui.Get(f, "ctMenu");
-            typeof(ContextMenuStrip).GetField("source_control", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(m, w);
-            m.Show(w.PointToScreen(new System.Drawing.Point(20, 20)));
-            Console.WriteLine("WMENU " + Ui.Get(f, "eMenu") + " " + Form.ActiveForm + ": " + string.Join("|", m.Items.OfType<ToolStripItem>().Select(i => i.Text)));
+            typeof(ContextMenuStrip).GetField("source_control", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(m, src);
+            m.Show(f.PointToScreen(new System.Drawing.Point(5, 5)));
             var it = m.Items.OfType<ToolStripItem>().First(i => i.Text.StartsWith(item));
             if (sub == null) Ui.Call(m, "OnItemClicked", new ToolStripItemClickedEventArgs(it));
             else Ui.Call(it, "OnDropDownItemClicked", new ToolStripItemClickedEventArgs(((ToolStripMenuItem)it).DropDownItems.OfType<ToolStripItem>().First(i => i.Text.StartsWith(sub))));
@@ -60,7 +51,7 @@ namespace Tests
         static ufWatch OpenSysWatch(Form f)
         {
             Ui.On(f, () => Ui.Call(f, "ExtendActive", true));
-            MenuClick(f, ufWellaRex.csMenuWatchSys);
+            Menu(f, null, ufWellaRex.csMenuWatchSys);
             return ufWellaRex.oWatchSys;
         }
 
@@ -78,12 +69,15 @@ namespace Tests
             Start(w);
             Console.WriteLine("FLAG " + WaitFor(() => File.Exists(flag), 15000));
             Console.WriteLine("SOUND " + ufWellaRex.SoundA.IsPlaying);
-            WatchMenu(f, w, "ステータス履歴をコピーする");
+            Menu(f, w, "ステータス履歴をコピーする");
             Ui.On(f, () => Console.WriteLine("COPIED " + Clipboard.GetText()));
-            WatchMenu(f, w, "直ちにステータス履歴を空にする");
+            Menu(f, w, "直ちにステータス履歴を空にする");
             Console.WriteLine("CLEARED " + (Status(w) == null));
-            WatchMenu(f, w, "ステータス履歴項目最大数", "5 ");
+            Menu(f, w, "ステータス履歴項目最大数", "5 ");
             Console.WriteLine("LOGMAX " + w.oWatchStg.LogMax);
+            Ui.On(f, () => w.Close());              // closing only hides it; the menu shows it again
+            Menu(f, null, ufWellaRex.csMenuWatchSys);
+            Ui.On(f, () => Console.WriteLine($"TAGS {w.Visible} {Win32Api.W32.GetWindowLongPtr(f.Handle, Win32Api.W32.GWL_USERDATA)} {Win32Api.W32.GetWindowLongPtr(w.Handle, Win32Api.W32.GWL_USERDATA)}"));
             Ui.On(f, () => f.Close());
         }
 
@@ -105,7 +99,7 @@ namespace Tests
                 Assert.Matches("COPIED .*システムの値を監視しています。", c.Output);
                 Assert.Contains("CLEARED True", c.Output);
                 Assert.Contains("LOGMAX 5", c.Output);
-                Console.WriteLine(c.Output);
+                Assert.Contains($"TAGS True {(int)EUserData.dtm} {(int)EUserData.WatchSys}", c.Output);
             } finally { yes.ForEach(p => { p.Kill(); p.Dispose(); }); }
         }
 
@@ -223,6 +217,9 @@ namespace Tests
                 Assert.Contains("RCPT TO:<to@example.test>", m);
                 Assert.Contains("RCPT TO:<bcc@example.test>", m);
                 Assert.Contains(Convert.ToBase64String(Encoding.UTF8.GetBytes("s3cr3t!")), m);
+                string body = Encoding.UTF8.GetString(Convert.FromBase64String(System.Text.RegularExpressions.Regex.Match(m, "base64\n\n((?:[A-Za-z0-9+/=]+\n)+)").Groups[1].Value.Replace("\n", "")));
+                Assert.Contains("内容： Process", body);              // the detailed body
+                Assert.Contains("ステータス履歴：", body);
                 foreach (string a in new[] { "D", "P", "W" })       // value data, process list, window image
                     Assert.Matches("name=\"?" + a + "[0-9]{10}\\.(txt|png)", m);
                 Assert.DoesNotContain("s3cr3t", c.Ini);

@@ -215,9 +215,8 @@ internal partial class ufWellaRex : Form
 					}
 					else
 					{
-						// A reused hidden window is re-targeted through the main window's user
-						// data rather than rebuilt.
-						WellaRex.SetUSERDATA(base.Handle, bSystem ? EUserData.WatchSys : EUserData.WatchProc);
+						// A reused hidden window is not rebuilt; its user data tag is set again.
+						WellaRex.SetUSERDATA(ufWatch2.Handle, bSystem ? EUserData.WatchSys : EUserData.WatchProc);
 					}
 					// Extend is locked while a watch window is shown, because the watch relies on
 					// the extended data.
