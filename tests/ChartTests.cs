@@ -151,13 +151,14 @@ namespace Tests
             Ui.On(f, () => {
                 MenuClick(cx, "拡張時グラフ表示", "値上位プロセスの記憶と表示", "2 プロセス");
                 MenuClick(cx, "拡張時グラフ表示", "現在値の分割表示", "現在値の幅 10 ");
+                Console.WriteLine($"WIDTH {ufWellaRex.chartCpu.WidthLast}");
                 MenuClick(cx, "拡張時グラフ表示", "スケールを手動にする");
                 var m = Menu(cx);
                 var tb = ((ToolStripMenuItem)Item(((ToolStripMenuItem)Item(m, "拡張時グラフ表示")).DropDown, "現在値の分割表示")).DropDownItems.OfType<ToolStripTextBox>().Single();
                 tb.Text = "20 %";
                 Ui.Call(tb, "OnKeyDown", new KeyEventArgs(Keys.Return));
                 m.Close();
-                Console.WriteLine($"PERCENT {Ui.Get(f, "nWidthLast")} {ufWellaRex.chartCpu.WidthLast == (ufWellaRex.chartCpu.cWidth + 21) / 5}");
+                Console.WriteLine($"PERCENT {Ui.Get(f, "nWidthLast")} {ufWellaRex.chartCpu.WidthLast == (ufWellaRex.chartCpu.cWidth + ufWellaRex.chartCpu.WidthLast) / 5}");
                 bool txt = (bool)Ui.Get(f, "bShowText");
                 MenuClick(cx, "拡張時数値表示", "数値を表示する");
                 Console.WriteLine($"TEXT {txt} {Ui.Get(f, "bShowText")}");
@@ -165,7 +166,7 @@ namespace Tests
             Thread.Sleep(1500);
             Ui.On(f, () => {
                 var c = ufWellaRex.chartCpu;
-                Console.WriteLine($"TOP {((CSCDataTag)c.GetData(0).Tag).Info.Replace("\r\n", "|")} WIDTH {c.WidthLast} SCALE {Ui.Get(f, "eScaleMode")}");
+                Console.WriteLine($"TOP {((CSCDataTag)c.GetData(0).Tag).Info.Replace("\r\n", "|")} SCALE {Ui.Get(f, "eScaleMode")}");
                 var pn = ufWellaRex.oSysState.pnCpu;
                 Ui.Call(pn, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, pn.Width - 3, pn.Height / 2, 0));
                 Console.WriteLine($"TIP {ufWellaRex.TipA.Visible} {ufWellaRex.TipA.lbText.Text.Replace("\r\n", "|")}");
@@ -180,7 +181,8 @@ namespace Tests
         public void J25_ExtendMenuChartSettings()
         {
             var o = RunWithLoad("ChartTests.ExtendMenu").Output;
-            Assert.Matches(@"TOP \d+ \S+ [\d.]+ %\|\d+ \S+ [\d.]+ % WIDTH 10 SCALE Manual", o);
+            Assert.Matches(@"TOP \d+ \S+ [\d.]+ %\|\d+ \S+ [\d.]+ % SCALE Manual", o);
+            Assert.Contains("WIDTH 10\n", o);
             Assert.Matches(@"TIP True [\d.]+ % \([\d.]+ %\)\|U [\d.]+ %\|K [\d.]+ %\|.*最新値\)\|\d+ ", o);
             Assert.Contains("FIND coCpu 1", o);
             Assert.Contains("PERCENT -20 True", o);

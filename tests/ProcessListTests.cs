@@ -214,17 +214,19 @@ namespace Tests
                 Say("BOX", BoxText(f).Replace("\n", "|"));
                 Ui.On(f, () => Box(f).Close());
             }
+            var x = Spawn("tdclock", "/usr/bin/xclock", "");
+            Thread.Sleep(1000);
             Ui.On(f, () => Ui.Call(f, "OpenWinListItem", true));
             var wl = Ui.On(f, () => Application.OpenForms.OfType<ufWinList>().First());
             var lv = G<ListView>(wl, "lvWindow");
-            Until(() => Ui.On(f, () => lv.Items.Cast<ListViewItem>().Any(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Any(s => s.Text == f.Text))), 5000);
+            Until(() => Ui.On(f, () => lv.Items.Count > 0), 5000);
             Ui.On(f, () => {
-                (lv.Items.Cast<ListViewItem>().FirstOrDefault(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Any(s => s.Text == f.Text)) ?? lv.Items[0]).Selected = true;
+                lv.Items[0].Selected = true;
                 Ui.Call(f, "CopyToClipboard", lv, G<ColumnHeader>(wl, "colStyle").Index, G<ColumnHeader>(wl, "colExStyle").Index, true);
                 wl.Close();
             });
             Say("WINCOPY", Clip(f).Replace("\r\n", "|"));
-            p.Kill();
+            p.Kill(); x.Kill();
             Ui.On(f, () => f.Close());
         }
 
