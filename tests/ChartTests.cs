@@ -7,7 +7,6 @@ using System.Threading;
 using System.Windows.Forms;
 using WellaRex;
 using Xunit;
-using static Tests.WatchTests;
 
 namespace Tests
 {
@@ -25,35 +24,22 @@ namespace Tests
         static void Click(ToolStrip s, params string[] path)
         {
             for (int i = 0; i < path.Length - 1; i++) s = ((ToolStripMenuItem)Item(s, path[i])).DropDown;
-            // A mouse-up on an item raises its strip's ItemClicked, then the item's click raises its parent's DropDownItemClicked.
             var it = Item(s, path[path.Length - 1]);
             if (!it.Enabled) throw new Exception("disabled " + it.Text);
-            Ui.Call(s, "OnItemClicked", new ToolStripItemClickedEventArgs(it));
-            it.PerformClick();
+            Press(it);
         }
         static void MenuClick(Control src, params string[] path) { var m = Menu(src); Click(m, path); m.Close(); }
-
-        // Holds Shift/Ctrl for Control.ModifierKeys as the X11 keyboard state does while a key is down.
-        static void Mods(Keys k)
-        {
-            const BindingFlags bf = BindingFlags.Static | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
-            var drv = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetField("driver", bf).GetValue(null);
-            var kb = drv.GetType().GetField("Keyboard", bf).GetValue(drv);
-            var t = (byte[])kb.GetType().GetField("key_state_table", bf).GetValue(kb);
-            t[0x10] = (byte)((k & Keys.Shift) != 0 ? 0x80 : 0);
-            t[0x11] = (byte)((k & Keys.Control) != 0 ? 0x80 : 0);
-        }
 
         // 拡張 on as a click on its check box, with a short refresh interval.
         static void Extend(Form f)
         {
             Ui.On(f, () => { ((NumericUpDown)Ui.Get(f, "nudUpdateView")).Value = 0.5m; ((CheckBox)Ui.Get(f, "cxExtend")).Checked = true; });
-            WaitFor(() => Ui.On(f, () => ufWellaRex.chartCpu.DataCount >= 4), 15000);
+            Until(() => Ui.On(f, () => ufWellaRex.chartCpu.DataCount >= 4), 15000);
         }
 
         static Child RunWithLoad(string scenario, params string[] args)
         {
-            var yes = Process.Start(new ProcessStartInfo("sh", "-c \"exec yes > /dev/null\"") { UseShellExecute = false });
+            var yes = Yes();
             try {
                 var c = new Child().Run(scenario, 60000, args.Length == 0 ? new[] { "-s" } : args);
                 Console.WriteLine(c.Output);
@@ -199,7 +185,7 @@ namespace Tests
             Ui.On(f, () => {
                 var pns = new Control[] { s.pnCpu, s.pnPhys, s.pnCommit, s.pnIo, s.pnDisk, s.pnNet };
                 Console.WriteLine($"PANEL {s.Visible} {pns.Count(p => p.Visible)} {pns.All(p => p.Top == s.pnCpu.Top)}");
-                Mods(Keys.Shift);
+                Hold(Keys.Shift);
                 MenuClick(s.pnCpu, "縦に並べる");
                 MenuClick(s.pnCpu, "常に最前面に表示する");
                 MenuClick(s.pnCpu, "パネルの縁", "シングル(影あり)");
@@ -209,7 +195,7 @@ namespace Tests
                 MenuClick(s.pnCpu, "数値を表示する");
                 int w0 = s.Width;
                 MenuClick(s.pnCpu, "グラフの幅", "300、");
-                Mods(Keys.None);
+                Hold(Keys.None);
                 MenuClick(s.laCpuTitle, "グラフ・ラベル", "値の最大を表示する");
                 Console.WriteLine($"TEXT {txt} {s.ShowTextE} MAX {s.ChartLabel(0).HasFlag(EChartLa.Max)}");
                 Console.WriteLine($"VERT {s.Vertical} {pns.All(p => p.Left == s.pnCpu.Left)} TOP {s.TopMost} BORDER {s.Border} {s.FormBorderStyle}"
@@ -241,7 +227,7 @@ namespace Tests
                 for (int i = 0; i < 256; i++)
                     c.UpdateData(new Library.StripChart.CData { Value0 = i / 8 % 2 == 0 ? 60 : 20, Value1 = 10, Tag = new CSCDataTag { Date = t0.AddSeconds(i) } });
                 foreach (var t in new[] { "CPU グラフの統計値", "CPU グラフの周波数分析" }) {
-                    var m = Menu(s.pnCpu); Mods(Keys.Shift); Click(m, t); Mods(Keys.None); m.Close();
+                    var m = Menu(s.pnCpu); Hold(Keys.Shift); Click(m, t); Hold(Keys.None); m.Close();
                 }
                 var st = ufStatistics.loStatistics.Last();
                 Console.WriteLine("STAT " + ((Label)Ui.Get(st, "laB")).Text.Replace("\r\n", "|"));
@@ -281,7 +267,7 @@ namespace Tests
                 MenuClick((Control)Ui.Get(f, "cxExtend"), ufWellaRex.csMenuMonitor);
                 mon = Application.OpenForms.OfType<ufMonitor>().Last();
             });
-            WaitFor(() => Ui.On(f, () => mon.oMonitor.Items[0].Chart.DataCount >= 6), 15000);
+            Until(() => Ui.On(f, () => mon.oMonitor.Items[0].Chart.DataCount >= 6), 15000);
             Ui.On(f, () => {
                 var it = mon.oMonitor.Items; var ch = it[0].Chart;
                 int n = Math.Min(ch.DataCount, ch.cWidth);
@@ -297,9 +283,9 @@ namespace Tests
                 MenuClick(mon, "全グラフのスケール", "手動");
                 MenuClick(mon, "全グラフの値を消去する");
                 Console.WriteLine($"SCALE {string.Join(",", it.Select(i => i.cmScale.SelectedIndex))} CLEAR {it.Sum(i => i.Chart.DataCount)}");
-                Mods(Keys.Shift);
+                Hold(Keys.Shift);
                 MenuClick((Control)Ui.Get(f, "cxExtend"), ufWellaRex.csMenuMonitor);
-                Mods(Keys.None);
+                Hold(Keys.None);
                 var grp = Application.OpenForms.OfType<ufMonitor>().Last().oMonitor.Obj;
                 int pid2 = int.Parse(Environment.GetEnvironmentVariable("YES_PID2"));
                 Console.WriteLine($"GROUP {mon.oMonitor.Obj.Count} {grp.Any(p => p.Pid == pid2) && grp.All(p => p.Name == "yes")}");
@@ -316,7 +302,7 @@ namespace Tests
         [Fact]
         public void J28_MonitorProcessAndSystem()
         {
-            var yes = Enumerable.Range(0, 2).Select(_ => Process.Start(new ProcessStartInfo("sh", "-c \"exec yes > /dev/null\"") { UseShellExecute = false })).ToList();
+            var yes = Enumerable.Range(0, 2).Select(_ => Yes()).ToList();
             try {
                 var c = new Child { Env = { ["YES_PID"] = yes[0].Id.ToString(), ["YES_PID2"] = yes[1].Id.ToString() } }.Run("ChartTests.Monitor", 60000, "-s");
                 Console.WriteLine(c.Output);

@@ -1,3 +1,4 @@
+global using static Tests.Kit;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -41,7 +42,8 @@ namespace Tests
         internal Dictionary<string, string> Env = new Dictionary<string, string>();
         internal string Output = "";
         internal int ExitCode;
-        internal string Log => File.Exists(Path.Combine(Home, "w32.log")) ? File.ReadAllText(Path.Combine(Home, "w32.log")) : "";
+        internal string Log => LogIn(Home);
+        internal static string LogIn(string home) => File.Exists(Path.Combine(home, "w32.log")) ? File.ReadAllText(Path.Combine(home, "w32.log")) : "";
         internal string Ini => Directory.GetFiles(Home, "*.ini", SearchOption.AllDirectories).Select(File.ReadAllText).FirstOrDefault();
 
         internal Child() { Directory.CreateDirectory(Home); }
@@ -88,6 +90,74 @@ namespace Tests
             const BindingFlags bf = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
             var fi = t.GetField(name, bf);
             return fi != null ? fi.GetValue(o is Type ? null : o) : t.GetProperty(name, bf).GetValue(o is Type ? null : o);
+        }
+    }
+
+    // Small helpers the test classes share (imported by the global using above).
+    static class Kit
+    {
+        internal static string Home => Environment.GetEnvironmentVariable("HOME");
+        // The stand-in log of this program run (in a scenario).
+        internal static string StubLog => Child.LogIn(Home);
+        internal static T G<T>(object o, string n) => (T)Ui.Get(o, n);
+        internal static void Say(string what, object v) => Console.WriteLine(what + " " + v);
+        internal static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+        internal static bool Until(Func<bool> ok, int ms = 20000)
+        {
+            for (var sw = Stopwatch.StartNew(); sw.ElapsedMilliseconds < ms; Thread.Sleep(200)) if (ok()) return true;
+            return false;
+        }
+
+        // A copy of sleep (or of prog) under its own name in dir ($HOME by default), so its row and its path are the test's alone.
+        internal static Process Spawn(string name, string args, string dir = null, string prog = "/bin/sleep")
+        {
+            string exe = Path.Combine(dir ?? Home, name);
+            if (!File.Exists(exe)) Process.Start("cp", prog + " " + exe).WaitForExit();
+            return Process.Start(exe, args);
+        }
+        // A busy process (CPU load): yes with its output dropped.
+        internal static Process Yes(string arg = "") => Process.Start(new ProcessStartInfo("sh", "-c \"exec yes " + arg + " > /dev/null\"") { UseShellExecute = false });
+
+        // The main list's row of a process.
+        internal static DataGridViewRow Row(int pid) => WellaRex.ufWellaRex.loActive.Find(a => a.Pid.Pids.Contains(pid))?.DgvRow;
+        internal static bool Shown(Form f, int pid) => Ui.On(f, () => Row(pid) != null);
+
+        // Holds modifier keys down in Mono's keyboard state (Control.ModifierKeys), as a user holding them while clicking.
+        internal static void Hold(Keys k)
+        {
+            var t = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUIX11");
+            object kb = t.GetField("Keyboard", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var st = (byte[])kb.GetType().GetField("key_state_table", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kb);
+            st[0x10] = (byte)((k & Keys.Shift) != 0 ? 0x80 : 0);
+            st[0x11] = (byte)((k & Keys.Control) != 0 ? 0x80 : 0);
+            st[0x12] = (byte)((k & Keys.Alt) != 0 ? 0x80 : 0);
+        }
+
+        // A mouse-up on a menu item: its strip's ItemClicked, then the item's click (its parent's DropDownItemClicked).
+        internal static void Press(ToolStripItem i) { Ui.Call(i.Owner, "OnItemClicked", new ToolStripItemClickedEventArgs(i)); i.PerformClick(); }
+
+        // A right-click on src (null: away from any control) with the keys held opens the program's context menu; its item
+        // (or the item of its submenu) is clicked with hold held. wait false: the click does not wait (a dialog may follow).
+        internal static void Menu(Form f, Control src, string item, string sub = null, Keys keys = Keys.None, Keys hold = Keys.None, bool wait = true)
+        {
+            Action a = () => {
+                var m = (ContextMenuStrip)Ui.Get(f, "ctMenu");
+                typeof(ContextMenuStrip).GetField("source_control", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(m, src);
+                Hold(keys);
+                m.Show(f.PointToScreen(new System.Drawing.Point(5, 5)));
+                Hold(hold);
+                Say("MENU", string.Join("|", m.Items.OfType<ToolStripItem>().Select(i => i.Text)));
+                var it = m.Items.OfType<ToolStripItem>().First(i => i.Text.StartsWith(item));
+                if (sub == null) Ui.Call(m, "OnItemClicked", new ToolStripItemClickedEventArgs(it));
+                else {
+                    var dd = ((ToolStripMenuItem)it).DropDownItems.OfType<ToolStripItem>();
+                    Say("SUB", string.Join("|", dd.Select(i => i.Text)));
+                    Ui.Call(it, "OnDropDownItemClicked", new ToolStripItemClickedEventArgs(dd.First(i => i.Text.StartsWith(sub))));
+                }
+                Hold(Keys.None);
+                m.Close();
+            };
+            if (wait) Ui.On(f, a); else f.BeginInvoke(a);
         }
     }
 }

@@ -24,8 +24,6 @@ namespace Tests
             return until();
         }
 
-        static System.Collections.Generic.IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
-
         static int Pixel(object chart, int x, int y) =>
             ((Bitmap)typeof(StripChart).GetField("bmp", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(chart)).GetPixel(x, y).ToArgb();
 
@@ -70,7 +68,7 @@ namespace Tests
         [Fact]
         public void ProcessInfoListsAStartedProcessWithGrowingCpuTime()
         {
-            using var busy = Process.Start(new ProcessStartInfo("sh", "-c \"exec yes wr-marker > /dev/null\"") { UseShellExecute = false });
+            using var busy = Yes("wr-marker");
             try {
                 Thread.Sleep(300);
                 var a = ProcessInfo.GetProcessInfos().Single(x => x.UniqueProcessId == busy.Id);

@@ -32,7 +32,7 @@ namespace Tests
         {
             string exe = Path.Combine(Home, name);
             if (!File.Exists(exe)) Process.Start("cp", prog + " " + exe).WaitForExit();
-            var sh = Process.Start(new ProcessStartInfo("sh", $"-c '{exe} {args} & echo $!'") { UseShellExecute = false, RedirectStandardOutput = true });
+            var sh = Process.Start(new ProcessStartInfo("sh", $"-c '{exe} {args} </dev/null >/dev/null 2>&1 & echo $!'") { UseShellExecute = false, RedirectStandardOutput = true });
             return Process.GetProcessById(int.Parse(sh.StandardOutput.ReadLine()));
         }
         static bool Ended(int pid) => Until(() => !File.Exists($"/proc/{pid}/stat") || State(pid) == "Z", 5000);
@@ -48,7 +48,7 @@ namespace Tests
         static void ListKey(Form f, Keys k) => Ui.On(f, () => Ui.Call(f, "dgActive_PreviewKeyDown", Dg(f), new PreviewKeyDownEventArgs(k)));
 
         // Opens the list's context menu as a right-click at the point (the selected row's cell, or a column
-        // header) and returns its item at the text path ("(&X)" accelerators ignored).
+        // header) and returns its item at the text path (each text's start).
         static ToolStripItem Menu(Form f, int pid, string header, params string[] path) => Ui.On(f, () => {
             var dg = Dg(f);
             var ct = G<ContextMenuStrip>(f, "ctMenu");
@@ -67,8 +67,8 @@ namespace Tests
             ToolStripItemCollection items = ct.Items;
             ToolStripItem item = null;
             foreach (string p in path) {
-                item = items.Cast<ToolStripItem>().FirstOrDefault(i => i.Text.Split(new[] { "(&" }, StringSplitOptions.None)[0] == p);
-                if (item == null) { Say("MENU-ITEMS", string.Join(",", items.Cast<ToolStripItem>().Select(i => i.Text)) + " active=" + Form.ActiveForm); break; }
+                item = items.Cast<ToolStripItem>().FirstOrDefault(i => i.Text.StartsWith(p));
+                if (item == null) { Say("MENU-ITEMS", string.Join(",", items.Cast<ToolStripItem>().Select(i => i.Text))); break; }
                 items = (item as ToolStripMenuItem)?.DropDownItems;
             }
             return item;
@@ -83,7 +83,7 @@ namespace Tests
         // network columns are marked "NA:".
         static void ExtendedColumns(Form f)
         {
-            var y = Spawn("tdyes", "/usr/bin/yes", "tdarg > /dev/null");
+            var y = Spawn("tdyes", "/usr/bin/yes", "tdarg");
             var l = new TcpListener(IPAddress.Loopback, 0); l.Start();
             var cl = new TcpClient(); cl.Connect(IPAddress.Loopback, ((IPEndPoint)l.LocalEndpoint).Port);
             var sv = l.AcceptTcpClient();
@@ -121,7 +121,11 @@ namespace Tests
             Until(() => Shown(f, Process.GetCurrentProcess().Id) || Ui.On(f, () => Dg(f).RowCount > 20));
             if (!bSecond) {
                 Click(f, Menu(f, int.MinValue, "Command line", "列を非表示"));
-                Ui.On(f, () => { });
+                Func<bool> shown = () => Ui.On(f, () => Dg(f).Columns[Col(f, "coCmdLine")].Visible);
+                Click(f, Menu(f, int.MinValue, "PID", "列表示セット", "2"));
+                Say("SET2", Until(shown));
+                Click(f, Menu(f, int.MinValue, "PID", "列表示セット", "1"));
+                Say("SET1", Until(() => !shown()));
                 var pid = new DataGridViewCellMouseEventArgs(Col(f, "coPid"), -1, 0, 0, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
                 Func<int[]> pids = () => Ui.On(f, () => Dg(f).Rows.Cast<DataGridViewRow>().Select(r => ((ufWellaRex.CPid)r.Cells[Col(f, "coPid")].Value).Pids[0]).ToArray());
                 Func<int[], bool> asc = a => a.Zip(a.Skip(1), (x, z) => x <= z).All(b => b);
@@ -146,6 +150,8 @@ namespace Tests
         {
             var c = new Child().Run("ProcessListTests.HideColumnAndSort", 60000, "-s", "-t");
             Assert.Contains("HIDDEN True", c.Output);
+            Assert.Contains("SET2 True", c.Output);
+            Assert.Contains("SET1 True", c.Output);
             Assert.Contains("ASC True", c.Output);
             Assert.Contains("DESC True", c.Output);
             Assert.Contains("PAUSED True", c.Output);
@@ -222,7 +228,7 @@ namespace Tests
             Until(() => Ui.On(f, () => lv.Items.Count > 0), 5000);
             Ui.On(f, () => {
                 lv.Items[0].Selected = true;
-                Ui.Call(f, "CopyToClipboard", lv, G<ColumnHeader>(wl, "colStyle").Index, G<ColumnHeader>(wl, "colExStyle").Index, true);
+                ((ufWellaRex)f).CopyToClipboard(lv, G<ColumnHeader>(wl, "colStyle").Index, G<ColumnHeader>(wl, "colExStyle").Index, true);
                 wl.Close();
             });
             Say("WINCOPY", Clip(f).Replace("\r\n", "|"));
@@ -264,16 +270,6 @@ namespace Tests
             Assert.Contains($"WinVerifyTrust({c.Home}/procexp) -> 0x800B0100", c.Log);
             Assert.Contains("MENU True", c.Output);
             Assert.Contains("PROCEXP False", c.Output);
-        }
-
-        static void NameProbe(Form f)
-        {
-            var p = Spawn("tdname");
-            Say("PN0", Process.GetProcessById(p.Id).ProcessName);
-            Until(() => Shown(f, p.Id));
-            Say("PN1", Process.GetProcessById(p.Id).ProcessName);
-            Say("ROW", Ui.On(f, () => Ui.Get(Row(p.Id).HeaderCell.Value, "Name")));
-            Environment.Exit(0);
         }
 
         // J17: 優先順を変更する ▸ 標準より下 lowers the process's priority (nice > 0); 一時停止する stops it and the

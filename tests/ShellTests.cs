@@ -14,40 +14,11 @@ namespace Tests
     // Restart (J34), indicator (J36), tray icon (J37), help and About (J38), developer tools (J39).
     public class ShellTests
     {
-        static string Home => Environment.GetEnvironmentVariable("HOME");
-
-        // Holds modifier keys down in Mono's keyboard state, as a user holding them while clicking.
-        static void Hold(Keys k)
-        {
-            var t = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUIX11");
-            object kb = t.GetField("Keyboard", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            var st = (byte[])kb.GetType().GetField("key_state_table", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kb);
-            st[0x10] = (byte)((k & Keys.Shift) != 0 ? 0x80 : 0);
-            st[0x11] = (byte)((k & Keys.Control) != 0 ? 0x80 : 0);
-            st[0x12] = (byte)((k & Keys.Alt) != 0 ? 0x80 : 0);
-        }
-
         // Ctrl + right-click away from any control opens the settings menu; its item (or the item of its submenu) is clicked.
-        static void SettingsMenu(Form f, string item, string sub = null, Keys hold = Keys.None) => f.BeginInvoke((Action)(() => {
-            var m = (ContextMenuStrip)Ui.Get(f, "ctMenu");
-            typeof(ContextMenuStrip).GetField("source_control", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(m, null);
-            Hold(Keys.Control);
-            m.Show(f.PointToScreen(new System.Drawing.Point(5, 5)));
-            Hold(hold);
-            Console.WriteLine("MENU " + string.Join("|", m.Items.OfType<ToolStripItem>().Select(i => i.Text)));
-            var it = m.Items.OfType<ToolStripItem>().First(i => i.Text.StartsWith(item));
-            if (sub == null) Ui.Call(m, "OnItemClicked", new ToolStripItemClickedEventArgs(it));
-            else {
-                var dd = ((ToolStripMenuItem)it).DropDownItems.OfType<ToolStripItem>();
-                Console.WriteLine("SUB " + string.Join("|", dd.Select(i => i.Text)));
-                Ui.Call(it, "OnDropDownItemClicked", new ToolStripItemClickedEventArgs(dd.First(i => i.Text.StartsWith(sub))));
-            }
-            Hold(Keys.None);
-            m.Close();
-        }));
+        static void SettingsMenu(Form f, string item, string sub = null, Keys hold = Keys.None) => Menu(f, null, item, sub, Keys.Control, hold, false);
 
         // Answers the next message box and prints its text; false when none came.
-        static bool Answer(Form f, DialogResult r, int ms = 5000) => WatchTests.WaitFor(() => Ui.On(f, () => {
+        static bool Answer(Form f, DialogResult r, int ms = 5000) => Until(() => Ui.On(f, () => {
             var mb = Application.OpenForms.OfType<MsgBoxA>().FirstOrDefault(b => b.Visible && b.DialogResult == DialogResult.None);
             if (mb != null) { Console.WriteLine("ASKED " + mb.Controls.OfType<Label>().First().Text.Replace("\r\n", " ")); mb.DialogResult = r; }
             return mb != null;
@@ -77,7 +48,7 @@ namespace Tests
                 if (user) c.Env["WR_USER"] = "1";
                 c.Run("ShellTests.Restart", 30000, "-p");
                 string done = Path.Combine(c.Home, "restarted.txt");
-                Assert.True(WatchTests.WaitFor(() => File.Exists(done), 20000), c.Output);
+                Assert.True(Until(() => File.Exists(done), 20000), c.Output);
                 Assert.Equal("-wait -p", File.ReadAllText(done));
                 Assert.Contains("MENU ", c.Output);
             }
@@ -86,7 +57,7 @@ namespace Tests
         static void Indicator(Form f)
         {
             Label la = (Label)Ui.Get(f, "laIndicator");
-            WatchTests.WaitFor(() => System.Text.RegularExpressions.Regex.IsMatch(Ui.On(f, () => la.Text), @"^\d{1,2}:\d\d:\d\d$"), 5000);
+            Until(() => System.Text.RegularExpressions.Regex.IsMatch(Ui.On(f, () => la.Text), @"^\d{1,2}:\d\d:\d\d$"), 5000);
             Console.WriteLine("IND " + Ui.On(f, () => la.Text));
             f.BeginInvoke((Action)(() => Ui.Call(f, "laIndicator_DoubleClick", la, EventArgs.Empty)));
             Answer(f, DialogResult.Yes);        // 動作インジケータを無効に
@@ -142,16 +113,16 @@ namespace Tests
             File.WriteAllText(pdf, "%PDF-1.4\n");
             try {
                 f.BeginInvoke((Action)(() => bt.PerformClick()));
-                WatchTests.WaitFor(() => File.Exists(args), 10000);
+                Until(() => File.Exists(args), 10000);
                 Console.WriteLine("VIEWER " + File.ReadAllText(args).Replace("\n", " "));
                 File.Delete(args);
                 SettingsMenu(f, "ヘルプ", ufWellaRex.csMenuHelp);
                 Answer(f, DialogResult.OK);
-                WatchTests.WaitFor(() => File.Exists(args), 10000);
+                Until(() => File.Exists(args), 10000);
                 Console.WriteLine("MENUVIEWER " + File.ReadAllText(args).Replace("\n", " "));
             } finally { File.Delete(pdf); }
             SettingsMenu(f, "ヘルプ", ufWellaRex.csMenuAbout);
-            WatchTests.WaitFor(() => Ui.On(f, () => AboutC.About != null && AboutC.Visible), 5000);
+            Until(() => Ui.On(f, () => AboutC.About != null && AboutC.Visible), 5000);
             int pid = Process.GetCurrentProcess().Id;
             Console.WriteLine($"SELF Process ID: 0x{pid:X} ({pid:#,0})");
             Ui.On(f, () => Console.WriteLine("ABOUT " + ((Label)Ui.Get(AboutC.About, "laVar")).Text.Replace("\r\n", " ")));

@@ -18,9 +18,8 @@ namespace Tests
 
         static T Wait<T>(Func<T> get, Func<T, bool> ok, int ms = 15000)
         {
-            var sw = Stopwatch.StartNew();
-            T v;
-            while (!ok(v = get()) && sw.ElapsedMilliseconds < ms) Thread.Sleep(100);
+            T v = default;
+            Until(() => ok(v = get()), ms);
             return v;
         }
 

@@ -36,7 +36,6 @@ namespace Tests
                 }
             }) { IsBackground = true }.Start();
         }
-        static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
 
         // Prints the mode, wait time, settings under test and the names listed on the 終了待 tab, then leaves through
         // the menu item 終了する of the window menu.

@@ -14,25 +14,7 @@ namespace Tests
     // suspend/resume and event log, each through the program started with its options.
     public class WaitTests
     {
-        static string Home => Environment.GetEnvironmentVariable("HOME");
-        static T G<T>(object o, string n) => (T)Ui.Get(o, n);
         static string Status(Form f) => Ui.On(f, () => G<Label>(f, "laStatus").Text);
-        static string StubLog => File.Exists(Path.Combine(Home, "w32.log")) ? File.ReadAllText(Path.Combine(Home, "w32.log")) : "";
-        static bool Until(Func<bool> ok, int ms = 20000)
-        {
-            for (var sw = Stopwatch.StartNew(); sw.ElapsedMilliseconds < ms; Thread.Sleep(200)) if (ok()) return true;
-            return false;
-        }
-
-        // A copy of sleep under its own name, so its row and its path are this test's alone.
-        static Process Spawn(string name, int sec)
-        {
-            string exe = Path.Combine(Home, name);
-            if (!File.Exists(exe)) Process.Start("cp", "/bin/sleep " + exe).WaitForExit();
-            return Process.Start(exe, sec.ToString());
-        }
-        static DataGridViewRow Row(int pid) => ufWellaRex.loActive.Find(a => a.Pid.Pids.Contains(pid))?.DgvRow;
-        static bool Shown(Form f, int pid) => Ui.On(f, () => Row(pid) != null);
         static void WaitRow(Form f, params int[] pids) => Assert.True(Until(() => pids.All(p => Shown(f, p))), "row");
         static void Select(Form f, params int[] pids) => Ui.On(f, () => {
             G<DataGridView>(f, "dgActive").ClearSelection();
@@ -44,7 +26,6 @@ namespace Tests
         });
         static void Click(Form f, string button) => Ui.On(f, () => G<Button>(f, button).PerformClick());
         static void Check(Form f, string box, bool on) => Ui.On(f, () => G<CheckBox>(f, box).Checked = on);
-        static void Say(string what, object v) => Console.WriteLine(what + " " + v);
         static void Close(Form f) => Ui.On(f, () => f.Close());
         static string EventLog(Child c) => string.Concat(Directory.GetFiles(Path.Combine(c.Home, "eventlog"), "*.log", SearchOption.AllDirectories).Select(File.ReadAllText));
 
@@ -52,7 +33,7 @@ namespace Tests
         // with 全プロセスを表示する; the status counts the processes shown.
         static void WaitList(Form f)
         {
-            Process a = Spawn("tcwait", 20), b = Spawn("tcwait", 20);
+            Process a = Spawn("tcwait", "20"), b = Spawn("tcwait", "20");
             WaitRow(f, a.Id, b.Id);
             Ui.On(f, () => {
                 var r = Row(a.Id);
@@ -85,7 +66,7 @@ namespace Tests
         // countdown while the unselected process still runs; a second press (監視解除) counts all again.
         static void WatchOnlySelected(Form f)
         {
-            Process other = Spawn("tclong", 30), p = Spawn("tcwait", 3);
+            Process other = Spawn("tclong", "30"), p = Spawn("tcwait", "3");
             WaitRow(f, other.Id, p.Id);
             Select(f, p.Id);
             Click(f, "btWatchProc");
@@ -115,7 +96,7 @@ namespace Tests
         // unticking タイマー stops it.
         static void Countdown(Form f)
         {
-            var p = Spawn("tcwait", 2);
+            var p = Spawn("tcwait", "2");
             WaitRow(f, p.Id);
             Select(f, p.Id);
             Click(f, "btWatchProc");
@@ -146,7 +127,7 @@ namespace Tests
         // variables expanded, and then ExitWindowsEx is asked for a shutdown (EWX_SHUTDOWN = 1).
         static void ActionAfterWatchedEnds(Form f)
         {
-            var p = Spawn("tcwait", 3);
+            var p = Spawn("tcwait", "3");
             WaitRow(f, p.Id);
             Select(f, p.Id);
             Click(f, "btWatchProc");
@@ -277,7 +258,7 @@ namespace Tests
         // the list is stored in the mode's section: shared by 休止 with 停止, not by ログオフ, kept in the INI.
         static void Ignore(Form f)
         {
-            var p = Spawn("tcwait", 30);
+            var p = Spawn("tcwait", "30");
             WaitRow(f, p.Id);
             Select(f, p.Id);
             Click(f, "btIgnore");

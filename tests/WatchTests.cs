@@ -16,30 +16,11 @@ namespace Tests
     // Watch windows (J29) and their mail (J30), driven through the program's menus and watch windows.
     public class WatchTests
     {
-        // A right-click on the source (null: no control under the cursor) opens the program's context menu; the item (or the
-        // item of its submenu) is clicked.
-        internal static void Menu(Form f, Control src, string item, string sub = null) => Ui.On(f, () => {
-            var m = (ContextMenuStrip)Ui.Get(f, "ctMenu");
-            typeof(ContextMenuStrip).GetField("source_control", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(m, src);
-            m.Show(f.PointToScreen(new System.Drawing.Point(5, 5)));
-            var it = m.Items.OfType<ToolStripItem>().First(i => i.Text.StartsWith(item));
-            if (sub == null) Ui.Call(m, "OnItemClicked", new ToolStripItemClickedEventArgs(it));
-            else Ui.Call(it, "OnDropDownItemClicked", new ToolStripItemClickedEventArgs(((ToolStripMenuItem)it).DropDownItems.OfType<ToolStripItem>().First(i => i.Text.StartsWith(sub))));
-            m.Close();
-        });
-
-        internal static bool WaitFor(Func<bool> cond, int ms)
-        {
-            for (var sw = Stopwatch.StartNew(); sw.ElapsedMilliseconds < ms; Thread.Sleep(200))
-                if (cond()) return true;
-            return false;
-        }
-
         // Presses 開始 and answers OK to a question the watch may ask ("already over the level").
         static void Start(ufWatch w)
         {
             w.BeginInvoke((Action)(() => Ui.Call(w, "btWatchClick", w, EventArgs.Empty)));
-            WaitFor(() => Ui.On(w, () => {
+            Until(() => Ui.On(w, () => {
                 var mb = Application.OpenForms.OfType<MsgBoxA>().FirstOrDefault();
                 if (mb != null) { Console.WriteLine("ASKED " + mb.Controls.OfType<Label>().First().Text); mb.DialogResult = DialogResult.OK; }
                 return (bool)Ui.Get(w, "bMailSending") || Ui.Get(w, "StatusLog") != null && mb == null;
@@ -58,7 +39,7 @@ namespace Tests
         static void SysCpu(Form f)
         {
             ufWatch w = OpenSysWatch(f);
-            string flag = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "cmd.flag");
+            string flag = Path.Combine(Home, "cmd.flag");
             Ui.On(f, () => {
                 w.cmSys.SelectedIndex = (int)EWatchSys.Cpu;
                 w.tbLevel.Text = "50";
@@ -67,7 +48,7 @@ namespace Tests
                 w.tbCommand.Text = "touch " + flag;
             });
             Start(w);
-            Console.WriteLine("FLAG " + WaitFor(() => File.Exists(flag), 15000));
+            Console.WriteLine("FLAG " + Until(() => File.Exists(flag), 15000));
             Console.WriteLine("SOUND " + ufWellaRex.SoundA.IsPlaying);
             Menu(f, w, "ステータス履歴をコピーする");
             Ui.On(f, () => Console.WriteLine("COPIED " + Clipboard.GetText()));
@@ -88,7 +69,7 @@ namespace Tests
             string wav = Path.Combine(c.Home, "Media", "Windows Notify System Generic.wav");     // the default sound; no %windir% here
             Directory.CreateDirectory(Path.GetDirectoryName(wav));
             File.WriteAllBytes(wav, Encoding.ASCII.GetBytes("RIFF\x24\x1f\0\0WAVEfmt \x10\0\0\0\x01\0\x01\0\x40\x1f\0\0\x40\x1f\0\0\x01\0\x08\0data\0\x1f\0\0").Concat(new byte[8000]).ToArray());
-            var yes = Enumerable.Range(0, Environment.ProcessorCount).Select(_ => Process.Start(new ProcessStartInfo("sh", "-c \"exec yes > /dev/null\"") { UseShellExecute = false })).ToList();
+            var yes = Enumerable.Range(0, Environment.ProcessorCount).Select(_ => Yes()).ToList();
             try {
                 c.Run("WatchTests.SysCpu", 60000, "-p", "-w", "0");
                 Assert.Contains("FLAG True", c.Output);
@@ -107,7 +88,7 @@ namespace Tests
         {
             int pid = int.Parse(Environment.GetEnvironmentVariable("WR_PID"));
             Ui.On(f, () => Ui.Call(f, "ExtendActive", true));
-            WaitFor(() => Ui.On(f, () => ufWellaRex.loActive.Exists(a => a.Pid.Pids.Contains(pid))), 10000);
+            Until(() => Ui.On(f, () => ufWellaRex.loActive.Exists(a => a.Pid.Pids.Contains(pid))), 10000);
             Ui.On(f, () => {
                 ((DataGridView)Ui.Get(f, "dgActive")).ClearSelection();
                 ufWellaRex.loActive.Find(a => a.Pid.Pids.Contains(pid)).DgvRow.Selected = true;
@@ -127,10 +108,7 @@ namespace Tests
         public void ProcessExitWatchRunsPowerAction()
         {
             var c = new Child();
-            string exe = Path.Combine(c.Home, "tgsleep");
-            File.Copy("/bin/sleep", exe);
-            Process.Start("chmod", "+x " + exe).WaitForExit();
-            using (var p = Process.Start(exe, "6")) {
+            using (var p = Spawn("tgsleep", "6", c.Home)) {
                 c.Env["WR_PID"] = p.Id.ToString();
                 c.Run("WatchTests.ProcExit", 40000, "-p", "-w", "0");
                 Assert.Contains("OBJ " + p.Id + " tgsleep", c.Output);
@@ -200,7 +178,7 @@ namespace Tests
                 Console.WriteLine($"MAILSTG {w.tbServer.Text}:{w.tbPort.Text} {w.tbUser.Text}/{w.tbPass.Text} {w.tbMailTo.Text} {w.cmBody.SelectedIndex}");
             });
             Start(w);
-            WaitFor(() => Status(w).Contains("メール送信終了") || Status(w).Contains("エラー"), 15000);
+            Until(() => Status(w).Contains("メール送信終了") || Status(w).Contains("エラー"), 15000);
             Console.WriteLine("STATUS " + Status(w));
             Ui.On(f, () => f.Close());
         }
