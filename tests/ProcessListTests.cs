@@ -15,16 +15,8 @@ namespace Tests
     // copy / folder / properties, Process Explorer detection, priority / suspend / resume / kill.
     public class ProcessListTests
     {
-        static string Home => Environment.GetEnvironmentVariable("HOME");
-        static T G<T>(object o, string n) => (T)Ui.Get(o, n);
         static DataGridView Dg(Form f) => G<DataGridView>(f, "dgActive");
         static int Col(Form f, string co) => G<DataGridViewColumn>(f, co).Index;
-        static void Say(string what, object v) => Console.WriteLine(what + " " + v);
-        static bool Until(Func<bool> ok, int ms = 15000)
-        {
-            for (var sw = Stopwatch.StartNew(); sw.ElapsedMilliseconds < ms; Thread.Sleep(200)) if (ok()) return true;
-            return false;
-        }
 
         // A copy of sleep (or of another program) under its own name in the child's HOME, started through sh so
         // that it is no child of the program (Mono names its own children by their path).
@@ -36,8 +28,6 @@ namespace Tests
             return Process.GetProcessById(int.Parse(sh.StandardOutput.ReadLine()));
         }
         static bool Ended(int pid) => Until(() => !File.Exists($"/proc/{pid}/stat") || State(pid) == "Z", 5000);
-        static DataGridViewRow Row(int pid) => ufWellaRex.loActive.Find(a => a.Pid.Pids.Contains(pid))?.DgvRow;
-        static bool Shown(Form f, int pid) => Ui.On(f, () => Row(pid) != null);
         static object Value(Form f, int pid, string co) => Ui.On(f, () => Row(pid)?.Cells[Col(f, co)].Value);
         static void Extend(Form f) => Ui.On(f, () => G<CheckBox>(f, "cxExtend").Checked = true);
         static string Clip(Form f) => Ui.On(f, () => Clipboard.GetText());
@@ -73,8 +63,6 @@ namespace Tests
             }
             return item;
         });
-        // A mouse-up on an item: its strip's ItemClicked, then the item's click (a submenu's DropDownItemClicked).
-        static void Press(ToolStripItem i) { Ui.Call(i.Owner, "OnItemClicked", new ToolStripItemClickedEventArgs(i)); i.PerformClick(); }
         static void Click(Form f, ToolStripItem i) => f.Invoke(new Action(() => Press(i)));
         static void ClickAsync(Form f, ToolStripItem i) => f.BeginInvoke(new Action(() => Press(i)));
 
@@ -129,6 +117,12 @@ namespace Tests
                 var pid = new DataGridViewCellMouseEventArgs(Col(f, "coPid"), -1, 0, 0, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
                 Func<int[]> pids = () => Ui.On(f, () => Dg(f).Rows.Cast<DataGridViewRow>().Select(r => ((ufWellaRex.CPid)r.Cells[Col(f, "coPid")].Value).Pids[0]).ToArray());
                 Func<int[], bool> asc = a => a.Zip(a.Skip(1), (x, z) => x <= z).All(b => b);
+                Ui.On(f, () => {    // a click on the names' header (the top-left cell)
+                    var rc = Dg(f).GetCellDisplayRectangle(-1, -1, false);
+                    Ui.Call(Dg(f), "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, rc.X + rc.Width / 2, rc.Y + rc.Height / 2, 0));
+                });
+                Say("NAME", Until(() => Ui.On(f, () => Dg(f).Rows.Cast<DataGridViewRow>().Select(r => (string)Ui.Get(r.HeaderCell.Value, "Name"))
+                    .Aggregate((ok: true, prev: ""), (a, n) => (a.ok && string.Compare(a.prev, n, false) <= 0, n)).ok)));
                 Ui.On(f, () => Ui.Call(f, "dgActive_ColumnHeaderMouseClick", Dg(f), pid));
                 Say("ASC", Until(() => asc(pids())));
                 Ui.On(f, () => Ui.Call(f, "dgActive_ColumnHeaderMouseClick", Dg(f), pid));
@@ -152,6 +146,7 @@ namespace Tests
             Assert.Contains("HIDDEN True", c.Output);
             Assert.Contains("SET2 True", c.Output);
             Assert.Contains("SET1 True", c.Output);
+            Assert.Contains("NAME True", c.Output);
             Assert.Contains("ASC True", c.Output);
             Assert.Contains("DESC True", c.Output);
             Assert.Contains("PAUSED True", c.Output);
@@ -174,7 +169,12 @@ namespace Tests
             ListKey(f, Keys.Return);
             Say("ENTER", Clip(f).Contains(": tdfind\r\n"));
             Ui.On(f, () => Clipboard.SetText("-"));
-            Ui.On(f, () => Ui.Call(f, "dgActive_CellDoubleClick", Dg(f), new DataGridViewCellEventArgs(0, Row(p.Id).Index)));
+            Ui.On(f, () => {    // on the row's name (its row header), as the mouse does
+                Dg(f).FirstDisplayedScrollingRowIndex = Row(p.Id).Index;
+                var rc = Dg(f).GetCellDisplayRectangle(-1, Row(p.Id).Index, false);
+                Cursor.Position = Dg(f).PointToScreen(new System.Drawing.Point(rc.X + rc.Width / 2, rc.Y + rc.Height / 2));
+                Ui.Call(Dg(f), "OnDoubleClick", EventArgs.Empty);
+            });
             Say("DOUBLE", Clip(f).Contains(": tdfind\r\n"));
             ListKey(f, Keys.A | Keys.Control);
             Say("ALL", Ui.On(f, () => Dg(f).SelectedRows.Count == Dg(f).RowCount));

@@ -783,6 +783,8 @@ internal partial class ufWellaRex : Form
 		if (columnIndex == -1 && rowIndex != -1)
 		{
 			CName cName = (CName)e.Value;
+			// Mono may paint a row while it is being added, before its name is set.
+			if (cName == null) return;
 			int num2 = e.CellBounds.Left + 3;
 			int num3 = e.CellBounds.Top + (e.CellBounds.Height - ciIconSize) / 2;
 			if (cName.Image != null)

@@ -536,6 +536,7 @@ namespace WellaRex
 							// shown.
 							string sName;
 							try { sName = p.ProcessName; } catch (InvalidOperationException) { continue; }	// ended since GetProcesses (Mono reads the name late)
+							if (sName.StartsWith("/")) sName = Path.GetFileName(sName);	// Mono at times gives the path of the program
 							oP = new CProc { Pid = pid, Name = sName, };
 							loCache.Add(oP);
 							string fileName = GetProcessFileName(oP);
