@@ -18,22 +18,19 @@ namespace Tests
         static DataGridView Dg(Form f) => G<DataGridView>(f, "dgActive");
         static int Col(Form f, string co) => G<DataGridViewColumn>(f, co).Index;
 
-        // A copy of sleep (or of another program) under its own name in the child's HOME, started through sh so
-        // that it is no child of the program (Mono names its own children by their path).
+        // A copy of sleep (or of another program) under its own name in the child's HOME, its output dropped.
         static Process Spawn(string name, string prog = "/bin/sleep", string args = "60")
         {
             string exe = Path.Combine(Home, name);
             if (!File.Exists(exe)) Process.Start("cp", prog + " " + exe).WaitForExit();
-            var sh = Process.Start(new ProcessStartInfo("sh", $"-c '{exe} {args} </dev/null >/dev/null 2>&1 & echo $!'") { UseShellExecute = false, RedirectStandardOutput = true });
-            return Process.GetProcessById(int.Parse(sh.StandardOutput.ReadLine()));
+            return Process.Start(new ProcessStartInfo("sh", $"-c 'exec {exe} {args} </dev/null >/dev/null 2>&1'") { UseShellExecute = false });
         }
         static bool Ended(int pid) => Until(() => !File.Exists($"/proc/{pid}/stat") || State(pid) == "Z", 5000);
         static object Value(Form f, int pid, string co) => Ui.On(f, () => Row(pid)?.Cells[Col(f, co)].Value);
         static void Extend(Form f) => Ui.On(f, () => G<CheckBox>(f, "cxExtend").Checked = true);
         static string Clip(Form f) => Ui.On(f, () => Clipboard.GetText());
         static Form Box(Form f) => Ui.On(f, () => Application.OpenForms.OfType<Library.MsgBoxA>().FirstOrDefault());
-        static string Texts(Control c) => c.Text + " " + string.Join(" ", c.Controls.Cast<Control>().Select(Texts));
-        static string BoxText(Form f) => Ui.On(f, () => Texts(Box(f)));
+        static string BoxText(Form f) => Ui.On(f, () => string.Join(" ", All(Box(f)).Select(c => c.Text)));
         static void Key(Form f, Keys k) => Ui.On(f, () => Ui.Call(f, "ufWellaRex_KeyDown", f, new KeyEventArgs(k)));
         static void ListKey(Form f, Keys k) => Ui.On(f, () => Ui.Call(f, "dgActive_PreviewKeyDown", Dg(f), new PreviewKeyDownEventArgs(k)));
 
@@ -81,7 +78,7 @@ namespace Tests
             Until(() => Value(f, y.Id, "coCpu") is IConvertible);
             var t0 = Value(f, y.Id, "coCpuTime");
             int me = Process.GetCurrentProcess().Id;
-            Until(() => ((IComparable)Value(f, y.Id, "coCpuTime")).CompareTo(t0) > 0 && Convert.ToInt64(Value(f, me, "coNetReceive") ?? 0L) > 0);
+            Until(() => ((IComparable)Value(f, y.Id, "coCpuTime")).CompareTo(t0) > 0 && (!CMy.Administrator || Convert.ToInt64(Value(f, me, "coNetReceive") ?? 0L) > 0));
             Say("CPU", $"{((IComparable)Value(f, y.Id, "coCpuTime")).CompareTo(t0) > 0} {Convert.ToDouble(Value(f, y.Id, "coCpu")) * Environment.ProcessorCount}");
             Say("CMDLINE", Value(f, y.Id, "coCmdLine"));
             Say("NET", $"{CMy.Administrator} {Ui.On(f, () => G<DataGridViewColumn>(f, "coNetReceive").HeaderText)} {Value(f, me, "coNetReceive")}");
@@ -100,8 +97,9 @@ namespace Tests
             Assert.Matches(@"NET (True Net receive [1-9][\d,]*|False NA: Net receive)", c.Output);
         }
 
-        // J12: 列を非表示 from the header menu hides the column and a restart keeps it hidden; a header click
-        // sorts by that column (again: the other way); `/` pauses sorting, so a new process is not sorted in.
+        // J12: 列を非表示 from the header menu hides the column and a restart keeps it hidden; 列表示セット 2 shows
+        // it, set 1 hides it again; a click on the names' header sorts by name, on a column header by that column
+        // (again: the other way); `/` pauses sorting, so a new process is not sorted in.
         static void HideColumnAndSort(Form f)
         {
             Extend(f);

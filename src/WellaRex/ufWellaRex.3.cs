@@ -350,7 +350,7 @@ namespace WellaRex
 								var nwi = NetworkInterface.GetAllNetworkInterfaces();
 								long nReceive = 0, nSend = 0;
 								for (int i = 0, n = nwi.Length; i < n; i++) {
-									var ips = nwi[i].GetIPStatistics();
+									var ips = nwi[i].GetIPv4Statistics();	// the interface's counters; Mono has no GetIPStatistics
 									nReceive += (long) ips.BytesReceived;
 									nSend += (long)ips.BytesSent;
 								}
