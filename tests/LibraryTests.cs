@@ -120,6 +120,7 @@ namespace Tests
         [Fact]
         public void TooltipShowsTheRegisteredTextOnEnterAndHidesOnLeave()
         {
+            Point pointer = Cursor.Position;    // other tests find the pointer where they left it
             using var host = new Form { Text = "wr-tip-host", Bounds = new Rectangle(100, 100, 300, 200) };
             var bt = new Button { Text = "b", Bounds = new Rectangle(10, 10, 80, 30) };
             host.Controls.Add(bt);
@@ -140,6 +141,7 @@ namespace Tests
             Cursor.Position = bt.PointToScreen(new Point(40, 15));
             raise.Invoke(bt, new object[] { EventArgs.Empty });
             Assert.False(PumpUntil(() => tip.Visible, 1200));
+            Cursor.Position = pointer;
         }
 
         // About window (J39 menu): fixed part from MakeFixed, live part of this process; a resume switches to run/suspend times.
