@@ -108,12 +108,13 @@ namespace Tests
             return false;
         }
 
-        // A copy of sleep (or of prog) under its own name in dir ($HOME by default), so its row and its path are the test's alone.
+        // A copy of sleep (or of prog) under its own name in dir ($HOME by default), so its row and its path are the test's alone;
+        // its output is dropped.
         internal static Process Spawn(string name, string args, string dir = null, string prog = "/bin/sleep")
         {
             string exe = Path.Combine(dir ?? Home, name);
             if (!File.Exists(exe)) Process.Start("cp", prog + " " + exe).WaitForExit();
-            return Process.Start(exe, args);
+            return Process.Start(new ProcessStartInfo("sh", $"-c 'exec {exe} {args} </dev/null >/dev/null 2>&1'") { UseShellExecute = false });
         }
         // A busy process (CPU load): yes with its output dropped.
         internal static Process Yes(string arg = "") => Process.Start(new ProcessStartInfo("sh", "-c \"exec yes " + arg + " > /dev/null\"") { UseShellExecute = false });

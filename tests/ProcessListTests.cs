@@ -18,13 +18,6 @@ namespace Tests
         static DataGridView Dg(Form f) => G<DataGridView>(f, "dgActive");
         static int Col(Form f, string co) => G<DataGridViewColumn>(f, co).Index;
 
-        // A copy of sleep (or of another program) under its own name in the child's HOME, its output dropped.
-        static Process Spawn(string name, string prog = "/bin/sleep", string args = "60")
-        {
-            string exe = Path.Combine(Home, name);
-            if (!File.Exists(exe)) Process.Start("cp", prog + " " + exe).WaitForExit();
-            return Process.Start(new ProcessStartInfo("sh", $"-c 'exec {exe} {args} </dev/null >/dev/null 2>&1'") { UseShellExecute = false });
-        }
         static bool Ended(int pid) => Until(() => !File.Exists($"/proc/{pid}/stat") || State(pid) == "Z", 5000);
         static object Value(Form f, int pid, string co) => Ui.On(f, () => Row(pid)?.Cells[Col(f, co)].Value);
         static void Extend(Form f) => Ui.On(f, () => G<CheckBox>(f, "cxExtend").Checked = true);
@@ -68,7 +61,7 @@ namespace Tests
         // network columns are marked "NA:".
         static void ExtendedColumns(Form f)
         {
-            var y = Spawn("tdyes", "/usr/bin/yes", "tdarg");
+            var y = Spawn("tdyes", "tdarg", prog: "/usr/bin/yes");
             var l = new TcpListener(IPAddress.Loopback, 0); l.Start();
             var cl = new TcpClient(); cl.Connect(IPAddress.Loopback, ((IPEndPoint)l.LocalEndpoint).Port);
             var sv = l.AcceptTcpClient();
@@ -126,7 +119,7 @@ namespace Tests
                 Ui.On(f, () => Ui.Call(f, "dgActive_ColumnHeaderMouseClick", Dg(f), pid));
                 Say("DESC", Until(() => asc(Enumerable.Reverse(pids()).ToArray())));
                 Key(f, Keys.OemQuestion);
-                var p = Spawn("tdsort");
+                var p = Spawn("tdsort", "60");
                 Until(() => Shown(f, p.Id));
                 Say("PAUSED", Ui.On(f, () => Row(p.Id).Index > Dg(f).RowCount / 2));
                 Key(f, Keys.OemQuestion);
@@ -159,7 +152,7 @@ namespace Tests
         // ignore list, whose double-click runs its own action (コピーする).
         static void ListKeys(Form f)
         {
-            var p = Spawn("tdfind");
+            var p = Spawn("tdfind", "60");
             Until(() => Shown(f, p.Id));
             Ui.On(f, () => Dg(f).ClearSelection());
             foreach (Keys k in new[] { Keys.T, Keys.D, Keys.F }) Key(f, k);
@@ -208,7 +201,7 @@ namespace Tests
         // names the style flags); フォルダを開く and プロパティを表示する need the Windows shell and say so.
         static void CopyFolderProperty(Form f)
         {
-            var p = Spawn("tdcopy");
+            var p = Spawn("tdcopy", "60");
             Until(() => Shown(f, p.Id));
             Click(f, Menu(f, p.Id, null, "コピーする"));
             Say("COPY", Clip(f).Replace("\r\n", "|"));
@@ -218,7 +211,7 @@ namespace Tests
                 Say("BOX", BoxText(f).Replace("\n", "|"));
                 Ui.On(f, () => Box(f).Close());
             }
-            var x = Spawn("tdclock", "/usr/bin/xclock", "");
+            var x = Spawn("tdclock", "", prog: "/usr/bin/xclock");
             Thread.Sleep(1000);
             Ui.On(f, () => Ui.Call(f, "OpenWinListItem", true));
             var wl = Ui.On(f, () => Application.OpenForms.OfType<ufWinList>().First());
@@ -275,7 +268,7 @@ namespace Tests
         static string State(int pid) => File.ReadAllText($"/proc/{pid}/stat").Split(')')[1].Trim().Split(' ')[0];
         static void PriorityRunKill(Form f)
         {
-            var p = Spawn("tdctl");
+            var p = Spawn("tdctl", "60");
             Until(() => Shown(f, p.Id));
             Click(f, Menu(f, p.Id, null, "優先順を変更する", "標準より下"));
             Say("NICE", File.ReadAllText($"/proc/{p.Id}/stat").Split(')')[1].Trim().Split(' ')[16]);
