@@ -190,9 +190,28 @@ int GetClassNameW(HANDLE h, WCHAR *buf, int max) {
     }
     XRET(n);
 }
+/* A framed Mono form's top-level X window is its client area, at the form's Location; its only child (the form's
+ * Handle) has the form's Size, with the frame Mono expects a window manager to add. Window rectangles and sizes are
+ * given and answered in those terms, as Form.Location and Form.Size; dx, dy: what they add to the X window's. */
+static void extra(Window f, int *dx, int *dy) {
+    XWindowAttributes a, ca;
+    Window *c = NULL;
+    unsigned n = 0;
+    *dx = *dy = 0;
+    if (parent(f, &c, &n) && n == 1 && XGetWindowAttributes(D, f, &a) && XGetWindowAttributes(D, c[0], &ca))
+        *dx = ca.width > a.width ? ca.width - a.width : 0, *dy = ca.height > a.height ? ca.height - a.height : 0;
+    if (c) XFree(c);
+}
+static int frame_rect(Window f, RECT *r) {
+    int dx, dy;
+    if (!xw_rect(f, r)) return 0;
+    extra(f, &dx, &dy);
+    r->r += dx, r->b += dy;
+    return 1;
+}
 BOOL GetWindowRect(HANDLE h, RECT *r) {
     Window w;
-    BOOL ok = xw_lock() && (w = xw_win(h)) && xw_rect(xw_frame(w), r);
+    BOOL ok = xw_lock() && (w = xw_win(h)) && frame_rect(xw_frame(w), r);
     XRET(ok);
 }
 static int visible(Window w) {
@@ -265,15 +284,15 @@ static Window foreground(void) {
     XGetInputFocus(D, &f, &rv);
     return f > PointerRoot ? xw_rep(xw_top(f)) : 0;
 }
-/* rcClient: the handle's own (client) window inside its frame; borders: the client's inset. */
+/* rcClient: the handle's own (client) window inside its frame's X window; borders: the client's inset. */
 BOOL GetWindowInfo(HANDLE h, WINDOWINFO *wi) {
     BOOL ok = FALSE;
     Window w, f, fg;
-    RECT c;
-    if (xw_lock() && (w = xw_win(h)) && xw_rect(f = xw_frame(w), &wi->rcWindow) && xw_rect(w, &c)) {
+    RECT c, x;
+    if (xw_lock() && (w = xw_win(h)) && xw_rect(f = xw_frame(w), &x) && frame_rect(f, &wi->rcWindow) && xw_rect(w, &c)) {
         RECT *r = &wi->rcWindow;
         fg = foreground();
-        wi->rcClient = (RECT){ c.l > r->l ? c.l : r->l, c.t > r->t ? c.t : r->t, c.r < r->r ? c.r : r->r, c.b < r->b ? c.b : r->b };
+        wi->rcClient = (RECT){ c.l > x.l ? c.l : x.l, c.t > x.t ? c.t : x.t, c.r < x.r ? c.r : x.r, c.b < x.b ? c.b : x.b };
         wi->dwStyle = style(f);
         wi->dwExStyle = exstyle(f);
         wi->dwWindowStatus = fg && xw_top(fg) == xw_top(f);   /* WS_ACTIVECAPTION */
@@ -434,15 +453,17 @@ BOOL GetWindowPlacement(HANDLE h, WINDOWPLACEMENT *wp) {
     Window w, f = 0;
     unsigned long n;
     long *v = NULL;
-    BOOL ok = xw_lock() && (w = xw_win(h)) && xw_rect(f = xw_frame(w), &wp->rcNormal);
+    BOOL ok = xw_lock() && (w = xw_win(h)) && frame_rect(f = xw_frame(w), &wp->rcNormal);
     if (ok) {
-        int ic = xw_iconic(f), zm = xw_zoomed(f);
+        int ic = xw_iconic(f), zm = xw_zoomed(f), dx, dy;
         wp->length = sizeof *wp;
         wp->flags = ic && zm ? 2 : 0;
         wp->showCmd = ic ? 2 : zm ? 3 : 1;
         wp->ptMinPosition = wp->ptMaxPosition = (POINT){ -1, -1 };
-        if (zm && (v = xw_prop(f, "_W32_NORMAL", &n)) && n == 4)
-            wp->rcNormal = (RECT){ (int)v[0], (int)v[1], (int)v[0] + (int)v[2], (int)v[1] + (int)v[3] };
+        if (zm && (v = xw_prop(f, "_W32_NORMAL", &n)) && n == 4) {
+            extra(f, &dx, &dy);
+            wp->rcNormal = (RECT){ (int)v[0], (int)v[1], (int)v[0] + (int)v[2] + dx, (int)v[1] + (int)v[3] + dy };
+        }
         if (v) XFree(v);
     }
     XRET(ok);
@@ -479,14 +500,15 @@ BOOL ShowWindowAsync(HANDLE h, int cmd) {
     if (r) show(w, cmd), r = !xw_err;
     XRET(r);
 }
-/* Sizes given include the border (as GetWindowRect's); X sizes exclude it. */
+/* Sizes given include the border and a Mono form's frame (as GetWindowRect's); X sizes exclude them. */
 static int bw(Window f) { XWindowAttributes a; return XGetWindowAttributes(D, f, &a) ? a.border_width : 0; }
 BOOL MoveWindow(HANDLE h, int x, int y, int cx, int cy, BOOL repaint) {
     Window w;
     BOOL ok = xw_lock() && (w = xw_win(h));
     if (ok) {
         Window f = xw_frame(w);
-        int b = 2 * bw(f);
+        int b = 2 * bw(f), dx, dy;
+        extra(f, &dx, &dy), cx -= dx, cy -= dy;
         XMoveResizeWindow(D, f, x, y, cx > b ? cx - b : 1, cy > b ? cy - b : 1), ok = xw_sync();
     }
     XRET(ok);
@@ -499,7 +521,8 @@ BOOL SetWindowPos(HANDLE h, HANDLE after, int x, int y, int cx, int cy, UINT fl)
     intptr_t z = (intptr_t)after;
     if (xw_lock() && (w = xw_win(h)) && (fl & 4 || z <= 1 || (s = xw_win(after)))) {
         Window f = xw_frame(w);
-        int b = 2 * bw(f);
+        int b = 2 * bw(f), dx, dy;
+        extra(f, &dx, &dy), cx -= dx, cy -= dy;
         XWindowChanges c = { .x = x, .y = y, .width = cx > b ? cx - b : 1, .height = cy > b ? cy - b : 1, .stack_mode = z == 1 || s ? Below : Above };
         unsigned m = (fl & 2 ? 0 : CWX | CWY) | (fl & 1 ? 0 : CWWidth | CWHeight);
         if (!(fl & 4)) {                                    /* SWP_NOZORDER */

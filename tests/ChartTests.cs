@@ -129,7 +129,8 @@ namespace Tests
 
         // J25: the 拡張 check box menu: top processes kept with each value, split current-value width (item, typed %),
         // numbers on/off, common
-        // manual scale, the value under the mouse (on by default), and プロセスを見つける.
+        // manual scale, the value under the mouse (on by default), and プロセスを見つける; without the status panel the
+        // numbers are painted on 終了待.
         static void ExtendMenu(Form f)
         {
             Extend(f);
@@ -159,6 +160,16 @@ namespace Tests
                 MenuClick(cx, "プロセスを見つける", "CPU Δ% が大きい");
                 var dg = (DataGridView)Ui.Get(f, "dgActive");
                 Console.WriteLine($"FIND {dg.Columns[(int)Ui.Get(f, "iSortActive")].Name} {dg.SelectedRows.Count}");
+                MenuClick(pn, "システム状況パネルを表示する");      // off: the numbers go to the label on 終了待
+                if (!(bool)Ui.Get(f, "bShowText")) MenuClick(cx, "拡張時数値表示", "数値を表示する");
+            });
+            Thread.Sleep(1500);
+            Ui.On(f, () => {
+                var la = (Label)Ui.Get(f, "laWait");
+                var b = new Bitmap(la.Width, la.Height);
+                la.DrawToBitmap(b, new Rectangle(Point.Empty, la.Size));
+                int ink = Enumerable.Range(0, b.Width * b.Height).Count(i => b.GetPixel(i % b.Width, i / b.Width).GetBrightness() < 0.5f);
+                Console.WriteLine($"NUMBERS {la.Text.StartsWith("CPU ")} {ink > 0}");
                 f.Close();
             });
         }
@@ -173,6 +184,7 @@ namespace Tests
             Assert.Contains("FIND coCpu 1", o);
             Assert.Contains("PERCENT -20 True", o);
             Assert.Matches("TEXT (True False|False True)", o);
+            Assert.Contains("NUMBERS True True", o);
         }
 
         // J26: the system status panel opens with its six charts; the Shift+right-click menu stacks them

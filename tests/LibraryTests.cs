@@ -136,6 +136,12 @@ namespace Tests
             Cursor.Position = new Point(5, 5);
             typeof(Control).GetMethod("OnMouseLeave", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(bt, new object[] { EventArgs.Empty });
             Assert.True(PumpUntil(() => !tip.Visible), "hidden");
+            Cursor.Position = bt.PointToScreen(new Point(40, 15));     // a second tip, after a hide, is on the screen again
+            raise.Invoke(bt, new object[] { EventArgs.Empty });
+            Assert.True(PumpUntil(() => tip.Visible && tip.Opacity == 1.0 && Win32Api.W32.IsWindowVisible(tip.Handle)), "shown again");
+            Cursor.Position = new Point(5, 5);
+            typeof(Control).GetMethod("OnMouseLeave", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(bt, new object[] { EventArgs.Empty });
+            Assert.True(PumpUntil(() => !tip.Visible), "hidden again");
             Assert.True(tip.bUnsetTooltip(bt));
             Assert.False(tip.GetTooltip(bt, out _, out _, out _));
             Cursor.Position = bt.PointToScreen(new Point(40, 15));

@@ -28,7 +28,7 @@ namespace Tests
         static void ListKey(Form f, Keys k) => Ui.On(f, () => Ui.Call(f, "dgActive_PreviewKeyDown", Dg(f), new PreviewKeyDownEventArgs(k)));
 
         // Opens the list's context menu as a right-click at the point (the selected row's cell, or a column
-        // header) and returns its item at the text path (each text's start).
+        // header; "" the names' header) and returns its item at the text path (each text's start).
         static ToolStripItem Menu(Form f, int pid, string header, params string[] path) => Ui.On(f, () => {
             var dg = Dg(f);
             var ct = G<ContextMenuStrip>(f, "ctMenu");
@@ -39,7 +39,7 @@ namespace Tests
                 Ui.Call(f, "DgActiveSelectSingleRow", r);
             }
             var rc = header == null ? dg.GetCellDisplayRectangle(Col(f, "coPid"), r.Index, false)
-                : dg.GetCellDisplayRectangle(dg.Columns.Cast<DataGridViewColumn>().First(c => c.HeaderText.StartsWith(header)).Index, -1, false);
+                : dg.GetCellDisplayRectangle(header == "" ? -1 : dg.Columns.Cast<DataGridViewColumn>().First(c => c.HeaderText.StartsWith(header)).Index, -1, false);
             var pt = new System.Drawing.Point(rc.X + rc.Width / 2, rc.Y + rc.Height / 2);
             Cursor.Position = dg.PointToScreen(pt);
             Ui.Call(ct, "SetSourceControl", dg);    // as a right-click does; Mono's Show(control, point) does not
@@ -91,8 +91,9 @@ namespace Tests
         }
 
         // J12: 列を非表示 from the header menu hides the column and a restart keeps it hidden; 列表示セット 2 shows
-        // it, set 1 hides it again; a click on the names' header sorts by name, on a column header by that column
-        // (again: the other way); `/` pauses sorting, so a new process is not sorted in.
+        // it, set 1 hides it again; 列幅調節 見出し含む on the names' header widens it; a click on the names' header
+        // sorts by name, on a column header by that column (again: the other way); `/` pauses sorting, so a new
+        // process is not sorted in.
         static void HideColumnAndSort(Form f)
         {
             Extend(f);
@@ -105,6 +106,9 @@ namespace Tests
                 Say("SET2", Until(shown));
                 Click(f, Menu(f, int.MinValue, "PID", "列表示セット", "1"));
                 Say("SET1", Until(() => !shown()));
+                Ui.On(f, () => Dg(f).RowHeadersWidth = 20);
+                Click(f, Menu(f, int.MinValue, "", "列幅調節 見出し含む"));
+                Say("HDRWIDTH", Ui.On(f, () => Dg(f).RowHeadersWidth > 20));
                 var pid = new DataGridViewCellMouseEventArgs(Col(f, "coPid"), -1, 0, 0, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
                 Func<int[]> pids = () => Ui.On(f, () => Dg(f).Rows.Cast<DataGridViewRow>().Select(r => ((ufWellaRex.CPid)r.Cells[Col(f, "coPid")].Value).Pids[0]).ToArray());
                 Func<int[], bool> asc = a => a.Zip(a.Skip(1), (x, z) => x <= z).All(b => b);
@@ -137,6 +141,7 @@ namespace Tests
             Assert.Contains("HIDDEN True", c.Output);
             Assert.Contains("SET2 True", c.Output);
             Assert.Contains("SET1 True", c.Output);
+            Assert.Contains("HDRWIDTH True", c.Output);
             Assert.Contains("NAME True", c.Output);
             Assert.Contains("ASC True", c.Output);
             Assert.Contains("DESC True", c.Output);
@@ -148,7 +153,8 @@ namespace Tests
         }
 
         // J13: typed letters select the first matching row; Enter and double-click run the chosen double-click
-        // action (here コピーする, from the settings file); Ctrl+A selects all; Delete moves the row to the
+        // action (here コピーする, from the settings file); Ctrl+A selects all; Enter with no row selected switches
+        // Enter to 何もしない; Delete moves the row to the
         // ignore list, whose double-click runs its own action (コピーする).
         static void ListKeys(Form f)
         {
@@ -169,6 +175,13 @@ namespace Tests
             Say("DOUBLE", Clip(f).Contains(": tdfind\r\n"));
             ListKey(f, Keys.A | Keys.Control);
             Say("ALL", Ui.On(f, () => Dg(f).SelectedRows.Count == Dg(f).RowCount));
+            Ui.On(f, () => { Dg(f).ClearSelection(); Clipboard.SetText("-"); });
+            f.BeginInvoke(new Action(() => ListKey(f, Keys.Return)));     // no row: switch Enter to 何もしない
+            Until(() => Box(f) != null, 5000);
+            Ui.On(f, () => Box(f).DialogResult = DialogResult.OK);
+            Ui.On(f, () => Ui.Call(f, "DgActiveSelectSingleRow", Row(p.Id)));
+            ListKey(f, Keys.Return);
+            Say("ENTER-OFF", Clip(f) == "-");
             Ui.On(f, () => Ui.Call(f, "DgActiveSelectSingleRow", Row(p.Id)));
             ListKey(f, Keys.Delete);
             Until(() => !Shown(f, p.Id));
@@ -193,7 +206,7 @@ namespace Tests
             Directory.CreateDirectory(Path.Combine(c.Home, ".config", "Tests"));
             File.WriteAllText(Path.Combine(c.Home, ".config", "Tests", "Tests.ini"), "[Genaral]\r\nDblClkActive=4,1\r\nDblClkIgnore=1\r\n");
             c.Run("ProcessListTests.ListKeys", 60000, "-s", "-t");
-            foreach (string s in new[] { "FIND", "ENTER", "DOUBLE", "ALL", "IGNORED", "IGNORE-DOUBLE" })
+            foreach (string s in new[] { "FIND", "ENTER", "DOUBLE", "ALL", "ENTER-OFF", "IGNORED", "IGNORE-DOUBLE" })
                 Assert.Contains(s + " True", c.Output);
         }
 

@@ -60,8 +60,7 @@ namespace Tests
             Until(() => System.Text.RegularExpressions.Regex.IsMatch(Ui.On(f, () => la.Text), @"^\d{1,2}:\d\d:\d\d$"), 5000);
             Console.WriteLine("IND " + Ui.On(f, () => la.Text));
             f.BeginInvoke((Action)(() => Ui.Call(f, "laIndicator_DoubleClick", la, EventArgs.Empty)));
-            Answer(f, DialogResult.Yes);        // 動作インジケータを無効に
-            Answer(f, DialogResult.Yes);        // ビジー・インジケータも
+            Answer(f, DialogResult.Yes);        // 動作インジケータを無効に (no busy string: no second question)
             Thread.Sleep(2500);
             Console.WriteLine("IND2 [" + Ui.On(f, () => la.Text) + "]");
             Ui.On(f, () => f.Close());
@@ -70,7 +69,7 @@ namespace Tests
         [Fact]
         public void IndicatorShowsTheClockOfItsStringsAndDoubleClickTurnsItOff()
         {
-            var c = new Child().Run("ShellTests.Indicator", 30000, "-p", "-j", "Busy,$TIME$");
+            var c = new Child().Run("ShellTests.Indicator", 30000, "-p", "-j", ",$TIME$");
             Assert.Matches(@"IND \d{1,2}:\d\d:\d\d", c.Output);
             Assert.Contains("ASKED 動作インジケータを無効にしますか。", c.Output);
             Assert.Contains("IND2 []", c.Output);
@@ -155,8 +154,10 @@ namespace Tests
             SettingsMenu(f, "開発", "時間経過でホーム表示", Keys.Alt | Keys.Shift);
             bool tbc = Ui.On(f, () => ufWellaRex.oSysState.TextBackColor);
             SettingsMenu(f, "開発", "数値背景色をグラフと同じにする");
+            SettingsMenu(f, "開発", "コントロールを表示する");
             Thread.Sleep(1500);
             Console.WriteLine("TEXTBACK " + (tbc != Ui.On(f, () => ufWellaRex.oSysState.TextBackColor)));
+            Console.WriteLine("CONTROLS " + Ui.On(f, () => G<Label>(f, "laReset").Visible && G<CheckBox>(f, "cxStrFrame").Visible));
             Ui.On(f, () => ufDebug.Write("tg-line"));
             Console.WriteLine("FORMS " + Forms(f));
             Console.WriteLine("HOME " + Ui.Get(typeof(ufWellaRex), "nHome"));
@@ -175,6 +176,7 @@ namespace Tests
             Assert.Contains("tfTest", c.Output);           // Alt+Shift on 時間経過でホーム表示
             Assert.Contains("HOME 300000", c.Output);      // which it turned on
             Assert.Contains("TEXTBACK True", c.Output);
+            Assert.Contains("CONTROLS True", c.Output);    // R and 文字縁 appear at once
             Assert.Matches(@"LOG True [0-9:]+ tg-line", c.Output);
         }
     }

@@ -51,7 +51,7 @@ namespace Tests
                 Console.WriteLine("ROWS " + string.Join("|", dg.Rows.Cast<DataGridViewRow>().Select(r => Ui.Get(r.HeaderCell.Value, "Name"))));
                 Console.WriteLine($"MODE {Ui.Get(f, "iMode")} {f.Text}\nWAIT {((NumericUpDown)Ui.Get(f, "nudWaitTime")).Value}"
                     + $" STANDBYWAIT {((int[])Ui.Get(f, "iWaitTime"))[0]} INTERVAL {((NumericUpDown)Ui.Get(f, "nudUpdateView")).Value}"
-                    + $" COMMAND {((TextBox)Ui.Get(f, "tbCommand")).Text} BATTERY {((CheckBox)Ui.Get(f, "cxNotBattery")).CheckState}");
+                    + $" COMMAND {((TextBox)Ui.Get(f, "tbCommand")).Text} BATTERY {((CheckBox)Ui.Get(f, "cxNotBattery")).CheckState}\nSIZE {f.Size}");
                 var menu = (ContextMenuStrip)Ui.Get(f, "ctMenu");
                 menu.Show(Cursor.Position);
                 // Mono's PerformClick does not raise the menu's ItemClicked, which a click raises.
@@ -59,10 +59,11 @@ namespace Tests
             });
         }
 
-        // Changes a general setting (refresh interval) and a shared per-mode one (command), then leaves.
+        // Changes a general setting (refresh interval), a shared per-mode one (command) and the window size, then leaves.
         static void Change(Form f)
         {
             Ui.On(f, () => {
+                f.Size = new System.Drawing.Size(1000, 600);
                 ((NumericUpDown)Ui.Get(f, "nudUpdateView")).Value = 7.5m;
                 ((TextBox)Ui.Get(f, "tbCommand")).Text = "echo wr";
                 f.Close();
@@ -89,6 +90,12 @@ namespace Tests
             Assert.Contains("MODE 0 スタンバイ", c.Output);
             Assert.Contains("WAIT 5 STANDBYWAIT 5", c.Output);
             Assert.Contains("BATTERY Checked", c.Output);
+            // -c wins over the command saved by an earlier start, and it is the one that runs.
+            c = new Child();
+            File.WriteAllText(Path.Combine(c.Home, "cmd.sh"), "printf 'CMD %s\\n' \"$*\" >> \"$W32STUB_LOG\"\n");
+            Assert.Contains("COMMAND sh cmd.sh one", c.Run("StartTests.Probe", 30000, "-s", "-c", "sh cmd.sh one").Output);
+            c.Run("WaitTests.ExecuteNow", 30000, "-s", "-k", "-c", "sh cmd.sh two");
+            Assert.Contains("CMD two", c.Log);
             c = new Child { Env = { ["WR_DIALOG"] = "OK" } }.Run("StartTests.Probe", 30000, "-s", "-bogus");
             Assert.Contains("DIALOG MsgBoxA: 起動時の引数 -bogus は登録されていません。", c.Output);
             Assert.DoesNotContain("MODE", c.Output);
@@ -121,6 +128,7 @@ namespace Tests
             c.Run("StartTests.Probe", 30000, "-l");
             Assert.Contains("MODE 2 ログオフ", c.Output);
             Assert.Contains("STANDBYWAIT 5 INTERVAL 7.5 COMMAND echo wr", c.Output);
+            Assert.Contains("SIZE {Width=1000, Height=600}", c.Output);
             // A bad value is reported; continuing uses the default and the close writes it back.
             string ini = Directory.GetFiles(c.Home, "*.ini", SearchOption.AllDirectories)[0];
             File.WriteAllText(ini, File.ReadAllText(ini).Replace("Interval=7.5", "Interval=abc"));
@@ -129,6 +137,7 @@ namespace Tests
             Assert.Contains("[Genaral] Interval の記述は不正です。", c.Output);
             Assert.Contains("INTERVAL 3 COMMAND echo wr", c.Output);
             Assert.Contains("Interval=3", c.Ini);
+            Assert.Contains("SIZE {Width=1000, Height=600}", c.Output);     // the same again after one more restart
         }
     }
 }

@@ -254,17 +254,21 @@ namespace Tests
             Assert.Contains("ExitWindowsEx(0x11,", c.Log);
         }
 
-        // J10: 無視 takes the row out of the wait (and out of the count); the combo's I makes the list invalid;
-        // the list is stored in the mode's section: shared by 休止 with 停止, not by ログオフ, kept in the INI.
+        // J10: 無視 takes the row out of the wait (and out of the count), and that row alone, also the last one; the
+        // combo's I makes the list invalid; the list is stored in the mode's section: shared by 休止 with 停止, not by
+        // ログオフ, kept in the INI.
         static void Ignore(Form f)
         {
             var p = Spawn("tcwait", "30");
             WaitRow(f, p.Id);
+            var dg = G<DataGridView>(f, "dgActive");
+            Func<DataGridViewRow, bool> inGrid = r => Ui.On(f, () => dg.Rows.IndexOf(r) >= 0);
+            var next = Ui.On(f, () => dg.Rows[Row(p.Id).Index < dg.RowCount - 1 ? Row(p.Id).Index + 1 : 0]);
             Select(f, p.Id);
             Click(f, "btIgnore");
             Func<string> items = () => Ui.On(f, () => string.Join(",", G<ListView>(f, "lvIgnore").Items.Cast<ListViewItem>().Select(i => i.Text)));
             Thread.Sleep(1500);
-            Say("IGNORED", $"{items()} {Shown(f, p.Id)}");
+            Say("IGNORED", $"{items()} {Shown(f, p.Id)} {inGrid(next)}");
             Ui.On(f, () => G<ComboBox>(f, "cmIgnoreValid").SelectedIndex = 2);
             Say("INVALID", Until(() => Shown(f, p.Id), 5000));
             Ui.On(f, () => G<ComboBox>(f, "cmIgnoreValid").SelectedIndex = 0);
@@ -275,6 +279,10 @@ namespace Tests
             Say("LOGOFF", items() + ".");
             Ui.On(f, () => G<RadioButton>(f, "rbShutdown").Checked = true);
             Say("SHUTDOWN", $"{items()} {Shown(f, p.Id)}");
+            var last = Ui.On(f, () => { var r = dg.Rows[dg.RowCount - 1]; Ui.Call(f, "DgActiveSelectSingleRow", r); return r; });
+            Click(f, "btIgnore");
+            Thread.Sleep(1500);
+            Say("LAST", $"{inGrid(last)} {inGrid(next)}");
             p.Kill();
             Close(f);
         }
@@ -283,16 +291,17 @@ namespace Tests
         public void J10_IgnoredProcessLeavesWaitAndIsStoredPerModeSection()
         {
             var c = new Child().Run("WaitTests.Ignore", 60000, "-d", "-u", "1");
-            Assert.Contains("IGNORED tcwait False", c.Output);
+            Assert.Contains("IGNORED tcwait False True", c.Output);
             Assert.Contains("INVALID True", c.Output);
             Assert.Contains("HIBERNATE tcwait", c.Output);
             Assert.Contains("LOGOFF .", c.Output);
             Assert.Contains("SHUTDOWN tcwait False", c.Output);
+            Assert.Contains("LAST False True", c.Output);
             Assert.Matches(@"\[Shutdown\][^\[]*\nShu000=[^,]+,tcwait," + Path.Combine(c.Home, "tcwait"), c.Ini.Replace("\r", ""));
         }
 
         // J32: on battery the warning window opens once the level is at or below the threshold (15 -> 20 %); a
-        // resume on battery opens the notice.
+        // resume on battery opens the notice; バッテリ通知をしない closes the warning and locks the level.
         static void Battery(Form f)
         {
             var w = (ufWellaRex)f;
@@ -304,6 +313,9 @@ namespace Tests
             Process.Start("kill", "-USR1 " + Process.GetCurrentProcess().Id).WaitForExit();
             Until(() => Ui.On(f, () => w.oBattResume.Visible), 5000);
             Say("RESUME", Ui.On(f, () => $"{w.oBattResume.Visible} {w.oBattResume.laRemain.Text}"));
+            foreach (var st in new[] { CheckState.Indeterminate, CheckState.Checked })     // バッテリ通知をしない, as clicks step it
+                Ui.On(f, () => G<CheckBox>(f, "cxNotBattery").CheckState = st);
+            Say("NOTIFY-OFF", Ui.On(f, () => $"{w.oBattery.Visible} {G<NumericUpDown>(f, "nudBattery").Enabled}"));
             Close(f);
         }
 
@@ -315,6 +327,7 @@ namespace Tests
             Assert.Contains("AT15 False", c.Output);
             Assert.Matches("AT20 True バッテリ残量が 20% 以下です。 現在、残り 18 ?% です。", c.Output);
             Assert.Matches("RESUME True バッテリ容量は 18 ?% です。", c.Output);
+            Assert.Contains("NOTIFY-OFF False False", c.Output);
         }
 
         // J33: a suspend cancels the schedule; the resume writes its status and event-log entry.

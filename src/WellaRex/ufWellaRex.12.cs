@@ -116,7 +116,7 @@ namespace WellaRex
             // bBy reflects sIndicator[0] being non-empty and gates the busy-indicator toggle.
             bool b = 0 < sIndicator[1].Length;
             bool bBy = 0 < sIndicator[0].Length;
-            if (!bBy && !bIndicatorBusy)
+            if (!b && !bBy)
             {
                 _ = MsgBoxA.MBox("動作インジケータ、ビジー・インジケータ共、インジケータ\r\n文字列が設定されていないため、機能を有効にできません。");
                 return;
@@ -376,6 +376,7 @@ namespace WellaRex
             bIgnoreInterrrupt = false;
 
             ReadIniReproduce(false, true);
+            if (sArgCommand != null) tbCommand.Text = sArgCommand;
             EnableControl();
             SetWaitTime(iArgWaitTime >= 0 ? iArgWaitTime : iWaitTime[iMode]);
 

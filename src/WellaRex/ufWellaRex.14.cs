@@ -967,7 +967,7 @@ internal partial class ufWellaRex : Form
 		if (withHdr)
 		{
 			DataGridViewHeaderCell topLeftHeaderCell = dgActive.TopLeftHeaderCell;
-			int num3 = StringWidth((string)topLeftHeaderCell.FormattedValue, topLeftHeaderCell.InheritedStyle.Font);
+			int num3 = StringWidth((string)topLeftHeaderCell.Value, topLeftHeaderCell.InheritedStyle.Font);	// a string; Mono's FormattedValue throws here
 			if (num3 > num)
 			{
 				num = num3;

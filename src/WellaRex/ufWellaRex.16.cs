@@ -103,7 +103,7 @@ namespace WellaRex {
 				if(MsgBoxA.MBox("リスト項目が選択されずに Enter キーが押されました。\r\nリストでの Enter キーの動作を「" + (bEnterKeyActive ? "何もしない" : "リスト項目をダブル・クリックした時と同じ動作") + "」に変更します。", MsgBoxA.MBBtns.OKCancel) == DialogResult.OK) {
 					bEnterKeyActive = !bEnterKeyActive;
 				}
-			} else {
+			} else if(bEnterKeyActive) {
 				DoDgActiveCommand();
 			}
 		}
@@ -293,8 +293,10 @@ namespace WellaRex {
 		private void tpWait_SizeChanged(object sender, EventArgs e) {
 			SetLaWaitMaxSize();
 		}
+		// One line high: Windows caps PreferredHeight at MaximumSize, Mono gives the line height of the text shown,
+		// which differs between scripts there (a capped line that does not fit is not painted at all).
 		void SetLaWaitMaxSize() {
-			laWait.MaximumSize = new Size(cxExtend.Left - laWait.Left, laWait.Height);
+			laWait.MaximumSize = new Size(cxExtend.Left - laWait.Left, Math.Max(laWait.Height, laWait.PreferredHeight));
 		}
 		internal void ShowNotify(string title, string txt, ToolTipIcon icon) {
 			niWellaRex.ShowBalloonTip(10000, title, txt, icon);

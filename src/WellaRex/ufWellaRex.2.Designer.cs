@@ -558,7 +558,7 @@ namespace WellaRex
             this.cxNotBattery.ThreeState = true;
             this.ttGeneral.SetToolTip(this.cxNotBattery, "☑ ではバッテリ低とバッテリで再開の両方のダイアログを表示しません。\r\n中間では、バッテリで再開通知ダイアログを表示しません。");
             this.cxNotBattery.UseVisualStyleBackColor = true;
-            this.cxNotBattery.CheckedChanged += new System.EventHandler(this.cxNotBattery_CheckedChanged);
+            this.cxNotBattery.CheckStateChanged += new System.EventHandler(this.cxNotBattery_CheckedChanged);
             // 
             // cxIgnoreNotShare
             // 

@@ -179,6 +179,7 @@ namespace WellaRex
 
             This = this;
             SetLaWaitMaxSize();
+            laWait.TextChanged += delegate { SetLaWaitMaxSize(); };
             oImageList.ColorDepth = ColorDepth.Depth32Bit;
             oImageList.ImageSize = new Size(ciIconSize, ciIconSize);
             Rectangle oWindow = RectangleToScreen(ClientRectangle);

@@ -863,10 +863,11 @@ namespace WellaRex
 							}
 						}
 					} else {
-						if (active.DgvRow.Index >= 0) {
+						int st = dgActive.Rows.IndexOf(active.DgvRow);	// -1 once the row is out of the grid (Mono keeps its Index)
+						if (st >= 0) {
 							// The current cell is cleared before the row is removed.
 							ClearCurrentCellActive();	// SelectionUrlBack != null & SelectAll 対策
-							dgActive.Rows.RemoveAt(active.DgvRow.Index);
+							dgActive.Rows.RemoveAt(st);
 						}
 						loActive.RemoveAt(i);
 						_nDel++;
@@ -1194,7 +1195,7 @@ namespace WellaRex
 					if (aEDo[i] != EDoItem.Remove) {
 						continue;
 					}
-					int st = loActive[i].DgvRow.Index;
+					int st = dgActive.Rows.IndexOf(loActive[i].DgvRow);	// -1 once the row is out of the grid
 					if (st >= 0) {
 						ClearCurrentCellActive();	// SelectionUrlBack != null & SelectAll 対策
 						dgActive.Rows.RemoveAt(st);

@@ -662,7 +662,7 @@ namespace WellaRex
             }
             else if( tg as string == "B" )
             {
-              laReset.Enabled = ! laReset.Enabled;
+              SwitchShowDevButtons();
               return;
             }
             else if( tg as string == "T" )

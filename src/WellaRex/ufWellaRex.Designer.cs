@@ -6,6 +6,7 @@ namespace WellaRex
     partial class ufWellaRex
     {
         private int iArgWaitTime = -1;  // -w の秒数（モード指定より前でも Load で反映する）
+        private string sArgCommand;     // -c のコマンド（Load で INI の値より優先する）
 
         private bool bGetArguments( ref string sError )
         {
@@ -93,7 +94,7 @@ namespace WellaRex
                         bErr = true;
                         if ( ++i < Args.Length )
                         {
-                            tbCommand.Text = Args[i];
+                            tbCommand.Text = sArgCommand = Args[i];
                             bErr = false;
                         }
                         break;
