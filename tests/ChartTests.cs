@@ -250,18 +250,58 @@ namespace Tests
                     Console.WriteLine($"PEAK {n} {k * (double)Ui.Call(ff, "FreqStep"):0.0000} Hz {d[k].Value0:0.0} of {d.Length} {ff.Text}");
                     Ui.Call(ff, "btFftClick", null, EventArgs.Empty);
                 }
+                Console.WriteLine($"OWNED {ff.Owner != null} {st.Owner != null}");
+                Press((ToolStripItem)Ui.Get(ff, "tsmiIndep"));
+            });
+            // 独立 on: both windows lose their owner and stay on the screen; 独立 off again is what the close saves.
+            Form[] both() => new Form[] { ufFourier.loFourier.Last(), ufStatistics.loStatistics.Last() };
+            Until(() => Ui.On(f, () => both().All(w => Win32Api.W32.IsWindowVisible(w.Handle))), 5000);
+            Ui.On(f, () => {
+                Console.WriteLine($"INDEP {CFourier.Indep} {both().All(w => w.Owner == null)} SHOWN {both().All(w => Win32Api.W32.IsWindowVisible(w.Handle))}");
+                Press((ToolStripItem)Ui.Get(both()[0], "tsmiIndep"));
                 f.Close();
             });
         }
+        static void ReadIndep(Form f) { Console.WriteLine("READ INDEP " + CFourier.Indep); Ui.On(f, f.Close); }
 
         [Fact]
         public void J27_StatisticsAndSpectrumOfChart()
         {
-            var o = RunWithLoad("ChartTests.Analysis").Output;
+            var c = RunWithLoad("ChartTests.Analysis"); var o = c.Output;
             Assert.Contains("値数 256全、間隔 1 秒|", o);
             Assert.Matches(@"平均  50\.000\|RMS  [\d.]+\|中央  [\d.]+\|最大  70\.000\|最小  30\.000\|分散  400（標準偏差 20）", o);
             Assert.Contains("PEAK FFT 0.0625 Hz", o);
             Assert.Contains("PEAK DFT 0.0625 Hz", o);
+            Assert.Contains("OWNED True True", o);
+            Assert.Contains("INDEP True True SHOWN True", o);
+            Assert.Contains("READ INDEP False", c.Run("ChartTests.ReadIndep", 30000, "-s").Output);
+        }
+
+        // J27, too few values: the analysis is refused with a message, and the program still exits when closed.
+        static void TooFew(Form f)
+        {
+            Extend(f);
+            Ui.On(f, () => {
+                ufWellaRex.chartCpu.Clear(true, false, false, true);
+                for (int i = 0; i < 3; i++) ufWellaRex.chartCpu.UpdateData(new Library.StripChart.CData { Value0 = i, Tag = new CSCDataTag { Date = DateTime.Now } });
+            });
+            f.BeginInvoke((Action)(() => MenuClick(ufWellaRex.oSysState.pnCpu, "CPU グラフの周波数分析")));
+            Until(() => Application.OpenForms.OfType<Library.MsgBoxA>().Any(), 10000);
+            Ui.On(f, () => {
+                var mb = Application.OpenForms.OfType<Library.MsgBoxA>().First();
+                Console.WriteLine("MESSAGE " + string.Join("|", All(mb).OfType<Control>().Select(c => c.Text).Where(t => t.Contains("値数"))));
+                mb.Close();
+            });
+            Thread.Sleep(500);
+            Ui.On(f, f.Close);
+        }
+
+        [Fact]
+        public void J27_TooFewValuesAreRefusedAndTheProgramStillExits()
+        {
+            var c = new Child().Run("ChartTests.TooFew", 40000, "-s");
+            Assert.Contains("MESSAGE 値数 3 は少な過ぎます。4 以上必要。", c.Output);
+            Assert.Equal(0, c.ExitCode);
         }
 
         // J28: プロセスをモニタする on the loaded process opens a monitor with its values; the statistics of a

@@ -270,7 +270,9 @@ internal class ufFourier : Form
         // already open.
         SetBoundsAndSettings();
         loFourier.Add(this);
-        ChartDataLen = Screen.FromControl(this).Bounds.Width;
+        // Through Handle, as Windows' Screen.FromControl does: a window whose analysis fails is never shown, and
+        // without a handle its Close would not raise FormClosing, so CloseAll would never end (Mono).
+        ChartDataLen = Screen.FromHandle(Handle).Bounds.Width;
         Chart = new StripChartDbl(false, ChartDataLen, false) { Scale = true, ScaleLength = -5, ScaleDiv = ScaleDiv, WidthLast = 0 };
         Chart.SetControl(pnChart);
         // The mouse value display is skipped entirely when the main window's setting says no.
@@ -1355,13 +1357,15 @@ internal class ufFourier : Form
 
     /// <summary>
     /// Turning Indep on detaches every open analysis and statistics window from its owner at once;
-    /// turning it off only updates the check marks.
+    /// turning it off only updates the check marks. Mono moves a form whose owner is cleared under
+    /// its hidden foster window; a new handle puts it back on the screen.
     /// </summary>
     internal static void SetTsmiIndepAndClearOwnerFourierStatisticsIf() // CFourier.Indep 変更時
     {
-        foreach (var fo in ufFourier.loFourier) { if (CFourier.Indep) fo.Owner = null; fo.tsmiIndep.Checked = CFourier.Indep; }
-        foreach (var ss in ufStatistics.loStatistics) if (CFourier.Indep) ss.Owner = null;
+        foreach (var fo in ufFourier.loFourier) { if (CFourier.Indep) { fo.Owner = null; if (bMono) fo.RecreateHandle(); } fo.tsmiIndep.Checked = CFourier.Indep; }
+        foreach (var ss in ufStatistics.loStatistics) if (CFourier.Indep) { ss.Owner = null; if (bMono) ss.RecreateHandle(); }
     }
+    static readonly bool bMono = Type.GetType("Mono.Runtime") != null;
 
     /// <summary>
     /// Uses either the source chart's colours or the fixed defaults. For a two-series source, the

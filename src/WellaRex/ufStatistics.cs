@@ -35,6 +35,7 @@ internal class ufStatistics : Form {
   /// </summary>
   internal static List<ufStatistics> loStatistics = [];
 						// すべてのフォーム
+  internal new void RecreateHandle() => base.RecreateHandle();	// for ufFourier's owner clearing under Mono
 
   // 自動更新
   internal bool AutoUpdateData {

@@ -319,7 +319,7 @@ namespace WellaRex
                             CFourier.ValueDigit) +
                         sBool(CFourier.DaLenSec) + "," + sBool(CFourier.DaPosSec) + "," +
                         sBool(CFourier.Tip) + "," +
-                        sBool(CFourier.ChartColorOrg) + "," + sBool(CFourier.ChartColorOrg) + "," +
+                        sBool(CFourier.ChartColorOrg) + "," + sBool(CFourier.Indep) + "," +
                         sBool(CFourier.Freq);
                 SaveIniString(sAppName, csFourier, sBuff);
 
