@@ -28,11 +28,10 @@ namespace Library
 		}
 
 		// Mono raises CellMouseDown and CellDoubleClick for data cells only: the row and top-left headers get them here.
-		static readonly bool bMono = Type.GetType("Mono.Runtime") != null;
 		HitTestInfo HeaderHit(Point p)
 		{
 			HitTestInfo h = HitTest(p.X, p.Y);
-			return bMono && (h.Type == DataGridViewHitTestType.RowHeader || h.Type == DataGridViewHitTestType.TopLeftHeader) ? h : null;
+			return Util.bMono && (h.Type == DataGridViewHitTestType.RowHeader || h.Type == DataGridViewHitTestType.TopLeftHeader) ? h : null;
 		}
 
 		protected override void OnMouseDown(MouseEventArgs e)

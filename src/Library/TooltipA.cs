@@ -119,8 +119,6 @@ namespace Library
 
 		private	static readonly Point	oPointM1	= new(-1, -1);
 		internal static			bool	bShadow		= true;
-		// Mono moves a form whose owner is taken away under its hidden foster window, where it never shows again.
-		private static readonly bool bMono = Type.GetType("Mono.Runtime") != null;
 		private static readonly bool bDevelopEnv =
 				Directory.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), @"Visual Studio 2013\Projects\" + Assembly.GetExecutingAssembly().GetName().Name));
 
@@ -758,7 +756,7 @@ namespace Library
 
 			try
 			{
-				Show(bMono ? null : oWindow);	// Mono: no owner, so Hide's Owner = null moves nothing
+				Show(Util.bMono ? null : oWindow);	// Mono: no owner, so Hide's Owner = null does not move it under Mono's hidden foster window
 			}
 			catch (Exception ex)
 			{

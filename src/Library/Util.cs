@@ -12,6 +12,9 @@ namespace Library
 {
 	internal static class Util
 	{
+		// Mono in place of .NET Framework: its Windows Forms differ in the places that test this.
+		internal static readonly bool bMono = Type.GetType("Mono.Runtime") != null;
+
 		// シェルのストック・アイコン ID (SHSTOCKICONID)
 		internal enum SIID : uint { APPLICATION = 2 }
 

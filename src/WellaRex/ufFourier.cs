@@ -1362,10 +1362,9 @@ internal class ufFourier : Form
     /// </summary>
     internal static void SetTsmiIndepAndClearOwnerFourierStatisticsIf() // CFourier.Indep 変更時
     {
-        foreach (var fo in ufFourier.loFourier) { if (CFourier.Indep) { fo.Owner = null; if (bMono) fo.RecreateHandle(); } fo.tsmiIndep.Checked = CFourier.Indep; }
-        foreach (var ss in ufStatistics.loStatistics) if (CFourier.Indep) { ss.Owner = null; if (bMono) ss.RecreateHandle(); }
+        foreach (var fo in ufFourier.loFourier) { if (CFourier.Indep) { fo.Owner = null; if (Util.bMono) fo.RecreateHandle(); } fo.tsmiIndep.Checked = CFourier.Indep; }
+        foreach (var ss in ufStatistics.loStatistics) if (CFourier.Indep) { ss.Owner = null; if (Util.bMono) ss.RecreateHandle(); }
     }
-    static readonly bool bMono = Type.GetType("Mono.Runtime") != null;
 
     /// <summary>
     /// Uses either the source chart's colours or the fixed defaults. For a two-series source, the
