@@ -231,11 +231,9 @@ internal class AboutC : Form{
     thisProcess=  thisProcessRelease ? Process.GetCurrentProcess() : thisProc!;
     NativeMethods.QueryUnbiasedInterruptTime( out ulong ubitNow );
     // The elapsed time since process start is converted to 100 ns units and subtracted from the
-    // current unbiased interrupt time, giving a baseline that excludes suspend time; the cast to
-    // uint wraps after roughly 429 seconds (2^32 ticks), so the baseline is only exact for
-    // processes younger than that.
+    // current unbiased interrupt time, giving a baseline that excludes suspend time.
     ubitStart= ubitNow
-          -(uint)( ( DateTime.Now-thisProcess.StartTime ).TotalSeconds*10000000 );
+          -(ulong)( ( DateTime.Now-thisProcess.StartTime ).TotalSeconds*10000000 );
     // ARG1 秒経過したときの CPU 使用時間を自動取得する設定
     int      dueTime; for( int sec= 1; ;sec++ ){ dueTime= (int)( thisProcess.StartTime.AddSeconds(exceptTime*sec)-DateTime.Now ).TotalMilliseconds; if( dueTime>0 ) break;}
     Timer= new System.Timers.Timer(){ Interval= dueTime, AutoReset= false };
@@ -402,7 +400,7 @@ internal class AboutC : Form{
       if( File.Exists( sett1 ) ) sel= "/select,\""+sett1+"\"";
     }
     string explorer= Path.Combine( Path.GetDirectoryName(Environment.SystemDirectory)!, "explorer.exe" );
-    try{ Process.Start( explorer, sel ).Dispose(); }catch{ return false; }
+    try{ Process.Start( explorer, sel )?.Dispose(); }catch{ return false; }
     return true;
   }
   #endregion
@@ -459,6 +457,7 @@ internal class AboutC : Form{
 
     // CPU times are sampled before the body runs; OverHeadProc later subtracts this sample from
     // the current CPU time, so the difference is the cost of this refresh itself.
+    if( thisProcess==null ){ thisProcess= Process.GetCurrentProcess(); thisProcessRelease= true; }
     AboutC.CCpuTime.CpuTime = thisProcess!.TotalProcessorTime;
     AboutC.CCpuTime.UserTime= thisProcess.UserProcessorTime;
     UpdateValueBody();
@@ -515,7 +514,7 @@ internal class AboutC : Form{
 
     uint[] gdiUser= new uint[2]; bool gdiUserOK= GetGuiResourcesCount( ref gdiUser );
 
-    IO_COUNTERS io; bool IOok= GetProcessIoCounters( Process.GetCurrentProcess().Handle, out io );
+    IO_COUNTERS io; bool IOok= GetProcessIoCounters( proc.Handle, out io );
 
     string text=
       "Started: "+proc.StartTime.ToString(csDate)+" ("+SpanStr( cpuExisted,  null, 2, false )+" ago)"+stop+"\r\n"+
@@ -1055,7 +1054,7 @@ internal class AboutC : Form{
   #region そのた
   private void TmUpdateTick( object Sender, EventArgs e ){ UpdateValue(); }
   private void LlInfoLatestLinkClicked( object sender, LinkLabelLinkClickedEventArgs e ){
-    if( LatestInfoUrl!=null ){ Process.Start( LatestInfoUrl ).Dispose(); LlInfoLatest.LinkVisited= true; }
+    if( LatestInfoUrl!=null ){ Process.Start( LatestInfoUrl )?.Dispose(); LlInfoLatest.LinkVisited= true; }
   }
 
   /// <summary>
