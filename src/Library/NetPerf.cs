@@ -29,6 +29,8 @@ namespace Library {
 		internal const int PidSum = int.MinValue;
 		internal CCount Sum;
 		private TraceEventSession etwSession;
+		private bool stopRequested;
+		private bool processing;
 		internal Dictionary<int, CCount> Counter;
 
 		internal static NetPerf StartPresenter() {
@@ -158,6 +160,12 @@ namespace Library {
 					};
 					// Blocks this pool thread, delivering events to the handlers above, until the
 					// session is disposed.
+					lock(locker) {
+						if(stopRequested) {
+							return;
+						}
+						processing = true;
+					}
 					etwSession.Source.Process();
 				}
 			} catch(Exception eException) {
@@ -208,6 +216,12 @@ namespace Library {
 			try {
 				// Disposing the session makes Process return in StartEtwSession. Any exception
 				// here is dropped.
+				lock(locker) {
+					stopRequested = true;
+					if(!processing) {
+						return;
+					}
+				}
 				etwSession?.Dispose();
 			} catch {
 			}
