@@ -360,10 +360,10 @@ namespace Library {
                 pbiSize, out returnLength);
             if (status != 0) { return false; }
             // Steps from the PEB base to the field holding the RTL_USER_PROCESS_PARAMETERS
-            // pointer, whose offset differs between 64-bit and 32-bit layouts. Only the OS bitness
-            // is tested, so the offset assumes the target process has the same bitness as the OS.
+            // pointer, whose offset differs between 64-bit and 32-bit layouts. Only this process's
+            // bitness is tested, so the offset assumes the target process has the same bitness.
             var peb = (nint)pbi.PebBaseAddress
-                + (Environment.Is64BitOperatingSystem
+                + (Environment.Is64BitProcess
                     ? 0x18 + IntPtr.Size
                     : 0x04 + 2 * IntPtr.Size + IntPtr.Size);
             IntPtr addrOfRTLUSERPROCESSPARAMTERS = IntPtr.Zero;
