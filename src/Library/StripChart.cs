@@ -1014,9 +1014,9 @@ namespace Library
 
             int ix = x - borderWidth;       // グラフエリアの座標
 
-            // This is the inverse of the value-to-row mapping, offset by one row, and then clamped
+            // This is the inverse of the value-to-row mapping, offset by the border, and then clamped
             // to the scale range.
-            double val = (y - 1 - (double)ScaleB) / ScaleA;     // 縦位置の値
+            double val = (y - borderWidth - (double)ScaleB) / ScaleA;     // 縦位置の値
             if (val > ScaleMax)                         // cHeight が小さい場合は -1 しても実値 > ScaleMax
                 val = ScaleMax;                         // 実値 ≦ ScaleMax に補正
             else if (val < ScaleMin)

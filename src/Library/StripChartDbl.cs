@@ -172,6 +172,7 @@ namespace Library
 					{
 						d = Data[(from + ix) % DataLen];
 						if (!double.IsNaN(d.Value0) && (!doubleData || !double.IsNaN(d.Value1))) break;
+						d = null;
 					}
 					if (d == null)
 					{
@@ -493,7 +494,7 @@ namespace Library
 			int x = xx - borderWidth;
 			// This inverts the row mapping of SetScale; the result is clamped to the scale range
 			// before the log conversion.
-			double y = (yy - 1 - ScaleB) / ScaleA;
+			double y = (yy - borderWidth - ScaleB) / ScaleA;
 			// 2017/7/18 Fix
 			if (y > ScaleMax) y = ScaleMax;
 			else if (y < ScaleMin) y = ScaleMin;
