@@ -711,11 +711,14 @@ namespace Library
 			if (IsDisposed || bDisableShowNew)
 				return;
 
-			// A visible tooltip is hidden through Hide, which clears oTooltip and oOwner and
-			// raises onHide; a hidden one only has its timers stopped and opacity zeroed.
+			// A visible tooltip is hidden through Hide, which raises onHide; oTooltip and oOwner
+			// set for the new target are kept. A hidden one only has its timers stopped and opacity zeroed.
 			if (Visible)
 			{
+				CTooltip? oTooltipKeep	= oTooltip;
 				Hide();
+				oTooltip		= oTooltipKeep;
+				this.oOwner		= oTooltipKeep?.oComponent;
 			}
 			else
 			{
@@ -816,7 +819,7 @@ namespace Library
 					}
 					break;
 				case EMouseLoc.TopLeft:						if (InMouse) pt.Offset(-InMousePixcels, -InMousePixcels);	break;
-				case EMouseLoc.TopRight:			pt.X -= Width;if (InMouse) pt.Offset(-InMousePixcels, +InMousePixcels);	break;
+				case EMouseLoc.TopRight:			pt.X -= Width;if (InMouse) pt.Offset(+InMousePixcels, -InMousePixcels);	break;
 				case EMouseLoc.BottomLeft:			pt.Y -= Height;if (InMouse) pt.Offset(-InMousePixcels, +InMousePixcels);break;
 				case EMouseLoc.BottomRight:			pt.Offset(-Width, -Height);if (InMouse) pt.Offset(+InMousePixcels, +InMousePixcels);		break;
 				case EMouseLoc.Center:				pt.Offset(-Width /2, -Height /2);										break;
@@ -967,10 +970,10 @@ namespace Library
 			string? sText		= null;
 			SHSTOCKICONID? eSIID;
 			eSIID				= null;
-			if (bOnShow && oTooltip != null && oTooltip.onShowing != null)
+			if (bOnShow && oTooltip != null && (oTooltip.onShowing is onTooltipShowing || oTooltip.onShowing is onTooltipShowingSIID))
 			{
-				// With bOnShow only delegate registrations are re-queried; any other onShowing
-				// type is cast to onTooltipShowingSIID.
+				// With bOnShow only delegate registrations are re-queried; other registrations
+				// keep the current view.
 				if (oTooltip.onShowing is onTooltipShowing)
 				{
 					ToolTipIcon eIcon;
@@ -1108,6 +1111,7 @@ namespace Library
 						using (Graphics g = Graphics.FromImage(bmp))
 						{
 							g.InterpolationMode	= System.Drawing.Drawing2D.InterpolationMode.High;
+							if (icon != null)
 							using (Bitmap bmpIcon = icon.ToBitmap())
 							{
 								g.DrawImage(bmpIcon, pbIcon.ClientRectangle);
@@ -1343,9 +1347,9 @@ namespace Library
 			}
 			else if (oItem != null)
 			{
-				// Item bounds are relative to the owning strip, so the strip's location is added;
-				// this treats the strip location as screen coordinates.
-				Point pt1	= oItem.Owner!.Location;
+				// Item bounds are relative to the owning strip, so the strip's client origin in
+				// screen coordinates is added.
+				Point pt1	= oItem.Owner!.PointToScreen(Point.Empty);
 				oOwnerBounds	= new Rectangle(oItem.Bounds.X + pt1.X, oItem.Bounds.Y + pt1.Y, oItem.Width, oItem.Height);
 			}
 			eShowTimer		= EShowTimer.Delay;
@@ -1659,7 +1663,7 @@ namespace Library
 				{
 					if (logIcon != null)
 						foreach (Icon icon in logIcon)
-							icon.Dispose();
+							icon?.Dispose();
 				}
 				loaTtIcon	= null;
 			}
@@ -1815,7 +1819,7 @@ namespace Library
 			this.ShowInTaskbar = false;
 			this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
 			this.Text = "TooltipA";
-			this.Leave += new System.EventHandler(this.TooltipA_MouseLeave);
+			this.MouseLeave += new System.EventHandler(this.TooltipA_MouseLeave);
 			((System.ComponentModel.ISupportInitialize)(this.pbIcon)).EndInit();
 			this.pnPanel.ResumeLayout(false);
 			this.pnPanel.PerformLayout();
