@@ -204,8 +204,8 @@ namespace WellaRex {
                 return;
             }
             // The clock is rewritten on every call because its text changes. Other indexes are
-            // rewritten only when they differ from iCurrent, and any negative index writes empty
-            // text here.
+            // rewritten only when they differ from iCurrent. The out-of-range index shows its sign,
+            // and any other negative index writes empty text here.
             if (iIndicator == (int)eIndicator.TimeDate) {
                 iCurrent = iIndicator;
                 String sTime = sDateTimeRound();
@@ -214,7 +214,7 @@ namespace WellaRex {
             } else if (iIndicator != iCurrent) {
                 iCurrent = iIndicator;
                 String s = "";
-                if (iIndicator >= 0) { s = sIndicator[iIndicator]; }
+                if (iIndicator >= 0) { s = sIndicator[iIndicator]; } else if (iIndicator == (int)eIndicator.OutOfRange) { s = csOutOfRange; }
                 laLabel.Text = s;
             }
             if (iMilliSecond != 0) {
