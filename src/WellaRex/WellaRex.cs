@@ -222,7 +222,7 @@ namespace WellaRex
                 oUfWellaRex.WriteLabelStatus(sMsgHelp, 3d);
             }
             try {
-                Process.Start(sVwr, sArg).Dispose();
+                Process.Start(sVwr, sArg)?.Dispose();
             } catch (Exception e) {
                 sError = "ヘルプのビューアを起動できません。\r\n" + e.Message + "\r\n" + sVwr;
                 return false;
