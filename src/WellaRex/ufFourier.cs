@@ -516,15 +516,15 @@ internal class ufFourier : Form
             cf.FreqHigh = ix == 0 ? double.NaN : cf.FreqStep * ix;
 
         // Low index L removes bins 0..L-1 and high index H removes bins from H upward. Once L
-        // reaches H+1 the two bands cover every bin: equality shows "＝" and anything beyond shows
-        // "＞". Example: L 6 and H 5 give H+1 = 6, so "＝". FilterError tints pnFilter through
+        // reaches H the two bands cover every bin: equality shows "＝" and anything beyond shows
+        // "＞". Example: L 5 and H 5 give "＝". FilterError tints pnFilter through
         // SetFilter.
         int ixL = cmCutLow.SelectedIndex;
         int ixH = cmCutHigh.SelectedIndex;
         string st = null;
         if (ixL > 0 && ixH > 0)
         {
-            int ixH2 = ixH + 1;
+            int ixH2 = ixH;
             st = ixL > ixH2 ? "＞" : ixL == ixH2 ? "＝" : null;
         }
 
@@ -665,10 +665,10 @@ internal class ufFourier : Form
             {
                 // FFT する
                 dataF = Fft ? FastFourierTrans(false, dataT) : FourierTrans(false, dataT);
-                // Low removal zeros bins 0..ixL. High removal zeros every bin from ixH+1 to the
-                // end of the full spectrum, including its mirrored upper half.
-                if (flL) for (i = 0; i <= ixL; i++) dataF[i] = 0;
-                if (flH) for (i = ixH + 1; i <= cntS - 1; i++) dataF[i] = 0;
+                // Low removal zeros bins 0..ixL and high removal zeros bins from ixH+1 upward,
+                // each together with the mirrored bins cntS-i of the upper half.
+                if (flL) for (i = 0; i <= ixL; i++) { dataF[i] = 0; if (i > 0) dataF[cntS - i] = 0; }
+                if (flH) for (i = ixH + 1; i <= cntS - ixH - 1; i++) dataF[i] = 0;
 
                 if (!FreqDomain)
                 {
@@ -980,8 +980,8 @@ internal class ufFourier : Form
             var ixL = cmCutLow.SelectedIndex;
             var ixH = cmCutHigh.SelectedIndex;
 
-            if (ixL > 0) sb.Append(", 低域除去 " + ValStrHz(st * (ixL)));
-            if (ixH > 0) sb.Append(", 高域除去 " + ValStrHz(st * (ixH + 1)));
+            if (ixL > 0) sb.Append(", 低域除去 " + ValStrHz(st * (ixL - 1)));
+            if (ixH > 0) sb.Append(", 高域除去 " + ValStrHz(st * ixH));
         }
 
         bool ok = false;
@@ -1463,12 +1463,12 @@ internal class ufFourier : Form
         // Src と対応する情報
         DaInfo.Clear();
 
-        int da = DaLength(DaLen);
+        int da = Math.Min(DaLength(DaLen), DataLength);
         var last = 0.0;
         // Example: 1000 values with DaLen -4 give da 250; centre then starts at 375 and tail at
         // 750.
         int st = DaPos == 0 ? 0 : DaPos == -1 ? (DataLength - da) / 2 : DaPos == -2 ? DataLength - da : DaPos;
-        for (int offset = 0; offset < da; offset++)
+        for (int offset = 0; offset < da && st + offset < DataLength; offset++)
         {
             int ix = st + offset;
 
