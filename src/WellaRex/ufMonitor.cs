@@ -775,7 +775,7 @@ namespace WellaRex
 					// 0..130.
 					if (moi.SemiAuto && !moi.ScaleChanged && chart.DataCount != 0)
 					{
-						bool both = scale == EScale.FitMinMax;
+						bool both = scale == EScale.FitMinMax || scale == EScale.FitWithLevel;
 						min = both || scale == EScale.FitMin ? Math.Min(dV, chart.ScaleMin) : chart.ScaleMin;
 						max = both || scale == EScale.FitMax ? Math.Max(dV, chart.ScaleMax) : chart.ScaleMax;
 						UpdScMinMaxAuto();
@@ -1330,7 +1330,9 @@ namespace WellaRex
 			ufWellaRex.CMoniItem oMo = items[orgPos];
 			ufWellaRex.CMoniItem cMo = (ufWellaRex.CMoniItem)oMo.Clone();
 			items.Insert(orgPos + 1, cMo);
+			bReproduce = true;
 			AddMonitorItem(cMo);
+			bReproduce = false;
 
 			// コピー元から値を移す。
 			Library.StripChartDbl orgch = oMo.Chart;
