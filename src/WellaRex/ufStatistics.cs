@@ -103,6 +103,7 @@ internal class ufStatistics : Form {
   // ツールチップ設定
   internal void SetToolTip(bool bTip) {
     if (!bTip) {
+      ufWellaRex.TipA.bUnsetTooltip(btUpdateData);
       ufWellaRex.TipA.bUnsetTooltip(btClose);
       return;
     }
@@ -217,8 +218,8 @@ internal class ufStatistics : Form {
       int nData = dtD.Length;
       datA = new double[nData];
       time = new double[nData];
-      dtLast = ((CSCDataTag)dtD[nData - 1].Tag).Date;
-      DateTime dtTop  = ((CSCDataTag)dtD[0].Tag).Date;
+      dtLast = nData == 0 ? default : ((CSCDataTag)dtD[nData - 1].Tag).Date;
+      DateTime dtTop  = nData == 0 ? default : ((CSCDataTag)dtD[0].Tag).Date;
       for (int i = 0; i < nData; ++i) {
 	Library.StripChartDbl.CData d = dtD[i];
 	// num 0 selects Value0, num 1 selects Value1, and any other value selects their sum.
@@ -237,8 +238,8 @@ internal class ufStatistics : Form {
       int nData = dtD.Length;
       datA = new double[nData];
       time = new double[nData];
-      dtLast = ((CSCDataTag)dtD[nData - 1].Tag).Date;
-      DateTime dtTop  = ((CSCDataTag)dtD[0].Tag).Date;
+      dtLast = nData == 0 ? default : ((CSCDataTag)dtD[nData - 1].Tag).Date;
+      DateTime dtTop  = nData == 0 ? default : ((CSCDataTag)dtD[0].Tag).Date;
       for (int i = 0; i < nData; ++i) {
 	Library.StripChart.CData d = dtD[i];
 	datA[i] = num == 0 ? d.Value0
