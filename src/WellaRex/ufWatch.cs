@@ -419,9 +419,13 @@ internal class ufWatch : Form
      } // ReadMailTo()
 
    internal void SendCompleted( object sender, AsyncCompletedEventArgs e )
-     { bMailSending = false ;
+     { if ( e.UserState is MailMessage oSent && oMail != null && oSent != oMail )
+          return ;
 
-       DisposeMail() ;
+       bMailSending = false ;
+
+       if ( oMail != null )
+          DisposeMail() ;
 
        if ( eWatchState <= EWatchState.Setting )
           return ;
@@ -1687,7 +1691,7 @@ internal class ufWatch : Form
                                                                   null ) ;
                            SendCompleted( oSmtpClient, oEA ) ; }
                        else
-                         { oSmtpClient.SendAsync( oMail, this ) ;
+                         { oSmtpClient.SendAsync( oMail, oMail ) ;
                            ShowMessage( "メール送信開始。", true, EWatchSts.Continue ) ; } }
                  catch ( Exception e )
                     { eSt = EWatchSts.ChangeMain ;
