@@ -818,12 +818,13 @@ BOOL xw_post(HANDLE h, UINT msg, uintptr_t wp, intptr_t lp) {
 }
 BOOL LockWorkStation(void) { w32log("user32 LockWorkStation()"); wts_notify(7/*WTS_SESSION_LOCK*/); return W32_OK(), TRUE; }
 BOOL ExitWindowsEx(UINT flags, DWORD reason) { w32log("user32 ExitWindowsEx(0x%X, 0x%X)", flags, reason); return W32_OK(), TRUE; }
-/* The region (gdi32.c) is only recorded: X windows keep their rectangular shape. */
+/* The region (gdi32.c) is only logged, then freed: the window owns it, as on Windows, and X
+   windows keep their rectangular shape. */
 int SetWindowRgn(HANDLE h, HANDLE rgn, BOOL redraw) {
     XRGN *r = rgn;
     Window w;
     int ok = xw_lock() && (w = xw_win(h)) && (!r || r->magic == XRGN_MAGIC || xw_fail(ERROR_INVALID_HANDLE));
-    if (ok && r) w32log("user32 SetWindowRgn(%p, round rect %d,%d-%d,%d corner %dx%d)", h, r->x1, r->y1, r->x2, r->y2, r->w, r->h);
+    if (ok && r) w32log("user32 SetWindowRgn(%p, round rect %d,%d-%d,%d corner %dx%d)", h, r->x1, r->y1, r->x2, r->y2, r->w, r->h), r->magic = 0, free(r);
     else if (ok) w32log("user32 SetWindowRgn(%p, NULL)", h);
     XRET(ok);
 }

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Windows.Forms; // add System.Windows.Forms.dll
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 
 using System.Threading;
@@ -308,7 +309,7 @@ namespace WellaRex {
 						oInfo.cbSize	= (UInt32) Marshal.SizeOf(oInfo);
 						if (! W32.GetWindowInfo(hTarget, ref oInfo)) {
 							sError	= "GetWindowInfo(): " + W32.sLastWin32Error(Marshal.GetLastWin32Error());
-							break;
+							return	false;
 						}
 
 						if (! this.oCapture.NoPanel && (oInfo.dwStyle & 0x00400000u) == 0x00400000u) {		// WS_DLGFRAME
@@ -497,7 +498,7 @@ namespace WellaRex {
 			}
 
 			try {
-				oCapture.CaptureImage.Save(sSaveF);
+				oCapture.CaptureImage.Save(sSaveF, new[] { ImageFormat.Jpeg, ImageFormat.Bmp, ImageFormat.Png, ImageFormat.Gif, ImageFormat.Tiff }[nExt]);	// sImgExt order
 				sError	= "";
 			} catch(Exception oEx) {
 				sError	= oEx.Message;
@@ -613,15 +614,15 @@ namespace WellaRex {
 			// Panels drop a round corner from a square.
 			if (bRegion) {
 				// The region is in panel-local coordinates, starting at 0,0. Its handle is
-				// recorded so bCopyWindow can delete it after the panels are closed.
+				// recorded when SetWindowRgn fails so bCopyWindow can delete it after the panels are closed.
 				IntPtr	hRegion	= W32.CreateRoundRectRgn(0, 0, oRect.Right - oRect.Left, oRect.Bottom -oRect.Top, oCapture.EllipseW, oCapture.EllipseH);
 				if (hRegion == IntPtr.Zero) {
 					sError	= "CreateRoundRectRgn(): " + W32.sLastWin32Error(Marshal.GetLastWin32Error());
 					return	oT;
 				}
-				// Recorded before SetWindowRgn, so it is listed even when that call fails.
-				oCapture.PanelRegion.Add(hRegion);
+				// Recorded only when SetWindowRgn fails; on success the system owns the region.
 				if (W32.SetWindowRgn(oT.Handle, hRegion, true) == 0) {
+					oCapture.PanelRegion.Add(hRegion);
 					sError	= "SetWindowRgn()";
 					return	oT;
 				}
@@ -761,6 +762,12 @@ namespace WellaRex {
 				int		nX, nY;
 				Bitmap cursor	= CaptureCursor(out nX, out nY, out sError);
 				if (sError != null || cursor == null) {
+					g.Dispose();
+					if (sError == null) {
+						sError	= "";
+						return	bitmap;
+					}
+					bitmap.Dispose();
 					return	null;
 				}
 				W32.RECT	oRC;
@@ -807,6 +814,8 @@ namespace WellaRex {
 					nX			= oCi.ptScreenPos.X - oIconInfo.xHotspot;
 					nY			= oCi.ptScreenPos.Y - oIconInfo.yHotspot;
 					bitmap		= System.Drawing.Icon.FromHandle(hClone).ToBitmap();
+					W32.DeleteObject(oIconInfo.hbmMask);
+					W32.DeleteObject(oIconInfo.hbmColor);
 				}
 			}
 			if (hClone != IntPtr.Zero)
