@@ -154,9 +154,9 @@ internal partial class ufWellaRex: Form {
 				// made on the same text form.
 				if (cpz.Exists(x=>sNumUnsigned(x.Pid)==sNumUnsigned(pid)) == false) {
 					CProc cpFirst = loCache.Find(x=>x.Pid == pid);
-					// A PID missing from loCache ends the whole scan early. Rows not yet visited
-					// are dropped, and the partial list is returned.
-					if (cpFirst == null) return cpz;
+					// A PID missing from loCache is skipped, and the scan goes on with the
+					// remaining PIDs and rows.
+					if (cpFirst == null) continue;
 					// 同配下プロセスをリストアイテムに追加する (グループ指定の場合ここで扱う)  BreakWay: inherited from parent on task-manager launch
 					if (eProc == EProcess.Normal) cpz.Add(cpFirst); else {
 						string sPath1 = cpFirst.PathLower;
