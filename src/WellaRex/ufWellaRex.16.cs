@@ -423,7 +423,11 @@ namespace WellaRex {
 				// Option changes made here are not handled as user edits, and SetValidIgnore is
 				// called directly instead.
 				cmIgnoreValid.SelectedIndex = 1;
+				eIgnore = EIgnore.InvalidAllProc;
 				bIgnoreInterrrupt = bIgnoreInterrruptIn;
+				if(cxAllProcess.Checked) {
+					SetValidIgnore();
+				}
 			}
 			if(!cxAllProcess.Checked) {
 				bool bIgnoreInterrruptIn = bIgnoreInterrrupt;
