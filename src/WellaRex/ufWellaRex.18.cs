@@ -224,6 +224,7 @@ partial class ufWellaRex : Form {
             // The border width must be positive and under half the CPU panel width; for a
             // 200-pixel panel, 1 to 99 is accepted. Scale must be 0 or 1, and the scale length
             // must be nonzero.
+            bool bScaleErr = c.bErr;
             c.bErr = borderWidth <= 0 || borderWidth >= pnCpu.Width / 2 || !bIsBool(scale) || scaleLength == 0;
             if (!c.bErr) {
                chart.BorderWidth = borderWidth;
@@ -232,6 +233,7 @@ partial class ufWellaRex : Form {
                chart.ScaleLength = scaleLength;
                chart.ScaleColor = scaleColor;
             }
+            c.bErr |= bScaleErr;
          }
       }
       if (c.bErr)
@@ -645,7 +647,7 @@ partial class ufWellaRex : Form {
             }
             return;
          }
-         var certificate = new X509Certificate2(sPath);
+         using var certificate = new X509Certificate2(sPath);
          string issuerName = certificate.Subject;
          string[] issuerNames = issuerName.Split(',');
          string sOrg = "O=" + sO;
