@@ -81,14 +81,21 @@ namespace WellaRex
                 // example, at 500 ms, "2m" becomes 120 / 0.5 = 240 points.
                 decimal sec = parent.mr.tmUpdateView.Interval * 0.001m;
                 int width;
-                if (unit == 'h')
-                    width = (int)Math.Round(value * 60m * 60m / sec);
-                else if (unit == 'm')
-                    width = (int)Math.Round(value * 60m / sec);
-                else if (unit == 's')
-                    width = (int)Math.Round(value / sec);
-                else
-                    width = (int)Math.Round(value);
+                try
+                {
+                    if (unit == 'h')
+                        width = (int)Math.Round(value * 60m * 60m / sec);
+                    else if (unit == 'm')
+                        width = (int)Math.Round(value * 60m / sec);
+                    else if (unit == 's')
+                        width = (int)Math.Round(value / sec);
+                    else
+                        width = (int)Math.Round(value);
+                }
+                catch (OverflowException)
+                {
+                    return;
+                }
                 // Values outside min..max are dropped without notice, and the menu stays open.
                 if (width < min || width > max)
                     return;
