@@ -435,7 +435,10 @@ namespace WellaRex
 					}
 
 					// In a pass not driven by the timer this walks the previous loProcInfo, which
-					// is null if no timed pass in extended mode has run yet.
+					// is read here when no timed pass in extended mode has run yet.
+					if (loProcInfo == null) {
+						loProcInfo = ProcessInfo.GetProcessInfos();
+					}
 					foreach (var p in loProcInfo) {
 						int pid = p.UniqueProcessId;
 						liP.Add(pid);
@@ -1148,7 +1151,7 @@ namespace WellaRex
 				}
 			} else {
 				// 現行リストから終了したプロセスを除く
-				EDoItem[] aEDo = new EDoItem[loActive.Count];
+				List<EDoItem> aEDo = new List<EDoItem>(new EDoItem[loActive.Count]);
 				for (int i = 0; i < loActive.Count; i++) {
 					CActive active = loActive[i];
 					string aName = active.Name;
@@ -1201,9 +1204,10 @@ namespace WellaRex
 						dgActive.Rows.RemoveAt(st);
 					}
 					loActive.RemoveAt(i);
+					aEDo.RemoveAt(i);
 				}
-				// Runs after the removals. aEDo is indexed by the positions from before removal,
-				// so this depends on the index order of loActive.
+				// Runs after the removals. aEDo had the same entries removed, so it matches the
+				// index order of loActive.
 				for (int i = 0; i < loActive.Count; i++) {
 					if (aEDo[i] != EDoItem.Modify) {
 						continue;
