@@ -279,7 +279,7 @@ namespace WellaRex
 
         // 待機モードを有効化。zero遅延もあるので、待機モード必須。
         tmWaitExecute.Interval 
-          = nWaitMs;
+          = Math.Max(1, nWaitMs);
 
         // Even a zero wait goes through tmWaitExecute, so the action always runs from the wait
         // timer.
