@@ -93,10 +93,9 @@ namespace WellaRex {
 				nArray = new List<int>();
 				if (bGetIniString(sAppName,csWaitTime,out sBuff)) { 
 					// Every value must lie within the wait-time control's range. Values are copied
-					// by position, so iWaitTime must have at least as many slots as the entries
-					// given.
+					// by position, and entries beyond the slots of iWaitTime are not used.
 					if (bParseIntArray(sBuff, (int)nudWaitTime.Minimum, (int)nudWaitTime.Maximum, nArray)) {
-						for (int i = 0; i < nArray.Count; i++) iWaitTime[i] = nArray[i];
+						for (int i = 0; i < Math.Min(nArray.Count, iWaitTime.Length); i++) iWaitTime[i] = nArray[i];
 					}
 					else ShowIniError(sAppName,csWaitTime,sBuff);
 				}
@@ -184,17 +183,17 @@ namespace WellaRex {
 					else ShowIniError(sAppName,csColWidthIgnore,sBuff);
 				}
 				if (bGetIniString(sAppName, csDspIdxActive, out sBuff)) {
-					// Display indexes may be as large as the column count itself. They are applied
+					// Display indexes must be below the column count. They are applied
 					// one column at a time, so DataGridView shifts the other columns as each index
 					// is set.
-					if (bParseIntArray(sBuff, 0, dgActive.ColumnCount, nArray)) {
+					if (bParseIntArray(sBuff, 0, dgActive.ColumnCount - 1, nArray)) {
 						i2 = Math.Min(nArray.Count, dgActive.ColumnCount);
 						for (int i = 0; i < i2; i++) dgActive.Columns[i].DisplayIndex = nArray[i];
 					}
 					else ShowIniError(sAppName, csDspIdxActive, sBuff);
 				}
 				if (bGetIniString(sAppName,csDspIdxIgnore,out sBuff)) {
-					if (bParseIntArray(sBuff, 0, lvIgnore.Columns.Count, nArray)) {
+					if (bParseIntArray(sBuff, 0, lvIgnore.Columns.Count - 1, nArray)) {
 						i2 = Math.Min(nArray.Count, lvIgnore.Columns.Count);
 						for (int i=0; i < i2; i++) lvIgnore.Columns[i].DisplayIndex = nArray[i];
 					}
@@ -444,7 +443,9 @@ namespace WellaRex {
 						int idx1;
 						idx1 = 0;
 						bBorder = sa[idx1++].Trim()!="0";
+						bool bBad = false;
 						while (idx1<cnt) {
+							bBad = true;
 							string sKey1;
 							sKey1 = sa[idx1++];
 							bool bRes;
@@ -459,8 +460,9 @@ namespace WellaRex {
 							// uses.
 							bRes = r1 > r2;
 							lrResize.Add(new ResizeInfo(sKey1, bRes ? r1 : r2, bRes ? r2 : r1));
+							bBad = false;
 						}
-						if (idx1>=cnt) bErr =false;
+						if (idx1>=cnt && !bBad) bErr =false;
 					}
 					if (bErr) ShowIniError(sAppName, csResizeMenu, sBuff);
 				}
