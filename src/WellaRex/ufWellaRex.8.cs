@@ -658,6 +658,7 @@ internal partial class ufWellaRex: Form
         {
             try
             {
+                oSVC?.Dispose();
                 oSVC = new ServiceController(sService[iSvc]);
                 eSvcStat = oSVC.Status;
             }
@@ -667,6 +668,7 @@ internal partial class ufWellaRex: Form
                 {
                     continue;
                 }
+                oSVC?.Dispose();
                 Close();
                 return;
             }
@@ -694,6 +696,7 @@ internal partial class ufWellaRex: Form
                     {
                         continue;
                     }
+                    oSVC.Dispose();
                     Close();
                     return;
                 }
@@ -715,6 +718,7 @@ internal partial class ufWellaRex: Form
                 }
             }
         }
+        oSVC?.Dispose();
 
         EMode eMode = (EMode)iMode;
         // A process watch waiting to exit is cleared before standby or hibernate when no processes
