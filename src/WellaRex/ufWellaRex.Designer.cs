@@ -113,7 +113,7 @@ namespace WellaRex
                             if ( sTmp.StartsWith( "+" ) )
                             {
                                 string sUnit = sTmp.Substring( sTmp.Length - 1 );
-                                if ( double.TryParse( sTmp.Substring( 1, sTmp.Length - 2 ), out double dA ) && (decimal)dA >= nudAfter.Minimum && (decimal)dA <= nudAfter.Maximum )
+                                if ( sTmp.Length > 1 && double.TryParse( sTmp.Substring( 1, sTmp.Length - 2 ), out double dA ) && (decimal)dA >= nudAfter.Minimum && (decimal)dA <= nudAfter.Maximum )
                                 {
                                     if ( sUnit == "h" )
                                     {
@@ -164,7 +164,7 @@ namespace WellaRex
                                         if ( s.Length > iIndex )
                                         {
                                             bErr = true;
-                                            if ( decimal.TryParse( s[iIndex], out decimal dTo ) && dTo >= 0 )
+                                            if ( decimal.TryParse( s[iIndex], out decimal dTo ) && dTo >= 0 && dTo <= nudTimeOut.Maximum )
                                             {
                                                 nudTimeOut.Value = dTo;
                                                 bErr = false;
