@@ -476,7 +476,7 @@ namespace WellaRex {
           }
           // Values below -100 are rejected, so the most a percentage can be is 100%, matching the
           // full-width limit of -100.
-          if ( dcm < -100) {
+          if ( dcm < -100 || dcm > int.MaxValue) {
             return;
           }
           settingScope.owner.mr.ctActive.Close();
