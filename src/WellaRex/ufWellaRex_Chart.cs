@@ -200,7 +200,7 @@ namespace WellaRex
             else if (span.Hours != 0) s = "h\\時\\間m\\分";
             else if (span.Minutes != 0) s = "m\\分s\\秒";
             else if (span.Seconds != 0) s = "s\\.fff\\秒";
-            else s = "f\\ミリ秒";
+            else s = "fff\\ミ\\リ\\秒";
             return span.ToString(s);
         }
 
@@ -429,22 +429,30 @@ namespace WellaRex
                 }
 
                 uint timeout = 0;
+                bool bZero = false;
+                bool Fail()
+                {
+                    if (bZero) W32.SystemParametersInfoSet(W32.SPI_SETFOREGROUNDLOCKTIMEOUT, 0, timeout, 0);
+                    if (bAttached) W32.AttachThreadInput(uiMyThr, uiFrePrc, false);
+                    return false;
+                }
                 sWin32Func = "SystemParametersInfoGet()";
-                if (!W32.SystemParametersInfoGet(W32.SPI_GETFOREGROUNDLOCKTIMEOUT, 0, ref timeout, 0)) return false;
+                if (!W32.SystemParametersInfoGet(W32.SPI_GETFOREGROUNDLOCKTIMEOUT, 0, ref timeout, 0)) return Fail();
                 // The foreground lock timeout is set to 0 for the switch and put back afterwards.
-                // If any later step fails first, the early return leaves it at 0.
+                // If any later step fails first, it is put back before returning.
                 if (timeout != 0)
                 {
                     sWin32Func = "SetActiveWindow()";
                     W32.SetActiveWindow(hWnd);
                     sWin32Func = "SystemParametersInfoSet(timeout 0)";
-                    if (!W32.SystemParametersInfoSet(W32.SPI_SETFOREGROUNDLOCKTIMEOUT, 0, (uint)0, 0)) return false;
+                    if (!W32.SystemParametersInfoSet(W32.SPI_SETFOREGROUNDLOCKTIMEOUT, 0, (uint)0, 0)) return Fail();
+                    bZero = true;
                 }
                 sWin32Func = "SetForegroundWindow()";
-                if (!W32.SetForegroundWindow(hWnd)) return false;
+                if (!W32.SetForegroundWindow(hWnd)) return Fail();
 
                 sWin32Func = "SystemParametersInfoSet(timeout)";
-                if (timeout != 0) if (!W32.SystemParametersInfoSet(W32.SPI_SETFOREGROUNDLOCKTIMEOUT, 0, timeout, 0)) return false;
+                if (timeout != 0) if (!W32.SystemParametersInfoSet(W32.SPI_SETFOREGROUNDLOCKTIMEOUT, 0, timeout, 0)) return Fail();
 
                 if (bAttached)
                 {
