@@ -488,8 +488,7 @@ namespace WellaRex {
 							// differs from the new item's.
 							if (!bItemPropertyChanged) lvWindow.BeginUpdate();
 							bItemPropertyChanged = true;
-							lvWindow.Items[iii].BackColor = lvWindow.BackColor;
-							break;
+							lvWindow.Items[iii].BackColor = oItem.BackColor;
 						}
 				}
 
