@@ -250,6 +250,11 @@ namespace Tests
                     Console.WriteLine($"PEAK {n} {k * (double)Ui.Call(ff, "FreqStep"):0.0000} Hz {d[k].Value0:0.0} of {d.Length} {ff.Text}");
                     Ui.Call(ff, "btFftClick", null, EventArgs.Empty);
                 }
+                // Half the values from a typed start past the middle: the slice stops at the last value.
+                foreach (var (box, text) in new[] { ("tstbLen", "-2"), ("tstbPos", "200") }) {
+                    var tb = (ToolStripTextBox)Ui.Get(ff, box); tb.Text = text; Ui.Call(tb, "OnKeyPress", new KeyPressEventArgs('\r'));
+                }
+                Console.WriteLine("TAIL " + ((Array)Ui.Get(ff, "Src")).Length);
                 Console.WriteLine($"OWNED {ff.Owner != null} {st.Owner != null}");
                 Press((ToolStripItem)Ui.Get(ff, "tsmiIndep"));
             });
@@ -272,6 +277,7 @@ namespace Tests
             Assert.Matches(@"平均  50\.000\|RMS  [\d.]+\|中央  [\d.]+\|最大  70\.000\|最小  30\.000\|分散  400（標準偏差 20）", o);
             Assert.Contains("PEAK FFT 0.0625 Hz", o);
             Assert.Contains("PEAK DFT 0.0625 Hz", o);
+            Assert.Contains("TAIL 56", o);
             Assert.Contains("OWNED True True", o);
             Assert.Contains("INDEP True True SHOWN True", o);
             Assert.Contains("READ INDEP False", c.Run("ChartTests.ReadIndep", 30000, "-s").Output);

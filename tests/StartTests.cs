@@ -100,6 +100,10 @@ namespace Tests
             Assert.Contains("DIALOG MsgBoxA: 起動時の引数 -bogus は登録されていません。", c.Output);
             Assert.DoesNotContain("MODE", c.Output);
             Assert.Equal(1, c.ExitCode);
+            // An end time of a bare "+" is reported as a wrong option, not thrown at start.
+            c = new Child { Env = { ["WR_DIALOG"] = "OK" } }.Run("StartTests.Probe", 30000, "-s", "-y", "+");
+            Assert.Contains("DIALOG MsgBoxA: 起動時の引数 -y の指定が不正です。", c.Output);
+            Assert.Equal(1, c.ExitCode);
         }
 
         [Fact]

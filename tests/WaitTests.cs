@@ -147,6 +147,8 @@ namespace Tests
             Assert.True(cmd >= 0 && exit > cmd, c.Output + log);
             Assert.Matches(@"CMD .*" + Environment.UserName + @" [01] \d{4}/\d\d/\d\d,\d\d:\d\d:\d\d 0,0 \w+,\d", log);
             Assert.Contains("TIMER False", c.Output);
+            // A wait time of 0 runs the action at once.
+            Assert.Contains("ExitWindowsEx(0x1,", new Child().Run("WaitTests.ActionAfterWatchedEnds", 60000, "-d", "-w", "0").Log);
         }
 
         // J07 動作後終了する: standby with -k ends the program after the action (no scenario closes it).
@@ -283,6 +285,9 @@ namespace Tests
             Click(f, "btIgnore");
             Thread.Sleep(1500);
             Say("LAST", $"{inGrid(last)} {inGrid(next)}");
+            // Home shows all processes with the ignore list off while they are shown.
+            Ui.On(f, () => Ui.Call(f, "DgActiveSwitchHome", false, false));
+            Say("HOME", Until(() => Shown(f, p.Id), 5000));
             p.Kill();
             Close(f);
         }
@@ -297,6 +302,7 @@ namespace Tests
             Assert.Contains("LOGOFF .", c.Output);
             Assert.Contains("SHUTDOWN tcwait False", c.Output);
             Assert.Contains("LAST False True", c.Output);
+            Assert.Contains("HOME True", c.Output);
             Assert.Matches(@"\[Shutdown\][^\[]*\nShu000=[^,]+,tcwait," + Path.Combine(c.Home, "tcwait"), c.Ini.Replace("\r", ""));
         }
 

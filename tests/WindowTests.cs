@@ -155,6 +155,8 @@ namespace Tests
             Desk(f, "スクリーンをコピーする", "コピーする");
             Select(f, XPid);
             Menu(f, "画像をコピーする", "コピーする");
+            Desk(f, "スクリーンをコピーする", "コピー先", "JPEG");
+            Desk(f, "スクリーンをコピーする", "コピーする");
             Ui.On(f, () => f.Close());
         }
 
@@ -231,6 +233,8 @@ namespace Tests
                 Assert.Equal(new System.Drawing.Size(202, 202), b.Size);
                 Assert.Equal(-1, b.GetPixel(10, 10).ToArgb());
             }
+            // S002.jpg: a JPEG file when JPEG is the output chosen.
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, System.IO.File.ReadAllBytes(System.IO.Path.Combine(sDesk, "S002.jpg")).Take(2));
         }
     }
 }
