@@ -25,15 +25,15 @@ namespace WellaRex
             public int min, max;
             public Form form;
             public int fix;
-            public an parent;
+            public MenuScope parent;
 
             internal ToolStripMenuItem AddWidthItem(int w, string s)
             {
                 // The "full" width includes WidthLastEffect, which is why line 91 compares cWidth
                 // + WidthLastEffect with w to check the current entry.
                 string text = full ? string.Format("現在値を含む幅 {0:#,0} ", w)
-                    : string.Format("{0:#,0}、{1} ", w, parent.mr.ChartTimeString(w, false));
-                ToolStripMenuItem item = parent.mr.AddMenuItem(ti, text, s,
+                    : string.Format("{0:#,0}、{1} ", w, parent.oUfWellaRex.ChartTimeString(w, false));
+                ToolStripMenuItem item = parent.oUfWellaRex.AddMenuItem(ti, text, s,
                     full ? chrt.cWidth + chrt.WidthLastEffect == w : chrt.cWidth == w);
                 item.Tag = w;
                 return item;
@@ -79,7 +79,7 @@ namespace WellaRex
                     return;
                 // Converts the timer interval from milliseconds to seconds per chart point; for
                 // example, at 500 ms, "2m" becomes 120 / 0.5 = 240 points.
-                decimal sec = parent.mr.tmUpdateView.Interval * 0.001m;
+                decimal sec = parent.oUfWellaRex.tmUpdateView.Interval * 0.001m;
                 int width;
                 try
                 {
@@ -102,7 +102,7 @@ namespace WellaRex
                 // Records whether the width was entered as a time or as a count of points.
                 if (!full)
                     bChartWidtnTime = unit != 'p';
-                parent.mr.ctActive.Close();
+                parent.oUfWellaRex.ctActive.Close();
                 SetWidth(width);
                 // Stops the Return key from going on to the closed menu or the form.
                 ke.SuppressKeyPress = true;
@@ -128,7 +128,7 @@ namespace WellaRex
             public bool show;
             public ToolStripMenuItem tEach;
             public int chartIdx;
-            public an parent;
+            public MenuScope parent;
 
             internal bool IsChart(StripChartEx c)
             {
@@ -137,7 +137,7 @@ namespace WellaRex
 
             internal void AddLabelItem(string tx, string sc, EChartLa cl, string tp)
             {
-                parent.t = parent.mr.AddMenuItem(parent.tsmi, tx, sc);
+                parent.tsItem = parent.oUfWellaRex.AddMenuItem(parent.tsmi, tx, sc);
                 CheckState state;
                 // Id, Unit and BgTransp appear checked whenever set. Other bits appear
                 // indeterminate while labels are hidden.
@@ -147,9 +147,9 @@ namespace WellaRex
                     state = CheckState.Checked;
                 else
                     state = show ? CheckState.Checked : CheckState.Indeterminate;
-                parent.t.CheckState = state;
-                parent.t.Tag = cl;
-                parent.t.ToolTipText = tp;
+                parent.tsItem.CheckState = state;
+                parent.tsItem.Tag = cl;
+                parent.tsItem.ToolTipText = tp;
             }
 
             internal void OnLabelItemClicked(object sndr, ToolStripItemClickedEventArgs ea)
@@ -231,17 +231,17 @@ namespace WellaRex
         {
             public ToolStripMenuItem oHelp;
             public ToolStripMenuItem oAbout;
-            public an parent;
+            public MenuScope parent;
 
             internal void OnHelpItemClicked(object sndr, ToolStripItemClickedEventArgs ea)
             {
                 ToolStripItem item = ea.ClickedItem;
                 if (item == oHelp || item == oAbout)
                 {
-                    parent.mr.ctActive.Close();
+                    parent.oUfWellaRex.ctActive.Close();
                     if (item == oHelp)
                     {
-                        WellaRex.ShowHelp(parent.mr.Visible ? parent.mr.tabWellaRex.SelectedTab.Name : null);
+                        WellaRex.ShowHelp(parent.oUfWellaRex.Visible ? parent.oUfWellaRex.tabWellaRex.SelectedTab.Name : null);
                         return;
                     }
                     Form owner = parent.oSrc == null ? null : parent.oSrc.FindForm();
@@ -266,7 +266,7 @@ namespace WellaRex
             internal void OnDevItemClicked(object sdr, ToolStripItemClickedEventArgs ea)
             {
                 ToolStripItem item = ea.ClickedItem;
-                an parent = helpMenu.parent;
+                MenuScope parent = helpMenu.parent;
                 parent.eMod = Control.ModifierKeys;
                 if (item == tsHome)
                 {
@@ -276,7 +276,7 @@ namespace WellaRex
                         nHome = parent.eMod == Keys.Shift ? nHome + 60000 : parent.eMod == Keys.Control ? nHome - 60000 : -nHome;
                     else
                         nHome = parent.eMod == Keys.Shift ? nHome - 60000 : parent.eMod == Keys.Control ? nHome + 60000 : -nHome;
-                    parent.mr.RestartTmHomeIf();
+                    parent.oUfWellaRex.RestartTmHomeIf();
                     return;
                 }
                 if (item == tsHomeIdle)
@@ -286,7 +286,7 @@ namespace WellaRex
                 }
                 if (item == tsShCnt)
                 {
-                    parent.mr.SwitchShowDevButtons();
+                    parent.oUfWellaRex.SwitchShowDevButtons();
                     return;
                 }
                 if (item == tsMenu)
@@ -310,7 +310,7 @@ namespace WellaRex
                 if (item == tsMail)
                 {
                     bNoSendMail = !bNoSendMail;
-                    parent.mr.SetCxMailColor();
+                    parent.oUfWellaRex.SetCxMailColor();
                     return;
                 }
                 if (item == tsShExc)
@@ -326,7 +326,7 @@ namespace WellaRex
                     // restart is needed.
                     foreach (CIconAlt ic in loIconAlt)
                     {
-                        cached = parent.mr.lsImageList.Exists(s => s == ic.Tgt);
+                        cached = parent.oUfWellaRex.lsImageList.Exists(s => s == ic.Tgt);
                         if (cached)
                             break;
                     }
@@ -353,7 +353,7 @@ namespace WellaRex
         private sealed class ChartScaleMenu
         {
             public StripChartEx chart;
-            public an parent;
+            public MenuScope parent;
 
             internal void AddStatItems(string[] nams)
             {
@@ -366,25 +366,25 @@ namespace WellaRex
                     // Stat and frequency items share the shortcut letters "EFGHJK" in turn, so
                     // together they can cover at most six items; more would go past the end of the
                     // string.
-                    parent.t = parent.mr.AddMenuItem(name + csMenuChartStat, "EFGHJK"[key++].ToString(), false, false, parent.bEnable);
+                    parent.tsItem = parent.oUfWellaRex.AddMenuItem(name + csMenuChartStat, "EFGHJK"[key++].ToString(), false, false, parent.bEnable);
                     if (parent.bEnable)
                     {
                         // Data is 0 for a single series. With several series, the first name maps
                         // to 2 and later names to h-1.
-                        parent.t.Tag = new CStat() { Chart = chart, Data = count == 1 ? 0 : h == 0 ? 2 : h - 1, Name = name };
-                        parent.t.ToolTipText = "Shift を押しながらでは表示されていない\r\n部分も含めた全データを対象にします。";
+                        parent.tsItem.Tag = new CStat() { Chart = chart, Data = count == 1 ? 0 : h == 0 ? 2 : h - 1, Name = name };
+                        parent.tsItem.ToolTipText = "Shift を押しながらでは表示されていない\r\n部分も含めた全データを対象にします。";
                     }
-                    items[h] = parent.t;
+                    items[h] = parent.tsItem;
                 }
                 for (int n = 0; n < count; n++)
                 {
                     string name = nams[n];
-                    parent.t = parent.mr.AddMenuItem(name + csMenuChartFreq, "EFGHJK"[key++].ToString(), false, false, parent.bEnable);
+                    parent.tsItem = parent.oUfWellaRex.AddMenuItem(name + csMenuChartFreq, "EFGHJK"[key++].ToString(), false, false, parent.bEnable);
                     if (parent.bEnable)
                     {
                         // The frequency item reuses the CStat of the matching stat item.
-                        parent.t.Tag = items[n].Tag;
-                        parent.t.ToolTipText = "Shift を押しながらでは表示されていない\r\n部分も含めた全データを対象にします。";
+                        parent.tsItem.Tag = items[n].Tag;
+                        parent.tsItem.ToolTipText = "Shift を押しながらでは表示されていない\r\n部分も含めた全データを対象にします。";
                     }
                 }
             }
@@ -397,7 +397,7 @@ namespace WellaRex
                 if (value != chart.ScaleLogMax)
                 {
                     chart.ScaleLogMax = value;
-                    parent.mr.SetChartScale(chart);
+                    parent.oUfWellaRex.SetChartScale(chart);
                     if (oSysState != null)
                     {
                         int idx = Array.FindIndex(chartAll, c => c == chart);
@@ -413,7 +413,7 @@ namespace WellaRex
                 if (value != chart.ScaleLogMin)
                 {
                     chart.ScaleLogMin = value;
-                    parent.mr.SetChartScale(chart);
+                    parent.oUfWellaRex.SetChartScale(chart);
                 }
             }
 
@@ -421,8 +421,8 @@ namespace WellaRex
             {
                 // In Individual mode each chart's own mode is shown as checked; otherwise the
                 // global mode is shown.
-                EScaleMode mode = parent.mr.eScaleMode == EScaleMode.Individual ? chart.ScaleMode : parent.mr.eScaleMode;
-                ToolStripMenuItem item = parent.mr.AddMenuItem(parent.tsmi, menu, ssc, mode == md);
+                EScaleMode mode = parent.oUfWellaRex.eScaleMode == EScaleMode.Individual ? chart.ScaleMode : parent.oUfWellaRex.eScaleMode;
+                ToolStripMenuItem item = parent.oUfWellaRex.AddMenuItem(parent.tsmi, menu, ssc, mode == md);
                 item.Tag = md;
                 return item;
             }
@@ -430,7 +430,7 @@ namespace WellaRex
             internal void ToggleScaleLog()
             {
                 chart.ScaleLog = !chart.ScaleLog;
-                parent.mr.SetChartScale(chart);
+                parent.oUfWellaRex.SetChartScale(chart);
                 if (oSysState != null)
                 {
                     int idx = Array.FindIndex(chartAll, c => c == chart);

@@ -92,7 +92,7 @@ namespace WellaRex
         {
             StripChartEx c = ChartFromPanel(ctActiveSourceControl as Panel);
             rdbACpu.Checked = c == chartCpu;
-            new ChartScaleMenu { chart = c, parent = new an { mr = this, bEnable = c.DataCount > 0 } }.AddStatItems(names);
+            new ChartScaleMenu { chart = c, parent = new MenuScope { oUfWellaRex = this, bEnable = c.DataCount > 0 } }.AddStatItems(names);
         }
 
         /// <summary>Adds a common scale mode item to the submenu last added to the menu.</summary>
@@ -113,7 +113,7 @@ namespace WellaRex
             if (!(e.ClickedItem.Tag is int n)) return;
             bool per = (nWidthLast < 0) != (ModifierKeys == Keys.Shift);
             if (per && n > 100) return;
-            new an { mr = this }.nc(per ? -n : n);
+            new MenuScope { oUfWellaRex = this }.SetWidthLast(per ? -n : n);
         }
 
         /// <summary>true: the scale is set by hand, a pending fit is dropped; false: fit at the next value.</summary>

@@ -612,7 +612,7 @@ namespace WellaRex
             MsgBoxA.MBoxOE( "英語で記述しています。(高齢のため現時点で翻訳不明)", "", MessageBoxButtons.OK,
                   MessageBoxIcon.Information );
           }
-          new HelpMenu { oHelp = oHelp, oAbout = oAbout, parent = new an { mr = this, oSrc = oCtSrc } }.OnHelpItemClicked( sender2, e2 );
+          new HelpMenu { oHelp = oHelp, oAbout = oAbout, parent = new MenuScope { oUfWellaRex = this, oSrc = oCtSrc } }.OnHelpItemClicked( sender2, e2 );
         };
 
         // テストメニュー
@@ -968,7 +968,7 @@ namespace WellaRex
           Point ptO = oCtSrc.PointToClient( oPt );
           if( oSysState.laCpuTitle.Bounds.Contains( ptO ) )
           {
-            new an { mr = this }.ChartLabelMenu( oChart );
+            new MenuScope { oUfWellaRex = this }.ChartLabelMenu( oChart );
             return;
           }
         }
@@ -1231,7 +1231,7 @@ namespace WellaRex
             ToolStripMenuItem oTsmiManual;
             ToolStripMenuItem oTsmiSemiAuto;
             ToolStripMenuItem oTsmiAuto;
-            var oScaleMenu = new ChartScaleMenu { chart = oChart, parent = new an { mr = this, tsmi = tsmi } };
+            var oScaleMenu = new ChartScaleMenu { chart = oChart, parent = new MenuScope { oUfWellaRex = this, tsmi = tsmi } };
             tsmi.DropDownItemClicked += new LogItemScope { tsmiLog = tsmiLog, chartScope = oScaleMenu }.ctLogItemClicked;
             oTsmiManual = oScaleMenu.AddScaleModeItem( "スケールを手動にする", "M", EScaleMode.Manual );
             if( oChart.ScaleMode != EScaleMode.Manual )
@@ -1512,7 +1512,7 @@ namespace WellaRex
       else if( eMenu == ECtMenu.LaTitle )
       {
         StripChartEx oChart = ChartFromPanel( (Panel)oCtSrc.Parent );
-        new an { mr = this }.ChartLabelMenu( oChart );
+        new MenuScope { oUfWellaRex = this }.ChartLabelMenu( oChart );
         return;
       }
 
@@ -1540,7 +1540,7 @@ namespace WellaRex
         // TopMost
         AddMenuItem( "常に最前面に表示する", "T", oSysState.TopMost );
 
-        new an { mr = this }.ChartLabelMenu( ChartFromPanel( oCtSrc as Panel ) );
+        new MenuScope { oUfWellaRex = this }.ChartLabelMenu( ChartFromPanel( oCtSrc as Panel ) );
 
         tsmi = AddMenuItem( "パネルの縁", "B" );
         var tsBdrNone   = AddMenuItem( tsmi, "表示しない", "N", oSysState.Border == EBorder.None );
@@ -1564,7 +1564,7 @@ namespace WellaRex
               oWin.SetBorderStyle( eNew );
           };
 
-        new an { mr = this }.ChartWidthMake( "W", oSysState, chartCpu, true );
+        new MenuScope { oUfWellaRex = this }.ChartWidthMake( "W", oSysState, chartCpu, true );
 
         // チャート間マージン
         if( CMy.DevEnv && bShowDevMenu )
@@ -1743,7 +1743,7 @@ namespace WellaRex
               ToolTipText = "上記以外の場合、値入力後 [Enter] で設定\r\n画素数、または、末尾に % 付加で割合指定"
             };
           tsSplit.DropDownItems.Add( tstb );
-          tstb.KeyDown += new WidthInputScope { tstb = tstb, settingScope = new ChartSettingScope { owner = new an { mr = this } } }.ctWidthKeyDown;
+          tstb.KeyDown += new WidthInputScope { tstb = tstb, settingScope = new ChartSettingScope { owner = new MenuScope { oUfWellaRex = this } } }.ctWidthKeyDown;
         }
 
         tsmi.DropDownItems.Add( new ToolStripSeparator() );
@@ -1764,7 +1764,7 @@ namespace WellaRex
         tsScaleColor.Enabled = bEnable;
         var oSetting = new ChartSettingScope { tsShowChart = tsShowChart, tsAllData = tsAllData, tsSysPanel = tsSysPanel, tsManual = tsManual,
           tsSemi = tsSemi, tsAuto = tsAuto, tsIndividual = tsIndividual, tsScale = tsScale, tsFull = tsFull, full = fFull,
-          tsColor = tsScaleColor, tsShowChartValue = tsShowChartValue, owner = new an { mr = this } };
+          tsColor = tsScaleColor, tsShowChartValue = tsShowChartValue, owner = new MenuScope { oUfWellaRex = this } };
         tsmi.DropDownItemClicked += oSetting.ctChartItemClicked;
 
         tsmi = AddMenuItem( "拡張時数値表示", "T", bShowText || bShowTipOnly );
@@ -1805,7 +1805,7 @@ namespace WellaRex
           string s = string.Format( "{0} ", nNum );
           AddMenuItem( tsmi, s, sSck( i, true ), nNum == oStg.LogMax ).Tag = nNum;
         }
-        var oWatchScope = new WatchChartScope { oWatch = oWatch, oStg = oStg, chart = oChartW, bSys = fSys, owner = new an { mr = this } };
+        var oWatchScope = new WatchChartScope { oWatch = oWatch, oStg = oStg, chart = oChartW, bSys = fSys, owner = new MenuScope { oUfWellaRex = this } };
         tsmi.DropDownItemClicked += oWatchScope.ctLogMaxItemClicked;
 
         bEnable = oChartW.Enabled && oChartW.DataCount > 0;
@@ -1875,7 +1875,7 @@ namespace WellaRex
           }
           tsmi.DropDownItemClicked += oWatchScope.ctLevelWidthItemClicked;
         }
-        new an { mr = this }.ChartWidthMake( "I", oWatch, oChartW, tsmi.Enabled );
+        new MenuScope { oUfWellaRex = this }.ChartWidthMake( "I", oWatch, oChartW, tsmi.Enabled );
         bEnable = oWatch.tbServer.Enabled;
         tsItem = AddMenuItem( "メール設定を読み込む", "R", false, true, bEnable );
         tsItem.ToolTipText = ( fSys ? "プロセス" : "システム" ) + "監視のメール設定を読み込みます。";
@@ -1945,7 +1945,7 @@ namespace WellaRex
 
         tsmi = AddMenuItem( "スケール", "E", false, false, bEnable );
         if( bEnable )
-          new MonitorScaleScope { oMoni = oMoni, moi = oItem, oForm = oForm, owner = new an { mr = this, tsmi = tsmi } }.MonitorScaleMenu( false );
+          new MonitorScaleScope { oMoni = oMoni, moi = oItem, oForm = oForm, owner = new MenuScope { oUfWellaRex = this, tsmi = tsmi } }.MonitorScaleMenu( false );
         AddMenuAxes( bEnable, oChartM );
 
         bool fAverage = fActive && oMoni.Obj.Count > 1;
@@ -1958,9 +1958,9 @@ namespace WellaRex
         AddMenuItem( "全グラフの値を消去する", "D", false, false, fActive ).Tag = oMo;
         tsmi = AddMenuItem( "全グラフのスケール", "S", false, false, fActive );
         if( fActive )
-          new MonitorScaleScope { oMoni = oMoni, moi = oItem, oForm = oForm, owner = new an { mr = this, tsmi = tsmi } }.MonitorScaleMenu( true );
+          new MonitorScaleScope { oMoni = oMoni, moi = oItem, oForm = oForm, owner = new MenuScope { oUfWellaRex = this, tsmi = tsmi } }.MonitorScaleMenu( true );
         // Without a clicked item, the window menu uses the first item's chart.
-        new an { mr = this }.ChartWidthMake( "W", oForm, oChartM == null ? oForm.oMonitor.Items[ 0 ].Chart : oChartM, fActive );
+        new MenuScope { oUfWellaRex = this }.ChartWidthMake( "W", oForm, oChartM == null ? oForm.oMonitor.Items[ 0 ].Chart : oChartM, fActive );
       }
     }
   }

@@ -14,15 +14,15 @@ namespace WellaRex {
 
     //--------------------
 
-    private sealed partial class an {
-      internal ufWellaRex mr;
-      internal ToolStripMenuItem tsmi, t;
+    private sealed partial class MenuScope {
+      internal ufWellaRex oUfWellaRex;
+      internal ToolStripMenuItem tsmi, tsItem;
       internal Keys eMod;
       internal Control oSrc;
       internal bool bEnable;
 
       // 現在値の分割表示の幅を設定する。負は割合(%)。
-      internal void nc(int wi) {
+      internal void SetWidthLast(int wi) {
         WidthState c = new() { wi = wi };
         nWidthLast = wi;
         chartCpu.WidthLast = wi;
@@ -30,7 +30,7 @@ namespace WellaRex {
           chart.WidthLast = wi;
         SetChartWidthLast(oWatchProc, chartWatchProc, ref c);
         SetChartWidthLast(oWatchSys, chartWatchSys, ref c);
-        mr.SetChartTooltip();
+        oUfWellaRex.SetChartTooltip();
       }
 
       // グラフの幅の設定のメニューの作成。
@@ -45,7 +45,7 @@ namespace WellaRex {
         cw.parent = this;
         cw.chrt = chrt;
         cw.form = form;
-        cw.ti = mr.AddMenuItem("グラフの幅", sc, false);
+        cw.ti = oUfWellaRex.AddMenuItem("グラフの幅", sc, false);
         cw.ti.Enabled = bEn && cw.chrt.Enabled && cw.form.WindowState != FormWindowState.Maximized;
         if ( cw.chrt.Enabled && cw.form.WindowState == FormWindowState.Maximized) {
           cw.ti.ToolTipText = "最大化中です。";
@@ -104,7 +104,7 @@ namespace WellaRex {
           int[] ns = new int[] { 10, 15, 20, 30, 60, 120, 180, 300, 600, 900, 1200, 1800, 3600, 7200, 10800, 18000 };
           nts = new int[ns.Length];
           for ( i = 0; i < ns.Length; i += 1) {
-            nts[i] = (int)Math.Round(ns[i] / (mr.nUpdateInterval * .001));
+            nts[i] = (int)Math.Round(ns[i] / (oUfWellaRex.nUpdateInterval * .001));
           }
         } else {
           nts = new int[] {
@@ -164,18 +164,18 @@ namespace WellaRex {
         cl.chartIdx = Array.FindIndex(chartAll, new Predicate<StripChartEx>(cl.IsChart));
         cl.eChLa = oSysState.ChartLabel(cl.chartIdx);
         cl.show = cl.eChLa.HasFlag(EChartLa.Show);
-        tsmi = mr.AddMenuItem("グラフ・ラベル", "L", cl.show);
+        tsmi = oUfWellaRex.AddMenuItem("グラフ・ラベル", "L", cl.show);
 
-        cl.tEach = mr.AddMenuItem(tsmi, "個別に設定する", "E", oSysState.ChartLaEach);
+        cl.tEach = oUfWellaRex.AddMenuItem(tsmi, "個別に設定する", "E", oSysState.ChartLaEach);
         if ( oSysState.ChartLaEach) {
           cl.tEach.ToolTipText = "Shift を押しながらでは、他のグラフも\r\n同じ個別設定内容にします。";
         }
 
         // "Show" keeps its own tag so the click handler can tell it from the item flags.
-        t = mr.AddMenuItem(tsmi, "表示する", "S", cl.show, true, true, 0, Color.Empty);
-        t.Tag = EChartLa.Show;
+        tsItem = oUfWellaRex.AddMenuItem(tsmi, "表示する", "S", cl.show, true, true, 0, Color.Empty);
+        tsItem.Tag = EChartLa.Show;
         string sToTip = (oSysState.ChartLaEach) ? "\r\nShift を押しながらでは、他のグラフも\r\n同じ設定にします。" : null;
-        t.ToolTipText = "表示項目がない状態で設定すると\r\n全項目を表示します。" + sToTip;
+        tsItem.ToolTipText = "表示項目がない状態で設定すると\r\n全項目を表示します。" + sToTip;
 
         string s2 = (oSysState.ChartLaEach) ? "Shift を押しながらでは、他のグラフも\r\n同じ設定にします。" : null;
         cl.AddLabelItem("背景を透明にする", "B", EChartLa.BgTransp, s2);
@@ -202,7 +202,7 @@ namespace WellaRex {
 
     private sealed class PidMatch {
       public int pid;
-      public an owner;
+      public MenuScope owner;
 
       public PidMatch() { }
 
@@ -240,43 +240,43 @@ namespace WellaRex {
         if ( (object)ti == (object)logScope.tsmiLog) {
           logScope.chartScope.ToggleScaleLog();
         } else if ( (object)ti == (object)tsManual || (object)ti == (object)tsSemi || (object)ti == (object)tsAuto) {
-          eC = logScope.chartScope.parent.mr.eScaleMode;
+          eC = logScope.chartScope.parent.oUfWellaRex.eScaleMode;
           eSM = (EScaleMode)ti.Tag;
           // Changing one chart's mode while a global mode is active first switches to Individual
           // and copies the old global mode onto every right chart, so the other charts keep their
           // look.
           if ( eC != EScaleMode.Individual) {
-            logScope.chartScope.parent.mr.eScaleMode = EScaleMode.Individual;
+            logScope.chartScope.parent.oUfWellaRex.eScaleMode = EScaleMode.Individual;
             foreach ( StripChartEx chart in chartRights) {
               chart.ScaleMode = eC;
             }
           }
           logScope.chartScope.chart.ScaleMode = eSM;
-          logScope.chartScope.parent.mr.SetChartTooltip();
+          logScope.chartScope.parent.oUfWellaRex.SetChartTooltip();
         } else {
           // Remaining items carry a scale index in Tag; -1 means fit the scale to the data rather
           // than pick an index.
           int nI = (int)ti.Tag;
           if ( nI == -1) {
-            logScope.chartScope.parent.mr.FitChartScale(logScope.chartScope.chart);
+            logScope.chartScope.parent.oUfWellaRex.FitChartScale(logScope.chartScope.chart);
           } else if ( nI != logScope.chartScope.chart.ScaleIndex) {
             logScope.chartScope.chart.ScaleIndex = nI;
-            logScope.chartScope.parent.mr.SetChartScale(logScope.chartScope.chart);
+            logScope.chartScope.parent.oUfWellaRex.SetChartScale(logScope.chartScope.chart);
           }
         }
-        logScope.chartScope.parent.mr.bUpdateListIf();
+        logScope.chartScope.parent.oUfWellaRex.bUpdateListIf();
       }
     }
 
     private sealed class BorderScope {
       public ToolStripMenuItem tsBdrNone, tsBdrSingle, tsBdrShadow, tsBdrResize, tsBdrTitle, tsBdrInfo;
-      public an owner;
+      public MenuScope owner;
 
       public BorderScope() { }
 
       internal void ctBorderItemClicked(object sdr, ToolStripItemClickedEventArgs ea) {
         // The menu is closed before changing the border, which can rebuild the window.
-        owner.mr.ctActive.Close();
+        owner.oUfWellaRex.ctActive.Close();
         ToolStripItem ti = ea.ClickedItem;
         EBorder eBdr = (object)ti == (object)tsBdrNone ? EBorder.None
           : ((object)ti == (object)tsBdrSingle ? EBorder.Single
@@ -289,7 +289,7 @@ namespace WellaRex {
           oSysState.SetBorderStyle(eBdr);
           // Only the Info border adds content to the list, so only it needs a list refresh.
           if ( eBdr == EBorder.Info) {
-            owner.mr.bUpdateListIf();
+            owner.oUfWellaRex.bUpdateListIf();
           }
         }
         return;
@@ -300,7 +300,7 @@ namespace WellaRex {
       public ToolStripMenuItem tsShowChart, tsAllData, tsSysPanel, tsManual, tsSemi, tsAuto, tsIndividual, tsScale, tsFull;
       public bool full;
       public ToolStripMenuItem tsColor, tsShowChartValue, tsShowText, tsTip, tsAll, tsFit;
-      public an owner;
+      public MenuScope owner;
 
       public ChartSettingScope() { }
 
@@ -311,26 +311,26 @@ namespace WellaRex {
         if ( (object)ti == (object)tsShowChart) {
           bShowChart = !bShowChart;
           if ( bExtendActive) {
-            owner.mr.ShowHideChart(bShowChart, !bChartAllData);
+            owner.oUfWellaRex.ShowHideChart(bShowChart, !bChartAllData);
           }
         } else if ( (object)ti == (object)tsAllData) {
           bChartAllData = !bChartAllData;
-          owner.mr.SetChartEnabled(bShowChart);
+          owner.oUfWellaRex.SetChartEnabled(bShowChart);
           // Turning on all-data clears the stored points of right charts, except the CPU-linked
           // charts that stay enabled, so they restart under the new mode.
           if ( bChartAllData && bExtendActive) {
             foreach ( StripChartEx chart in chartRights) {
-              if ( chartCpu.Enabled && ((owner.mr.bSysState) ? owner.mr.IsSysChart(chart) : (object)chart == (object)owner.mr.chartRight)) {
+              if ( chartCpu.Enabled && ((owner.oUfWellaRex.bSysState) ? owner.oUfWellaRex.IsSysChart(chart) : (object)chart == (object)owner.oUfWellaRex.chartRight)) {
                 continue;
               }
               chart.DataCount = 0;
             }
           }
         } else if ( (object)ti == (object)tsSysPanel) {
-          owner.mr.SysPanelMenuSelected();
+          owner.oUfWellaRex.SysPanelMenuSelected();
         } else if ( (object)ti == (object)tsManual || (object)ti == (object)tsSemi || (object)ti == (object)tsAuto || (object)ti == (object)tsIndividual) {
-          owner.mr.eScaleMode = (EScaleMode)ti.Tag;
-          owner.mr.SetChartTooltip();
+          owner.oUfWellaRex.eScaleMode = (EScaleMode)ti.Tag;
+          owner.oUfWellaRex.SetChartTooltip();
         } else if ( (object)ti == (object)tsScale) {
           bool bb = !chartCpu.Scale;
           chartCpu.Scale = bb;
@@ -354,9 +354,9 @@ namespace WellaRex {
           }
           bReq = true;
         } else if ( (object)ti == (object)tsColor) {
-          owner.mr.ctActive.Close();
+          owner.oUfWellaRex.ctActive.Close();
           Color cT = Color.FromArgb( chartCpu.ScaleColor);
-          if ( !owner.mr.SetColor(ref cT, "グラフの目盛りの色")) {
+          if ( !owner.oUfWellaRex.SetColor(ref cT, "グラフの目盛りの色")) {
             return;
           }
           int n = cT.ToArgb();
@@ -380,7 +380,7 @@ namespace WellaRex {
           eShowChartValue = (owner.eMod == Keys.Shift) ? EShowChartValue.FollowX :
             ((owner.eMod == Keys.Control) ? EShowChartValue.ChartEdge :
             (eShowChartValue == EShowChartValue.None ? EShowChartValue.Follow : EShowChartValue.None));
-          owner.mr.SetChartMouseMove();
+          owner.oUfWellaRex.SetChartMouseMove();
           ufMonitor.SetChartMouseMove();
           if ( ufWellaRex.oWatchProc != null) {
             ufWellaRex.oWatchProc.SetChartMouseMove();
@@ -395,14 +395,14 @@ namespace WellaRex {
         if ( bReq) {
           if ( chartCpu.Enabled) {
             chartCpu.RedrawChart();
-            if ( owner.mr.bSysState) {
+            if ( owner.oUfWellaRex.bSysState) {
               foreach ( StripChartEx chart in chartRights) {
-                if ( owner.mr.IsSysChart(chart)) {
+                if ( owner.oUfWellaRex.IsSysChart(chart)) {
                   chart.RedrawChart();
                 }
               }
             } else {
-              owner.mr.chartRight.RedrawChart();
+              owner.oUfWellaRex.chartRight.RedrawChart();
             }
           }
           if ( chartWatchProc != null) {
@@ -415,15 +415,15 @@ namespace WellaRex {
         ToolStripItem ti = ea.ClickedItem;
 
         if ( (object)ti == (object)tsShowText) {
-          owner.mr.bShowText = !owner.mr.bShowText;
+          owner.oUfWellaRex.bShowText = !owner.oUfWellaRex.bShowText;
         } else if ( (object)ti == (object)tsTip) {
-          owner.mr.bShowTipOnly = !owner.mr.bShowTipOnly;
+          owner.oUfWellaRex.bShowTipOnly = !owner.oUfWellaRex.bShowTipOnly;
           // Tip-only mode turns off the in-window text unless the system-state window is in use.
-          if ( owner.mr.bShowTipOnly && bExtendActive && !owner.mr.bSysState) {
-            owner.mr.OffShowText();
+          if ( owner.oUfWellaRex.bShowTipOnly && bExtendActive && !owner.oUfWellaRex.bSysState) {
+            owner.oUfWellaRex.OffShowText();
           }
-          if ( !owner.mr.bShowTipOnly) {
-            TipA.bUnsetTooltip(owner.mr.laWait);
+          if ( !owner.oUfWellaRex.bShowTipOnly) {
+            TipA.bUnsetTooltip(owner.oUfWellaRex.laWait);
           }
         } else if ( (object)ti == (object)tsAll) {
           bShowTextAll = !bShowTextAll;
@@ -438,7 +438,7 @@ namespace WellaRex {
             oSysState.ShowTextChange();
           }
           oSysState.SetMinimumSize();
-          owner.mr.bUpdateListIf();
+          owner.oUfWellaRex.bUpdateListIf();
         }
       }
     }
@@ -479,8 +479,8 @@ namespace WellaRex {
           if ( dcm < -100 || dcm > int.MaxValue) {
             return;
           }
-          settingScope.owner.mr.ctActive.Close();
-          settingScope.owner.nc( (int)dcm);
+          settingScope.owner.oUfWellaRex.ctActive.Close();
+          settingScope.owner.SetWidthLast( (int)dcm);
           // Suppressing the key stops the Enter from also reaching the text box.
           ke.SuppressKeyPress = true;
         }
@@ -494,12 +494,12 @@ namespace WellaRex {
       public StripChartDbl chart;
       public bool bSys;
       public int m;
-      public an owner;
+      public MenuScope owner;
 
       public WatchChartScope() { }
 
       internal void ctLogMaxItemClicked(object sdr, ToolStripItemClickedEventArgs ea) {
-        owner.mr.ctActive.Close();
+        owner.oUfWellaRex.ctActive.Close();
         oWatch.SetLogMax( (int)ea.ClickedItem.Tag);
       }
 
@@ -508,7 +508,7 @@ namespace WellaRex {
         // The dialog title uses the menu text up to "を設定する"; the text must contain it or Substring
         // gets a negative length.
         string s = (bSys ? "システム" : "プロセス") + "監視グラフ： " + c.sClicked.Substring( 0, c.sClicked.IndexOf("を設定する"));
-        if ( !owner.mr.SetColor(ref cT, s)) {
+        if ( !owner.oUfWellaRex.SetColor(ref cT, s)) {
           return false;
         }
         int n = cT.ToArgb();
@@ -540,27 +540,27 @@ namespace WellaRex {
       internal void ctWindowItemClicked(object sdr, ToolStripItemClickedEventArgs ea) {
         ToolStripItem ti = ea.ClickedItem;
         if ( (object)ti == (object)tsRestore) {
-          pidScope.owner.mr.RestoreWindowItem();
+          pidScope.owner.oUfWellaRex.RestoreWindowItem();
           return;
         }
         if ( (object)ti == (object)tsMinimize) {
-          pidScope.owner.mr.MinimizeWindowItem();
+          pidScope.owner.oUfWellaRex.MinimizeWindowItem();
           return;
         }
         if ( (object)ti == (object)tsMaximize) {
-          pidScope.owner.mr.MaximizeWindowItem();
+          pidScope.owner.oUfWellaRex.MaximizeWindowItem();
           return;
         }
         if ( (object)ti == (object)tsBottom) {
-          pidScope.owner.mr.BottomWindowItem();
+          pidScope.owner.oUfWellaRex.BottomWindowItem();
           return;
         }
         if ( (object)ti == (object)tsTopMost) {
-          pidScope.owner.mr.TopMostWindowItem();
+          pidScope.owner.oUfWellaRex.TopMostWindowItem();
           return;
         }
         if ( (object)ti == (object)tsClose) {               // 閉じる
-          pidScope.owner.mr.CloseWindowItem();
+          pidScope.owner.oUfWellaRex.CloseWindowItem();
         }
         return;
       }
@@ -573,15 +573,15 @@ namespace WellaRex {
       public WatchColorScope() { }
 
       internal void ctColorItemClicked(object sdr, ToolStripItemClickedEventArgs ea) {
-        watchScope.owner.t = ea.ClickedItem as ToolStripMenuItem;
+        watchScope.owner.tsItem = ea.ClickedItem as ToolStripMenuItem;
         // Separators and other non-menu items are ignored.
-        if ( watchScope.owner.t == null) {
+        if ( watchScope.owner.tsItem == null) {
           return;
         }
-        watchScope.owner.mr.ctActive.Close();
+        watchScope.owner.oUfWellaRex.ctActive.Close();
         ClickedState c;
-        c.sClicked = watchScope.owner.t.Text;
-        if ( (object)watchScope.owner.t == (object)watchScope.tsShare) {
+        c.sClicked = watchScope.owner.tsItem.Text;
+        if ( (object)watchScope.owner.tsItem == (object)watchScope.tsShare) {
           watchScope.oStg.ShareColor = !watchScope.oStg.ShareColor;
           // Turning shared colour on copies this chart's colours into the shared settings, so the
           // shared set starts from what is shown.
@@ -591,13 +591,13 @@ namespace WellaRex {
             watchScope.oStg.HotColor = watchScope.chart.HotColor;
           }
           SetWatchChartColor( true, true);
-        } else if ( (object)watchScope.owner.t == (object)tsFore) {
+        } else if ( (object)watchScope.owner.tsItem == (object)tsFore) {
           watchScope.SetChartColor(ref watchScope.chart.ForeColor, ref c);
-        } else if ( (object)watchScope.owner.t == (object)tsBack) {
+        } else if ( (object)watchScope.owner.tsItem == (object)tsBack) {
           watchScope.SetChartColor(ref watchScope.chart.BackColor, ref c);
-        } else if ( (object)watchScope.owner.t == (object)tsHot) {
+        } else if ( (object)watchScope.owner.tsItem == (object)tsHot) {
           watchScope.SetChartColor(ref watchScope.chart.HotColor, ref c);
-        } else if ( (object)watchScope.owner.t == (object)tsLevel) {
+        } else if ( (object)watchScope.owner.tsItem == (object)tsLevel) {
           watchScope.SetChartColor(ref watchScope.chart.LevelColor, ref c);
         }
         return;
@@ -608,7 +608,7 @@ namespace WellaRex {
       public ufWellaRex.CMonitor oMoni;
       public ufWellaRex.CMoniItem moi;
       public ufMonitor oForm;
-      public an owner;
+      public MenuScope owner;
 
       public MonitorScaleScope() { }
 
@@ -639,7 +639,7 @@ namespace WellaRex {
             vs[ (int)li[i].Scale] += 1;
           }
         } else {
-          tsUnit = owner.mr.AddMenuItem(owner.tsmi, "表示単位", "U", false);
+          tsUnit = owner.oUfWellaRex.AddMenuItem(owner.tsmi, "表示単位", "U", false);
           tsUnit.DropDownItemClicked += new ToolStripItemClickedEventHandler(Form.ctCoefItemClicked);
           Form.AddMenuItemCoef(tsUnit.DropDown, moi);
           owner.tsmi.DropDownItems.Add(new ToolStripSeparator());
@@ -650,10 +650,10 @@ namespace WellaRex {
 
         for ( i = 0; i < cb.Items.Count; i += 1) {
           int vc = vs[i];
-          owner.t = owner.mr.AddMenuItem(owner.tsmi, (string)cb.Items[i], s23[i].ToString(), false);
-          owner.t.CheckState = (vc == 0) ? CheckState.Unchecked : ((vc == li.Count) ? CheckState.Checked : CheckState.Indeterminate);
-          owner.t.Tag = i;
-          tss[i] = owner.t;
+          owner.tsItem = owner.oUfWellaRex.AddMenuItem(owner.tsmi, (string)cb.Items[i], s23[i].ToString(), false);
+          owner.tsItem.CheckState = (vc == 0) ? CheckState.Unchecked : ((vc == li.Count) ? CheckState.Checked : CheckState.Indeterminate);
+          owner.tsItem.Tag = i;
+          tss[i] = owner.tsItem;
         }
         owner.tsmi.DropDownItems.Add(new ToolStripSeparator());
 
@@ -674,7 +674,7 @@ namespace WellaRex {
         } else {
           cs = (moi.SemiAuto) ? CheckState.Checked : CheckState.Unchecked;
         }
-        ToolStripMenuItem tsSemi = owner.mr.AddMenuItem( owner.tsmi, "値に合わせるを半自動にする", "J", false);
+        ToolStripMenuItem tsSemi = owner.oUfWellaRex.AddMenuItem( owner.tsmi, "値に合わせるを半自動にする", "J", false);
         tsSemi.Enabled = bEn;
         tsSemi.CheckState = cs;
         if ( bEn) {
@@ -683,7 +683,7 @@ namespace WellaRex {
 
         tsShowScale = null;
         if (scaleAll) {
-          tsShowScale = owner.mr.AddMenuItem(owner.tsmi, "スケール設定を表示する", "S", oMoni.ShowScale);
+          tsShowScale = owner.oUfWellaRex.AddMenuItem(owner.tsmi, "スケール設定を表示する", "S", oMoni.ShowScale);
           if ( oMoni.ShowScale) {
             tsShowScale.ToolTipText = "解除するとより高さを低くできます。\r\n(項目をたくさん表示できます)";
           }
@@ -699,7 +699,7 @@ namespace WellaRex {
           if ((object)ti == (object)tsUnit) {
             return;
           }
-          owner.mr.ctActive.Close();
+          owner.oUfWellaRex.ctActive.Close();
 
           foreach (ToolStripMenuItem tsm in tss) {
             if ((object)tsm == (object)ti) {
