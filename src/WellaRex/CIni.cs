@@ -1,2 +1,2 @@
-// Imported by ufWellaRex.18.cs (using static CIni); ini access itself is in ufWellaRex.
+// Imported by ufWellaRex_Settings.cs (using static CIni); ini access itself is in ufWellaRex.
 internal static class CIni { }
