@@ -597,9 +597,9 @@ internal partial class ufWellaRex: Form
         {
             if (ParseCmdWellaRex(sCommand, out string sFileName,  // シェル起動するプロセス名
             out string sArguments,   // コマンド引数
-            out bool bWaitForExit, sender is null))
+            out bool bNoConsole, sender is null))
             {
-                var oProcess = RunCommand(sFileName, sArguments, bWaitForExit);
+                var oProcess = RunCommand(sFileName, sArguments, bNoConsole);
                 if (oProcess is null)
                 {
                     if (MBox("指定されたコマンドを起動できませんでした。" + "\r\n" + "無視して継続しますか。" + "\r\n" + "コマンド： " + sCommand, Library.MsgBoxA.MBBtns.YesNo) != DialogResult.Yes)

@@ -488,9 +488,9 @@ partial class ufWellaRex : Form {
    internal static bool bIsBool(int val) => val == 0 || val == 1;
 
    /// <summary>
-   /// A custom name wins. Otherwise the result is the 1-based number, plus " 全表示" when every flag
-   /// is true or " 全非表示" when every flag is false; mixed flags get no suffix. An empty flag array
-   /// is treated as all shown.
+   /// A custom name wins. Otherwise the result is the 1-based number, plus " 全非表示" when every flag
+   /// is true (a true flag marks a hidden column) or " 全表示" when every flag is false; mixed flags
+   /// get no suffix. An empty flag array reads as all hidden.
    /// </summary>
    internal static string sColActiveName(int idx) {
       string s = saColActive[idx];

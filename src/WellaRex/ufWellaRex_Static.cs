@@ -189,7 +189,7 @@ namespace WellaRex
 
             SetShowAllProcessIf();
             int n = co.Index;
-            // Marks this column as not shown in the active column set before the sort and scroll
+            // Marks this column as shown (false) in the active column set before the sort and scroll
             // are applied.
             baColActive[iColActive][n] = false;
 
