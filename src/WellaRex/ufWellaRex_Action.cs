@@ -321,7 +321,7 @@ internal partial class ufWellaRex: Form
         {
             // The index of the sender in oRbModes is the mode number, so the order of oRbModes
             // must match the EMode values.
-            if (sender.Equals(((object)oRb)))
+            if (sender.Equals(oRb))
             {
                 break;
             }

@@ -219,7 +219,7 @@ namespace WellaRex {
 
       internal void ctLogItemClicked(object sdr, ToolStripItemClickedEventArgs ea) {
         // Only the log item is handled here; other clicks go to other handlers on the same menu.
-        if ( (object)ea.ClickedItem == (object)tsmiLog) {
+        if ( ea.ClickedItem == tsmiLog) {
           chartScope.ToggleScaleLog();
           return;
         }
@@ -237,9 +237,9 @@ namespace WellaRex {
         EScaleMode eSM, eC;
 
         ti = ea.ClickedItem;
-        if ( (object)ti == (object)logScope.tsmiLog) {
+        if ( ti == logScope.tsmiLog) {
           logScope.chartScope.ToggleScaleLog();
-        } else if ( (object)ti == (object)tsManual || (object)ti == (object)tsSemi || (object)ti == (object)tsAuto) {
+        } else if ( ti == tsManual || ti == tsSemi || ti == tsAuto) {
           eC = logScope.chartScope.parent.oUfWellaRex.eScaleMode;
           eSM = (EScaleMode)ti.Tag;
           // Changing one chart's mode while a global mode is active first switches to Individual
@@ -278,12 +278,12 @@ namespace WellaRex {
         // The menu is closed before changing the border, which can rebuild the window.
         owner.oUfWellaRex.ctActive.Close();
         ToolStripItem ti = ea.ClickedItem;
-        EBorder eBdr = (object)ti == (object)tsBdrNone ? EBorder.None
-          : ((object)ti == (object)tsBdrSingle ? EBorder.Single
-          : ((object)ti == (object)tsBdrShadow ? EBorder.SingleShadow
-          : ((object)ti == (object)tsBdrResize ? EBorder.Sizable
-          : ((object)ti == (object)tsBdrTitle ? EBorder.Title
-          : ((object)ti == (object)tsBdrInfo ? EBorder.Info
+        EBorder eBdr = ti == tsBdrNone ? EBorder.None
+          : (ti == tsBdrSingle ? EBorder.Single
+          : (ti == tsBdrShadow ? EBorder.SingleShadow
+          : (ti == tsBdrResize ? EBorder.Sizable
+          : (ti == tsBdrTitle ? EBorder.Title
+          : (ti == tsBdrInfo ? EBorder.Info
           : EBorder.Sizable)))));
         if ( eBdr != oSysState.Border) {
           oSysState.SetBorderStyle(eBdr);
@@ -308,30 +308,30 @@ namespace WellaRex {
         ToolStripItem ti = ea.ClickedItem;
         bool bReq = false;
 
-        if ( (object)ti == (object)tsShowChart) {
+        if ( ti == tsShowChart) {
           bShowChart = !bShowChart;
           if ( bExtendActive) {
             owner.oUfWellaRex.ShowHideChart(bShowChart, !bChartAllData);
           }
-        } else if ( (object)ti == (object)tsAllData) {
+        } else if ( ti == tsAllData) {
           bChartAllData = !bChartAllData;
           owner.oUfWellaRex.SetChartEnabled(bShowChart);
           // Turning on all-data clears the stored points of right charts, except the CPU-linked
           // charts that stay enabled, so they restart under the new mode.
           if ( bChartAllData && bExtendActive) {
             foreach ( StripChartEx chart in chartRights) {
-              if ( chartCpu.Enabled && ((owner.oUfWellaRex.bSysState) ? owner.oUfWellaRex.IsSysChart(chart) : (object)chart == (object)owner.oUfWellaRex.chartRight)) {
+              if ( chartCpu.Enabled && ((owner.oUfWellaRex.bSysState) ? owner.oUfWellaRex.IsSysChart(chart) : chart == owner.oUfWellaRex.chartRight)) {
                 continue;
               }
               chart.DataCount = 0;
             }
           }
-        } else if ( (object)ti == (object)tsSysPanel) {
+        } else if ( ti == tsSysPanel) {
           owner.oUfWellaRex.SysPanelMenuSelected();
-        } else if ( (object)ti == (object)tsManual || (object)ti == (object)tsSemi || (object)ti == (object)tsAuto || (object)ti == (object)tsIndividual) {
+        } else if ( ti == tsManual || ti == tsSemi || ti == tsAuto || ti == tsIndividual) {
           owner.oUfWellaRex.eScaleMode = (EScaleMode)ti.Tag;
           owner.oUfWellaRex.SetChartTooltip();
-        } else if ( (object)ti == (object)tsScale) {
+        } else if ( ti == tsScale) {
           bool bb = !chartCpu.Scale;
           chartCpu.Scale = bb;
           foreach ( StripChartEx chart in chartRights) {
@@ -341,7 +341,7 @@ namespace WellaRex {
             chartWatchProc.Scale = bb;
           }
           bReq = true;
-        } else if ( (object)ti == (object)tsFull) {
+        } else if ( ti == tsFull) {
           // The sign of ScaleLength holds the full flag: negative means full length, positive not;
           // the item flips it and applies the value to every chart.
           int n = full ? Math.Abs( chartCpu.ScaleLength) : -Math.Abs( chartCpu.ScaleLength);
@@ -353,7 +353,7 @@ namespace WellaRex {
             chartWatchProc.ScaleLength = n;
           }
           bReq = true;
-        } else if ( (object)ti == (object)tsColor) {
+        } else if ( ti == tsColor) {
           owner.oUfWellaRex.ctActive.Close();
           Color cT = Color.FromArgb( chartCpu.ScaleColor);
           if ( !owner.oUfWellaRex.SetColor(ref cT, "グラフの目盛りの色")) {
@@ -373,7 +373,7 @@ namespace WellaRex {
             chartWatchProc.ScaleColor = n;
           }
           bReq = true;
-        } else if ( (object)ti == (object)tsShowChartValue) {
+        } else if ( ti == tsShowChartValue) {
           owner.eMod = Control.ModifierKeys;
           // Shift or Ctrl held during the click selects that mode; a plain click toggles between
           // None and Show.
@@ -414,9 +414,9 @@ namespace WellaRex {
       internal void ctTextItemClicked(object sdr, ToolStripItemClickedEventArgs ea) {
         ToolStripItem ti = ea.ClickedItem;
 
-        if ( (object)ti == (object)tsShowText) {
+        if ( ti == tsShowText) {
           owner.oUfWellaRex.bShowText = !owner.oUfWellaRex.bShowText;
-        } else if ( (object)ti == (object)tsTip) {
+        } else if ( ti == tsTip) {
           owner.oUfWellaRex.bShowTipOnly = !owner.oUfWellaRex.bShowTipOnly;
           // Tip-only mode turns off the in-window text unless the system-state window is in use.
           if ( owner.oUfWellaRex.bShowTipOnly && bExtendActive && !owner.oUfWellaRex.bSysState) {
@@ -425,16 +425,16 @@ namespace WellaRex {
           if ( !owner.oUfWellaRex.bShowTipOnly) {
             TipA.bUnsetTooltip(owner.oUfWellaRex.laWait);
           }
-        } else if ( (object)ti == (object)tsAll) {
+        } else if ( ti == tsAll) {
           bShowTextAll = !bShowTextAll;
-        } else if ( (object)ti == (object)tsFit) {
+        } else if ( ti == tsFit) {
           bShowTextWidth = !bShowTextWidth;
         }
 
         if ( oSysState != null && oSysState.Visible) {
           // The system-state window always takes a new minimum size; its text layout changes only
           // for settings other than show-text.
-          if ( (object)ti != (object)tsShowText) {
+          if ( ti != tsShowText) {
             oSysState.ShowTextChange();
           }
           oSysState.SetMinimumSize();
@@ -539,27 +539,27 @@ namespace WellaRex {
 
       internal void ctWindowItemClicked(object sdr, ToolStripItemClickedEventArgs ea) {
         ToolStripItem ti = ea.ClickedItem;
-        if ( (object)ti == (object)tsRestore) {
+        if ( ti == tsRestore) {
           pidScope.owner.oUfWellaRex.RestoreWindowItem();
           return;
         }
-        if ( (object)ti == (object)tsMinimize) {
+        if ( ti == tsMinimize) {
           pidScope.owner.oUfWellaRex.MinimizeWindowItem();
           return;
         }
-        if ( (object)ti == (object)tsMaximize) {
+        if ( ti == tsMaximize) {
           pidScope.owner.oUfWellaRex.MaximizeWindowItem();
           return;
         }
-        if ( (object)ti == (object)tsBottom) {
+        if ( ti == tsBottom) {
           pidScope.owner.oUfWellaRex.BottomWindowItem();
           return;
         }
-        if ( (object)ti == (object)tsTopMost) {
+        if ( ti == tsTopMost) {
           pidScope.owner.oUfWellaRex.TopMostWindowItem();
           return;
         }
-        if ( (object)ti == (object)tsClose) {               // 閉じる
+        if ( ti == tsClose) {               // 閉じる
           pidScope.owner.oUfWellaRex.CloseWindowItem();
         }
         return;
@@ -581,7 +581,7 @@ namespace WellaRex {
         watchScope.owner.oUfWellaRex.ctActive.Close();
         ClickedState c;
         c.sClicked = watchScope.owner.tsItem.Text;
-        if ( (object)watchScope.owner.tsItem == (object)watchScope.tsShare) {
+        if ( watchScope.owner.tsItem == watchScope.tsShare) {
           watchScope.oStg.ShareColor = !watchScope.oStg.ShareColor;
           // Turning shared colour on copies this chart's colours into the shared settings, so the
           // shared set starts from what is shown.
@@ -591,13 +591,13 @@ namespace WellaRex {
             watchScope.oStg.HotColor = watchScope.chart.HotColor;
           }
           SetWatchChartColor( true, true);
-        } else if ( (object)watchScope.owner.tsItem == (object)tsFore) {
+        } else if ( watchScope.owner.tsItem == tsFore) {
           watchScope.SetChartColor(ref watchScope.chart.ForeColor, ref c);
-        } else if ( (object)watchScope.owner.tsItem == (object)tsBack) {
+        } else if ( watchScope.owner.tsItem == tsBack) {
           watchScope.SetChartColor(ref watchScope.chart.BackColor, ref c);
-        } else if ( (object)watchScope.owner.tsItem == (object)tsHot) {
+        } else if ( watchScope.owner.tsItem == tsHot) {
           watchScope.SetChartColor(ref watchScope.chart.HotColor, ref c);
-        } else if ( (object)watchScope.owner.tsItem == (object)tsLevel) {
+        } else if ( watchScope.owner.tsItem == tsLevel) {
           watchScope.SetChartColor(ref watchScope.chart.LevelColor, ref c);
         }
         return;
@@ -696,13 +696,13 @@ namespace WellaRex {
 
           ti = ea.ClickedItem;
           // The unit item opens its own submenu, so a click on it must not close the menu.
-          if ((object)ti == (object)tsUnit) {
+          if (ti == tsUnit) {
             return;
           }
           owner.oUfWellaRex.ctActive.Close();
 
           foreach (ToolStripMenuItem tsm in tss) {
-            if ((object)tsm == (object)ti) {
+            if (tsm == ti) {
               j = (int)ea.ClickedItem.Tag;
               if (scaleAll) {
                 foreach ( ufWellaRex.CMoniItem itm in oMoni.Items) {
@@ -718,7 +718,7 @@ namespace WellaRex {
               return;
             }
           }
-          if ( (object)ti == (object)tsShowScale) {
+          if ( ti == tsShowScale) {
             bool b = !oMoni.ShowScale;
             // Showing the scale is refused when the form would grow too tall for the items, and
             // the setting stays unchanged.
@@ -731,7 +731,7 @@ namespace WellaRex {
             return;
           }
 
-          if ( (object)ti == (object)tsSemi) {
+          if ( ti == tsSemi) {
             t = (ToolStripMenuItem)ea.ClickedItem;
             // An indeterminate state counts as not checked, so the click turns semi-auto on for
             // all items.
