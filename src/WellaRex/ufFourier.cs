@@ -276,7 +276,7 @@ internal class ufFourier : Form
         Chart = new StripChartDbl(false, ChartDataLen, false) { Scale = true, ScaleLength = -5, ScaleDiv = ScaleDiv, WidthLast = 0 };
         Chart.SetControl(pnChart);
         // The mouse value display is skipped entirely when the main window's setting says no.
-        Chart.OnMouseMove = ((EShowChartValue)ufWellaRex.eShowChartValue == EShowChartValue.None) ? null : new StripChartDbl.DlgOnMouseMove(ChartMouseMove);
+        Chart.OnMouseMove = (ufWellaRex.eShowChartValue == EShowChartValue.None) ? null : new StripChartDbl.DlgOnMouseMove(ChartMouseMove);
         pnChart.SizeChanged += new EventHandler(pnChartSizeChanged);
 
         SetToolStripMenu();
@@ -312,7 +312,7 @@ internal class ufFourier : Form
             // ChartMouseMove then shows the value under the new position.
             default:
                 if (WindowState == FormWindowState.Minimized) return;
-                if ((EShowChartValue)ufWellaRex.eShowChartValue == EShowChartValue.None) return;
+                if (ufWellaRex.eShowChartValue == EShowChartValue.None) return;
                 var pt = Cursor.Position;
                 if (pnBase.GetChildAtPoint(pnBase.PointToClient(pt)) != pnChart) return; // グラフの上だけで。
 

@@ -186,7 +186,7 @@ namespace WellaRex
 
             // Moving the cursor with the arrow keys works only when chart values are shown;
             // KeyPreview lets the form see these keys before its children do.
-            if((uint)ufWellaRex.eShowChartValue == 0) return;
+            if(ufWellaRex.eShowChartValue == EShowChartValue.None) return;
 
             Point pt = Cursor.Position;
             Panel pn = GetChildAtPoint(PointToClient(pt)) as Panel;

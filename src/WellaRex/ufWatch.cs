@@ -2057,7 +2057,7 @@ internal class ufWatch : Form
 
        oWatchStg.Exe = eNw ;
 
-       laExeL.ForeColor = ( eNw == 0 ) ? erTbColor : laUnit.ForeColor ;
+       laExeL.ForeColor = ( eNw == EWatchExe.None ) ? erTbColor : laUnit.ForeColor ;
        
        laExe.Text = s ;
 

@@ -463,7 +463,7 @@ namespace WellaRex {
 			// 出力先 -------------------------------------
 
 			// clipboard
-			if ((int)this.oCapture.OutputTo == 0) {
+			if (this.oCapture.OutputTo == ECaptureOut.Clipboard) {
 				try{
 					Clipboard.SetDataObject(oCapture.CaptureImage, false);
 					sError	= "";

@@ -140,7 +140,7 @@ internal partial class ufWellaRex : Form
 	{
 		bool bSystem = eWatch == EWatch.System;
 		ufWatch ufWatch2 = (bSystem ? oWatchSys : oWatchProc);
-		if (eWatch != 0 && bExtendActive)
+		if (eWatch != EWatch.Stop && bExtendActive)
 		{
 			if (bSchedule)
 			{
@@ -151,7 +151,7 @@ internal partial class ufWellaRex : Form
 				}
 			}
 		}
-		else if (eWatch != 0 && StandbyAoAcAcMsgResCancel(this))
+		else if (eWatch != EWatch.Stop && StandbyAoAcAcMsgResCancel(this))
 		{
 			return;
 		}
@@ -193,7 +193,7 @@ internal partial class ufWellaRex : Form
 				seWatchProc.Release();
 			}
 		}
-		if (eWatch != 0)
+		if (eWatch != EWatch.Stop)
 		{
 			if (bExtendActive)
 			{
@@ -252,7 +252,7 @@ internal partial class ufWellaRex : Form
 		// With the system watch window shown, the button is enabled only from
 		// ExitShutdown on. Otherwise it needs a selection when idle, and it is disabled while
 		// Setting.
-		btWatchProc.Enabled = ((!flag) ? ((eWatchState != 0) ? (eWatchState != EWatchState.Setting) : (dgActive.SelectedRows.Count > 0)) : flag2);
+		btWatchProc.Enabled = ((!flag) ? ((eWatchState != EWatchState.None) ? (eWatchState != EWatchState.Setting) : (dgActive.SelectedRows.Count > 0)) : flag2);
 		cxTimer.Checked = flag2;
 		SetBtWatchProc(flag2);
 		if (!flag)
@@ -268,7 +268,7 @@ internal partial class ufWellaRex : Form
 		ufWatch ufWatch2 = ((oWatchSys != null && oWatchSys.Visible) ? oWatchSys : ((oWatchProc == null || !oWatchProc.Visible) ? null : oWatchProc));
 		// A second press stops an exit-shutdown watch or a watch whose window is showing, and
 		// returns to None.
-		if (eWatchState == EWatchState.ExitShutdown || (eWatchState != 0 && ufWatch2 != null))
+		if (eWatchState == EWatchState.ExitShutdown || (eWatchState != EWatchState.None && ufWatch2 != null))
 		{
 			if (ufWatch2 != null)
 			{
@@ -889,7 +889,7 @@ internal partial class ufWellaRex : Form
 	{
 		// EIgnore value 0 means the ignore list is always valid. InvalidAllProc disables it only
 		// while all processes are shown.
-		if (eIgnore != 0)
+		if (eIgnore != EIgnore.Valid)
 		{
 			if (eIgnore == EIgnore.InvalidAllProc)
 			{

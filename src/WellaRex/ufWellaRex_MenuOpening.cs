@@ -918,7 +918,7 @@ namespace WellaRex
         tsmi.ToolTipText = "Shift を押しながらでは色を設定します。";
 
         // ツールチップ関連
-        tsmi = AddMenuItem( "「名前」ツールチップ", "P", (uint)eTipActive != 0 );
+        tsmi = AddMenuItem( "「名前」ツールチップ", "P", eTipActive != ETipActive.None );
         tsItem = AddMenuItem( tsmi, "表示しない", "S", eTipActive == ETipActive.None );
         tsItem.Tag = ETipActive.None;
         tsItem.ToolTipText = "解除では全項目を表示にします。";
