@@ -70,9 +70,9 @@ internal partial class ufWellaRex : Form
 	{
 		// Items are walked from last to first, so disposing an item that removes itself from its
 		// owner collection does not shift the indices still to be visited.
-		for (int num = oCMenu.Items.Count - 1; num >= 0; num--)
+		for (int i = oCMenu.Items.Count - 1; i >= 0; i--)
 		{
-			DisposeMenuItems(oCMenu.Items[num]);
+			DisposeMenuItems(oCMenu.Items[i]);
 		}
 	}
 
@@ -84,9 +84,9 @@ internal partial class ufWellaRex : Form
 		if (oItem is ToolStripMenuItem)
 		{
 			ToolStripItemCollection dropDownItems = ((ToolStripMenuItem)oItem).DropDownItems;
-			for (int num = dropDownItems.Count - 1; num >= 0; num--)
+			for (int i = dropDownItems.Count - 1; i >= 0; i--)
 			{
-				DisposeMenuItems(dropDownItems[num]);
+				DisposeMenuItems(dropDownItems[i]);
 			}
 		}
 		oItem.Dispose();
@@ -139,7 +139,7 @@ internal partial class ufWellaRex : Form
 	internal void SetWatch(EWatch eWatch, bool bExtActIf)
 	{
 		bool bSystem = eWatch == EWatch.System;
-		ufWatch ufWatch2 = (bSystem ? oWatchSys : oWatchProc);
+		ufWatch oWatch = (bSystem ? oWatchSys : oWatchProc);
 		if (eWatch != EWatch.Stop && bExtendActive)
 		{
 			if (bSchedule)
@@ -199,29 +199,29 @@ internal partial class ufWellaRex : Form
 			{
 				// An existing visible window is not shown again. Execution falls through to
 				// WatchUpdate instead.
-				if (ufWatch2 == null || !ufWatch2.Visible)
+				if (oWatch == null || !oWatch.Visible)
 				{
-					if (ufWatch2 == null)
+					if (oWatch == null)
 					{
-						ufWatch2 = new ufWatch(bSystem);
+						oWatch = new ufWatch(bSystem);
 						if (bSystem)
 						{
-							oWatchSys = ufWatch2;
+							oWatchSys = oWatch;
 						}
 						else
 						{
-							oWatchProc = ufWatch2;
+							oWatchProc = oWatch;
 						}
 					}
 					else
 					{
 						// A reused hidden window is not rebuilt; its user data tag is set again.
-						WellaRex.SetUSERDATA(ufWatch2.Handle, bSystem ? EUserData.WatchSys : EUserData.WatchProc);
+						WellaRex.SetUSERDATA(oWatch.Handle, bSystem ? EUserData.WatchSys : EUserData.WatchProc);
 					}
 					// Extend is locked while a watch window is shown, because the watch relies on
 					// the extended data.
 					SetCxExtendEnabled(false, "監視表示中は拡張を解除できません。");
-					ufWatch2.Show();
+					oWatch.Show();
 					WatchUpdate();
 					if (bSystem)
 					{
@@ -246,16 +246,16 @@ internal partial class ufWellaRex : Form
 
 	internal void WatchUpdate()
 	{
-		ufWatch ufWatch2 = ((oWatchSys != null && oWatchSys.Visible) ? oWatchSys : null);
-		bool flag = ufWatch2 != null;
-		bool flag2 = eWatchState >= EWatchState.ExitShutdown;
+		ufWatch oWatch = ((oWatchSys != null && oWatchSys.Visible) ? oWatchSys : null);
+		bool bSysWatchShown = oWatch != null;
+		bool bExitShutdown = eWatchState >= EWatchState.ExitShutdown;
 		// With the system watch window shown, the button is enabled only from
 		// ExitShutdown on. Otherwise it needs a selection when idle, and it is disabled while
 		// Setting.
-		btWatchProc.Enabled = ((!flag) ? ((eWatchState != EWatchState.None) ? (eWatchState != EWatchState.Setting) : (dgActive.SelectedRows.Count > 0)) : flag2);
-		cxTimer.Checked = flag2;
-		SetBtWatchProc(flag2);
-		if (!flag)
+		btWatchProc.Enabled = ((!bSysWatchShown) ? ((eWatchState != EWatchState.None) ? (eWatchState != EWatchState.Setting) : (dgActive.SelectedRows.Count > 0)) : bExitShutdown);
+		cxTimer.Checked = bExitShutdown;
+		SetBtWatchProc(bExitShutdown);
+		if (!bSysWatchShown)
 		{
 			bWatchProcReset = true;
 		}
@@ -265,14 +265,14 @@ internal partial class ufWellaRex : Form
 	private void btWatchProcClick(object sender, EventArgs e)
 	{
 		RestartTmHomeIf();
-		ufWatch ufWatch2 = ((oWatchSys != null && oWatchSys.Visible) ? oWatchSys : ((oWatchProc == null || !oWatchProc.Visible) ? null : oWatchProc));
+		ufWatch oWatch = ((oWatchSys != null && oWatchSys.Visible) ? oWatchSys : ((oWatchProc == null || !oWatchProc.Visible) ? null : oWatchProc));
 		// A second press stops an exit-shutdown watch or a watch whose window is showing, and
 		// returns to None.
-		if (eWatchState == EWatchState.ExitShutdown || (eWatchState != EWatchState.None && ufWatch2 != null))
+		if (eWatchState == EWatchState.ExitShutdown || (eWatchState != EWatchState.None && oWatch != null))
 		{
-			if (ufWatch2 != null)
+			if (oWatch != null)
 			{
-				ufWatch2.Hide();
+				oWatch.Hide();
 			}
 			eWatchState = EWatchState.None;
 			WatchUpdate();
@@ -416,11 +416,11 @@ internal partial class ufWellaRex : Form
 			// The device prefix is the first two path segments, e.g. "\\Device\\HarddiskVolume3"
 			// from "\\Device\\HarddiskVolume3\\Windows\\x.exe". The rest is appended to the drive
 			// root.
-			int num = processFileName.IndexOf('\\', 1);
-			if (num > 0)
+			int iSep = processFileName.IndexOf('\\', 1);
+			if (iSep > 0)
 			{
-				num = processFileName.IndexOf('\\', num + 1);
-				string dev = processFileName.Substring(0, num);
+				iSep = processFileName.IndexOf('\\', iSep + 1);
+				string dev = processFileName.Substring(0, iSep);
 				CDrive cDrive = loDrive.Find((CDrive d) => string.Compare(d.Device, dev, ignoreCase: true) == 0);
 				// On a miss the drive list is rebuilt once, to catch drives mounted after the last
 				// scan.
@@ -430,7 +430,7 @@ internal partial class ufWellaRex : Form
 					cDrive = loDrive.Find((CDrive d) => string.Compare(d.Device, dev, ignoreCase: true) == 0);
 				}
 				// An unmapped device leaves the native path as it is.
-				text = ((cDrive == null) ? processFileName : (cDrive.Root + processFileName.Substring(num + 1)));
+				text = ((cDrive == null) ? processFileName : (cDrive.Root + processFileName.Substring(iSep + 1)));
 			}
 		}
 		// Paths not starting with a backslash return null.
@@ -468,13 +468,13 @@ internal partial class ufWellaRex : Form
 		if (!bIgnoreInterrrupt)
 		{
 			int count = dgActive.SelectedRows.Count;
-			bool flag = count == 1;
-			bool flag2 = count > 0;
-			btCheck.Enabled = flag;
-			btIgnore.Enabled = flag2;
+			bool bOne = count == 1;
+			bool bAny = count > 0;
+			btCheck.Enabled = bOne;
+			btIgnore.Enabled = bAny;
 			if (eWatchState == EWatchState.None)
 			{
-				btWatchProc.Enabled = flag2;
+				btWatchProc.Enabled = bAny;
 			}
 			SetTooltipBtWatchProc();
 		}
@@ -489,11 +489,11 @@ internal partial class ufWellaRex : Form
 			{
 				bSortActive = true;
 			}
-			int num = iSortActive;
+			int iSortPrev = iSortActive;
 			int columnIndex = e.ColumnIndex;
 			// Re-clicking the sorted column flips the direction. A new column starts ascending for
 			// the row header and text or id columns, and descending for the rest.
-			bool iAsc = ((columnIndex == num) ? (!bAscendingActive) : ((columnIndex == -1 || columnIndex == coDescription.Index || columnIndex == coCompany.Index || columnIndex == coFile.Index || columnIndex == coCertify.Index || columnIndex == coPid.Index || columnIndex == coCmdLine.Index || columnIndex == coPpid.Index || columnIndex == coSession.Index) ? true : false));
+			bool iAsc = ((columnIndex == iSortPrev) ? (!bAscendingActive) : ((columnIndex == -1 || columnIndex == coDescription.Index || columnIndex == coCompany.Index || columnIndex == coFile.Index || columnIndex == coCertify.Index || columnIndex == coPid.Index || columnIndex == coCmdLine.Index || columnIndex == coPpid.Index || columnIndex == coSession.Index) ? true : false));
 			SetSortActive(columnIndex, iAsc);
 			bSortActiveReq = true;
 			bUpdateListIf();
@@ -554,13 +554,13 @@ internal partial class ufWellaRex : Form
 			dgActive.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
 			int index = dgActive.SelectedRows[0].Index;
 			dgActive.ClearSelection();
-			int num = Math.Min(e.RowIndex, index);
-			int num2 = Math.Max(e.RowIndex, index);
+			int iRow = Math.Min(e.RowIndex, index);
+			int iLast = Math.Max(e.RowIndex, index);
 			DataGridViewRowCollection rows2 = dgActive.Rows;
-			while (num <= num2)
+			while (iRow <= iLast)
 			{
-				rows2[num].Selected = true;
-				num++;
+				rows2[iRow].Selected = true;
+				iRow++;
 			}
 		}
 		else
@@ -744,19 +744,19 @@ internal partial class ufWellaRex : Form
 		}
 		int columnIndex = e.ColumnIndex;
 		Graphics graphics = e.Graphics;
-		bool flag = (e.State & DataGridViewElementStates.Selected) == DataGridViewElementStates.Selected;
-		bool flag2 = rowIndex != -1 && dgActive.Rows[rowIndex].InheritedStyle.BackColor == oWatchProcColor;
+		bool bSelected = (e.State & DataGridViewElementStates.Selected) == DataGridViewElementStates.Selected;
+		bool bWatchColor = rowIndex != -1 && dgActive.Rows[rowIndex].InheritedStyle.BackColor == oWatchProcColor;
 		string text;
 		Brush brush;
 		// Header row cells, and unselected row headers outside the watch color, keep the default
 		// background. Only the text is drawn here.
-		if ((columnIndex == -1 && !flag && !flag2) || rowIndex == -1)
+		if ((columnIndex == -1 && !bSelected && !bWatchColor) || rowIndex == -1)
 		{
 			e.Paint(e.ClipBounds, e.PaintParts & ~DataGridViewPaintParts.ContentForeground);
 		}
 		else
 		{
-			brush = (flag ? brBackSelected : (flag2 ? brBackLimit : brBack));
+			brush = (bSelected ? brBackSelected : (bWatchColor ? brBackLimit : brBack));
 			graphics.FillRectangle(brush, e.CellBounds.Left, e.CellBounds.Top, e.CellBounds.Width - 1, e.CellBounds.Height - 1);
 			Point[] points = new Point[3]
 			{
@@ -776,8 +776,8 @@ internal partial class ufWellaRex : Form
 			}
 		}
 		DataGridViewContentAlignment alignment = e.CellStyle.Alignment;
-		bool flag3 = alignment == DataGridViewContentAlignment.MiddleLeft || alignment == DataGridViewContentAlignment.NotSet;
-		int num = 0;
+		bool bLeft = alignment == DataGridViewContentAlignment.MiddleLeft || alignment == DataGridViewContentAlignment.NotSet;
+		int iTextWidth = 0;
 		StringFormat stringFormat;
 		Rectangle layoutRectangle;
 		if (columnIndex == -1 && rowIndex != -1)
@@ -785,30 +785,30 @@ internal partial class ufWellaRex : Form
 			CName cName = (CName)e.Value;
 			// Mono may paint a row while it is being added, before its name is set.
 			if (cName == null) return;
-			int num2 = e.CellBounds.Left + 3;
-			int num3 = e.CellBounds.Top + (e.CellBounds.Height - ciIconSize) / 2;
+			int iX = e.CellBounds.Left + 3;
+			int iY = e.CellBounds.Top + (e.CellBounds.Height - ciIconSize) / 2;
 			if (cName.Image != null)
 			{
-				graphics.DrawImage(cName.Image, num2, num3);
+				graphics.DrawImage(cName.Image, iX, iY);
 			}
 			text = cName.ToString();
-			num2 += ciIconSize + 3;
+			iX += ciIconSize + 3;
 			// The width subtracts the icon and three 3-pixel gaps plus the 1-pixel grid line, then
 			// adds 5 so text may run slightly into the padding.
-			layoutRectangle = new Rectangle(num2, e.CellBounds.Top, e.CellBounds.Width - 3 - ciIconSize - 3 - 3 - 1 + 5, e.CellBounds.Height);
-			brush = (flag ? brForeSelected : brFore);
+			layoutRectangle = new Rectangle(iX, e.CellBounds.Top, e.CellBounds.Width - 3 - ciIconSize - 3 - 3 - 1 + 5, e.CellBounds.Height);
+			brush = (bSelected ? brForeSelected : brFore);
 			stringFormat = strFmt;
 		}
 		else
 		{
 			text = ((rowIndex < 0) ? ((columnIndex >= 0) ? dgActive.Columns[columnIndex].HeaderText : ((string)dgActive.TopLeftHeaderCell.Value)) : ((string)dgActive[columnIndex, rowIndex].FormattedValue));
-			brush = (flag ? brForeSelected : brFore);
+			brush = (bSelected ? brForeSelected : brFore);
 			stringFormat = ((rowIndex != -1) ? strFmt : strFmtHdr);
-			layoutRectangle = ((!flag3) ? new Rectangle(e.CellBounds.Left + 3 - 5, e.CellBounds.Top, e.CellBounds.Width - 3 - 3 - 1 + 5, e.CellBounds.Height) : new Rectangle(e.CellBounds.Left + 3, e.CellBounds.Top, e.CellBounds.Width - 3 - 3 - 1 + 5, e.CellBounds.Height));
+			layoutRectangle = ((!bLeft) ? new Rectangle(e.CellBounds.Left + 3 - 5, e.CellBounds.Top, e.CellBounds.Width - 3 - 3 - 1 + 5, e.CellBounds.Height) : new Rectangle(e.CellBounds.Left + 3, e.CellBounds.Top, e.CellBounds.Width - 3 - 3 - 1 + 5, e.CellBounds.Height));
 		}
 		try
 		{
-			stringFormat.Alignment = (flag3 ? StringAlignment.Near : StringAlignment.Far);
+			stringFormat.Alignment = (bLeft ? StringAlignment.Near : StringAlignment.Far);
 		}
 		catch
 		{
@@ -818,8 +818,8 @@ internal partial class ufWellaRex : Form
 		graphics.DrawString(text, e.CellStyle.Font, brush, layoutRectangle, stringFormat);
 		if (cxStrFrame.Checked && !string.IsNullOrEmpty(text))
 		{
-			num = StringWidth(text, e.CellStyle.Font);
-			graphics.DrawRectangle(Pens.Black, flag3 ? layoutRectangle.Left : (layoutRectangle.Right - num), layoutRectangle.Top, num, layoutRectangle.Height);
+			iTextWidth = StringWidth(text, e.CellStyle.Font);
+			graphics.DrawRectangle(Pens.Black, bLeft ? layoutRectangle.Left : (layoutRectangle.Right - iTextWidth), layoutRectangle.Top, iTextWidth, layoutRectangle.Height);
 		}
 		graphics.SetClip(e.ClipBounds, CombineMode.Replace);
 		e.Handled = true;
@@ -832,17 +832,17 @@ internal partial class ufWellaRex : Form
 		{
 			return null;
 		}
-		DataGridViewRow[] array = new DataGridViewRow[selectedRows.Count];
-		int[] array2 = new int[selectedRows.Count];
+		DataGridViewRow[] aRows = new DataGridViewRow[selectedRows.Count];
+		int[] aIndex = new int[selectedRows.Count];
 		for (int i = 0; i < selectedRows.Count; i++)
 		{
 			DataGridViewRow dataGridViewRow = selectedRows[i];
-			array[i] = dataGridViewRow;
-			array2[i] = dataGridViewRow.Index;
+			aRows[i] = dataGridViewRow;
+			aIndex[i] = dataGridViewRow.Index;
 		}
 		// SelectedRows is not in display order, so the rows are sorted by their index.
-		Array.Sort(array2, array);
-		return array;
+		Array.Sort(aIndex, aRows);
+		return aRows;
 	}
 
 	private void dgActive_DataError(object sender, DataGridViewDataErrorEventArgs e)
@@ -907,11 +907,11 @@ internal partial class ufWellaRex : Form
 			int selectedIndex = cmIgnoreValid.SelectedIndex;
 			if (selectedIndex >= 0)
 			{
-				bool flag = bValidIgnore();
+				bool bValidBefore = bValidIgnore();
 				eIgnore = (EIgnore)selectedIndex;
 				SetValidIgnore();
 				// The list is refiltered only when the effective validity changed.
-				if (bValidIgnore() != flag)
+				if (bValidIgnore() != bValidBefore)
 				{
 					bIgnoreChanged = true;
 				}
@@ -951,32 +951,32 @@ internal partial class ufWellaRex : Form
 
 	private void DgActSetRowHdrWidth(bool disp, bool withHdr, bool ifWide)
 	{
-		int num = 0;
+		int nMax = 0;
 		foreach (DataGridViewRow row in dgActive.Rows)
 		{
 			if (!disp || row.Displayed)
 			{
 				DataGridViewHeaderCell headerCell = row.HeaderCell;
-				int num2 = StringWidth(((CName)headerCell.Value).Name, headerCell.InheritedStyle.Font) + ciIconSize + 3;
-				if (num2 > num)
+				int nRow = StringWidth(((CName)headerCell.Value).Name, headerCell.InheritedStyle.Font) + ciIconSize + 3;
+				if (nRow > nMax)
 				{
-					num = num2;
+					nMax = nRow;
 				}
 			}
 		}
 		if (withHdr)
 		{
 			DataGridViewHeaderCell topLeftHeaderCell = dgActive.TopLeftHeaderCell;
-			int num3 = StringWidth((string)topLeftHeaderCell.Value, topLeftHeaderCell.InheritedStyle.Font);	// a string; Mono's FormattedValue throws here
-			if (num3 > num)
+			int nHdr = StringWidth((string)topLeftHeaderCell.Value, topLeftHeaderCell.InheritedStyle.Font);	// a string; Mono's FormattedValue throws here
+			if (nHdr > nMax)
 			{
-				num = num3;
+				nMax = nHdr;
 			}
 		}
 		// With ifWide set the width only grows, and it never shrinks.
-		if (!ifWide || num > dgActive.RowHeadersWidth)
+		if (!ifWide || nMax > dgActive.RowHeadersWidth)
 		{
-			dgActive.RowHeadersWidth = num;
+			dgActive.RowHeadersWidth = nMax;
 		}
 	}
 
@@ -984,7 +984,7 @@ internal partial class ufWellaRex : Form
 	{
 		DataGridView dataGridView = col.DataGridView;
 		int index = col.Index;
-		int num = 0;
+		int nMax = 0;
 		Font font = col.HeaderCell.InheritedStyle.Font;
 		for (int i = 0; i < dataGridView.RowCount; i++)
 		{
@@ -992,27 +992,27 @@ internal partial class ufWellaRex : Form
 			if (!disp || dataGridViewCell.Visible)
 			{
 				string str = (string)dataGridViewCell.FormattedValue;
-				int num2 = StringWidth(str, font);
-				if (num2 > num)
+				int nCell = StringWidth(str, font);
+				if (nCell > nMax)
 				{
-					num = num2;
+					nMax = nCell;
 				}
 			}
 		}
 		if (withHdr)
 		{
 			string headerText = col.HeaderText;
-			int num3 = StringWidth(headerText, font);
-			if (num3 > num)
+			int nHdr = StringWidth(headerText, font);
+			if (nHdr > nMax)
 			{
-				num = num3;
+				nMax = nHdr;
 			}
 		}
 		// One extra pixel for the grid line.
-		num++;
-		if (!ifWide || num > col.Width)
+		nMax++;
+		if (!ifWide || nMax > col.Width)
 		{
-			col.Width = num;
+			col.Width = nMax;
 		}
 	}
 
@@ -1071,10 +1071,9 @@ internal partial class ufWellaRex : Form
 				chartCpu.Clear(data: true, backColor: true, scaleIf: true, imed: true);
 				if (bSysState)
 				{
-					StripChartEx[] array = chartRights;
-					foreach (StripChartEx stripChartEx in array)
+					foreach (StripChartEx chart in chartRights)
 					{
-						stripChartEx.Clear(data: true, backColor: true, scaleIf: true, imed: true);
+						chart.Clear(data: true, backColor: true, scaleIf: true, imed: true);
 					}
 				}
 				else
@@ -1087,10 +1086,9 @@ internal partial class ufWellaRex : Form
 				chartCpu.RedrawChart();
 				if (bSysState)
 				{
-					StripChartEx[] array = chartRights;
-					foreach (StripChartEx stripChartEx2 in array)
+					foreach (StripChartEx chart in chartRights)
 					{
-						stripChartEx2.RedrawChart();
+						chart.RedrawChart();
 					}
 				}
 				else
