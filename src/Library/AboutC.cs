@@ -485,7 +485,6 @@ internal class AboutC : Form{
       return value>=0.1 ? $"{value:#,0.##} %" : $"{value:G2} %";
     };
 
-    if( thisProcess==null ){ thisProcess= Process.GetCurrentProcess(); thisProcessRelease= true; }
     var proc= thisProcess;
     proc.Refresh();
     var now= DateTime.Now; LastUpdate= now;
