@@ -761,29 +761,28 @@ namespace WellaRex {
 			if (bWithCursor) {
 				int		nX, nY;
 				Bitmap cursor	= CaptureCursor(out nX, out nY, out sError);
-				if (sError != null || cursor == null) {
+				if (sError != null) {
 					g.Dispose();
-					if (sError == null) {
-						sError	= "";
-						return	bitmap;
-					}
 					bitmap.Dispose();
 					return	null;
 				}
-				W32.RECT	oRC;
-				oRC			= new W32.RECT();
-				oRC.Left	= nX;
-				oRC.Right	= nX + cursor.Width;
-				oRC.Top		= nY;
-				oRC.Bottom	= nY + cursor.Height;
-				// The cursor is drawn only if its box meets the capture area, shifted into bitmap
-				// coordinates. For example, a cursor at 500,300 with the area at 400,200 is drawn
-				// at 100,100.
-				if (bOverlapped(oRect, oRC)) {
-					g.DrawImage(cursor, nX - oRect.X, nY - oRect.Y);
-					g.Flush();
+				// A hidden pointer gives no image, and the capture is kept without it.
+				if (cursor != null) {
+					W32.RECT	oRC;
+					oRC			= new W32.RECT();
+					oRC.Left	= nX;
+					oRC.Right	= nX + cursor.Width;
+					oRC.Top		= nY;
+					oRC.Bottom	= nY + cursor.Height;
+					// The cursor is drawn only if its box meets the capture area, shifted into bitmap
+					// coordinates. For example, a cursor at 500,300 with the area at 400,200 is drawn
+					// at 100,100.
+					if (bOverlapped(oRect, oRC)) {
+						g.DrawImage(cursor, nX - oRect.X, nY - oRect.Y);
+						g.Flush();
+					}
+					cursor.Dispose();
 				}
-				cursor.Dispose();
 			}
 
 			sError	= "";
