@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -308,6 +309,23 @@ namespace Tests
             var c = new Child().Run("ChartTests.TooFew", 40000, "-s");
             Assert.Contains("MESSAGE 値数 3 は少な過ぎます。4 以上必要。", c.Output);
             Assert.Equal(0, c.ExitCode);
+        }
+
+        // J27 on a 150% screen (Xft.dpi 144): the analysis window's saved size is read back scaled, so a
+        // start and close keeps it instead of shrinking it by the scale.
+        [Fact]
+        public void J27_AnalysisWindowSizeIsKeptOnAScaledScreen()
+        {
+            var c = new Child();
+            Directory.CreateDirectory(Path.Combine(c.Home, ".config", "Tests"));
+            File.WriteAllText(Path.Combine(c.Home, ".config", "Tests", "Tests.ini"), "[Genaral]\r\nFourier=10,20,600,400,4,0,0,1,1,0,1\r\n");
+            // Xvfb drops its properties when the last client leaves, so a client holds on while the program runs.
+            var hold = Process.Start(new ProcessStartInfo("xprop", "-root -spy RESOURCE_MANAGER") { UseShellExecute = false, RedirectStandardOutput = true });
+            hold.StandardOutput.ReadLine();
+            Process.Start("xprop", "-root -f RESOURCE_MANAGER 8s -set RESOURCE_MANAGER \"Xft.dpi: 144\"").WaitForExit();
+            try { c.Run("ChartTests.ReadIndep", 30000, "-s"); }
+            finally { Process.Start("xprop", "-root -remove RESOURCE_MANAGER").WaitForExit(); hold.Kill(); }
+            Assert.Contains("Fourier=10,20,600,400,", c.Ini);
         }
 
         // J28: プロセスをモニタする on the loaded process opens a monitor with its values; the statistics of a

@@ -378,7 +378,7 @@ namespace WellaRex {
 					if (bParseIntArray(sBuff, 0, 0, nArray) && nArray.Count==11) {
 						int x, y, w, h, cntMain;
 						idx = 0;
-						x = nArray[idx++]; y = nArray[idx++]; w = nArray[idx++]; h = nArray[idx++];
+						x = nArray[idx++]; y = nArray[idx++]; w = DpiScl(nArray[idx++]); h = DpiScl(nArray[idx++]);
 						if ((w <= 0) || (h >= 0)) {
 							CFourier.Bounds = new Rectangle(x, y, w, h);
 							cntMain = nArray[idx++];
